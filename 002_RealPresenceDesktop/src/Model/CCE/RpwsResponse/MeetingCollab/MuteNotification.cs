@@ -1,0 +1,30 @@
+namespace RealPresenceDesktop.Model.CCE.RpwsResponse.MeetingCollab
+{
+    public class MuteNotification
+    {
+        private MuteNotificationValue value_;
+        public MuteNotificationValue value { get { return value_; } set{ value_ = value;} }
+        /// <summary>
+        /// The type tag is "Chat" here, so receivers that switch on type cannot tell this apart
+        /// from a chat message by type alone.
+        /// </summary>
+        public string type = "Chat";
+        public MuteNotification(bool muteValue)
+        {
+            value = new MuteNotificationValue(muteValue);
+        }
+    }
+
+    public class MuteNotificationValue
+    {
+        private bool status_;
+        public bool status { get { return status_; } set{ status_ = value;} }
+        /// <summary>
+        /// status is true when muted, as passed in by the caller.
+        /// </summary>
+        public MuteNotificationValue(bool value)
+        {
+            status = value;
+        }
+    }
+}

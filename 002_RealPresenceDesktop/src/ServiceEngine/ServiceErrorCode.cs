@@ -1,0 +1,10 @@
+namespace RealPresenceDesktop.ServiceEngine
+{
+    /// <summary>
+    /// Only one error code is defined so far.
+    /// </summary>
+    public enum ServiceErrorCode
+    {
+        ConnectionFailed
+    }
+}

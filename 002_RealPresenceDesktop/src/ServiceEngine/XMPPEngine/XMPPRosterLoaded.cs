@@ -1,0 +1,7 @@
+namespace RealPresenceDesktop.ServiceEngine.XMPPEngine
+{
+    /// <summary>
+    /// Raised once for each roster item.
+    /// </summary>
+    public delegate void XMPPRosterLoaded(string jid, string nickName);
+}

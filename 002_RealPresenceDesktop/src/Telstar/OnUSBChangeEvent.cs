@@ -1,0 +1,7 @@
+namespace RealPresenceDesktop.Telstar
+{
+    /// <summary>
+    /// Takes no arguments; the device list must be read again.
+    /// </summary>
+    public delegate void OnUSBChangeEvent();
+}

@@ -1,0 +1,15 @@
+using System.Windows;
+using System.Windows.Controls;
+using RealPresenceDesktop.BackendServices;
+
+namespace RealPresenceDesktop.View.CCE
+{
+    public partial class IEUpgradePromptView : Grid
+    {
+        public IEUpgradePromptView()
+        {
+            // Builds the XAML layout, including the empty ieVersionUpdateGrid child.
+            this.InitializeComponent();
+        }
+    }
+}
