@@ -93,6 +93,8 @@ namespace RealPresenceDesktop.MigrateTool
                     // next time.
                     AppHelper.TraceInfo("Mark merge performed");
                     Migrator.MarkMigerationPerformed();
+                    // Starts the client again: its migration dialog exits once it has started this tool.
+                    AppHelper.StartRPD();
                 }
                 else
                 {

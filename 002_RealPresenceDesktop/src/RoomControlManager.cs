@@ -303,7 +303,7 @@ namespace RealPresenceDesktop
                                         // other failure value is reported as a registration error.
                                         if (e.m_value == "not support oculus")
                                         {
-                                            error = new RoomDeviceConnectErrorEventArgs(XMLAPI.schema.PPCIPError.CANT_CONNECT_OCULUS_WF1R);
+                                            error = new RoomDeviceConnectErrorEventArgs(XMLAPI.schema.PPCIPError.notSupported);
                                         }
                                         else
                                             error = new RoomDeviceConnectErrorEventArgs(XMLAPI.schema.PPCIPError.RC_REGISTER_ERROR);

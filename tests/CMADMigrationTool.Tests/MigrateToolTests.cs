@@ -19,6 +19,7 @@ namespace CMADMigrationTool.Tests
         private string OldClient { get { return Path.Combine(AppData, "Dratavia CMA Desktop"); } }
         private string Database { get { return Path.Combine(AppData, "RealPresence Desktop", "RPD.s3db"); } }
         private string MsiexecLog { get { return Path.Combine(home, "msiexec.log"); } }
+        private string ClientLog { get { return Path.Combine(home, "client.log"); } }
         private string RegistryValues
         {
             get { return Path.Combine(home, ".mono", "registry", "CurrentUser", "software", "dratavia", "realpresence desktop", "values.xml"); }
@@ -59,6 +60,12 @@ namespace CMADMigrationTool.Tests
             Assert.Equal(0L, Scalar("SELECT count(*) FROM sqlite_master WHERE name LIKE '%bob@example.com'"));
             Assert.Contains(">0<", File.ReadAllText(RegistryValues));
             Assert.False(File.Exists(MsiexecLog));
+            // The client is started without waiting for it.
+            for (int i = 0; i < 50 && !File.Exists(ClientLog); i++)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+            Assert.True(File.Exists(ClientLog), "the client was not started again");
 
             // The flag is now 0: a second run leaves the contacts as they are.
             RunTool("false");
@@ -134,7 +141,17 @@ namespace CMADMigrationTool.Tests
 
         private void RunTool(string argument)
         {
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CMADMigrationTool.exe");
+            // The tool runs from its own folder, beside a client that records its start.
+            string folder = Path.Combine(home, "app");
+            Directory.CreateDirectory(folder);
+            foreach (string file in new[] { "CMADMigrationTool.exe", "System.Data.SQLite.dll", "SQLite.Interop.dll" })
+            {
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(folder, file), true);
+            }
+            string client = Path.Combine(folder, "RealPresenceDesktop.exe");
+            File.WriteAllText(client, "#!/bin/sh\necho started >> \"" + ClientLog + "\"\n");
+            Process.Start("chmod", "+x \"" + client + "\"").WaitForExit();
+            string exe = Path.Combine(folder, "CMADMigrationTool.exe");
             string stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "stubs", "msiexec"));
             bool mono = Type.GetType("Mono.Runtime") != null;
             ProcessStartInfo info = new ProcessStartInfo(mono ? "mono" : exe, (mono ? "\"" + exe + "\" " : "") + (argument ?? ""));

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Data.SQLite;
-using RealPresenceDesktop.Utility;
 
 namespace RealPresenceDesktop.ServiceEngine
 {

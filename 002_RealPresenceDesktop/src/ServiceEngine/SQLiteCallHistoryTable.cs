@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using RealPresenceDesktop.XMLAPI.schema;
-using RealPresenceDesktop.Model.Contact;
 using RealPresenceDesktop.Model.CallHistory;
 using System.Data.SQLite;
 using RealPresenceDesktop.Utilities;

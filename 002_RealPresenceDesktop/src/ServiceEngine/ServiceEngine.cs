@@ -215,10 +215,10 @@ namespace RealPresenceDesktop.ServiceEngine
             string requestTypeName = requestType.Name;
             // The response type name is built from the request type name by dropping its last
             // three characters and appending "Resp", so ExitMpReq maps to
-            // RealPresenceDesktop.XMLAPI.response.ExitMpResp in the XMLAPI assembly. A request
-            // class that does not end in a three-character suffix, or has no matching response
-            // class, makes Type.GetType return null and CreateInstance throw.
-            string responseTypeName = "RealPresenceDesktop.XMLAPI.response." + requestTypeName.Substring(0, requestTypeName.Length - 3) + "Resp, XMLAPI";
+            // RealPresenceDesktop.XMLAPI.response.ExitMpResp, which is compiled into this
+            // assembly. A request class that does not end in a three-character suffix, or has no
+            // matching response class, makes Type.GetType return null and CreateInstance throw.
+            string responseTypeName = "RealPresenceDesktop.XMLAPI.response." + requestTypeName.Substring(0, requestTypeName.Length - 3) + "Resp";
             Type responseType = Type.GetType(responseTypeName);
             object response = Activator.CreateInstance(responseType);
 
@@ -242,8 +242,8 @@ namespace RealPresenceDesktop.ServiceEngine
             Type requestType = request.GetType();
             string requestTypeName = requestType.Name;
             // Same naming rule as for the media processor: the request name minus its last three
-            // characters plus "Resp" must name a type in the XMLAPI assembly.
-            string responseTypeName = "RealPresenceDesktop.XMLAPI.response." + requestTypeName.Substring(0, requestTypeName.Length - 3) + "Resp, XMLAPI";
+            // characters plus "Resp" must name a type in this assembly.
+            string responseTypeName = "RealPresenceDesktop.XMLAPI.response." + requestTypeName.Substring(0, requestTypeName.Length - 3) + "Resp";
             Type responseType = Type.GetType(responseTypeName);
             object response = Activator.CreateInstance(responseType);
 

@@ -500,9 +500,15 @@ namespace RealPresenceDesktop.ServiceEngine
             }
             else if (eventArgs.xmlEvent.GetType() == typeof(SystemMuteStatusChangedReq))
             {
+                var req = eventArgs.xmlEvent as SystemMuteStatusChangedReq;
+                if (this.SystemMutedStatusChanged != null)
+                    this.SystemMutedStatusChanged(this, new SystemMuteStatusChangedEventArgs(req.device, req.muted));
             }
             else if (eventArgs.xmlEvent.GetType() == typeof(AECStatusChangedReq))
             {
+                var req = eventArgs.xmlEvent as AECStatusChangedReq;
+                if (this.AECStatusChanged != null)
+                    this.AECStatusChanged(this, new AECStatusChangedEventArgs(req.status));
             }
             else if (eventArgs.xmlEvent.GetType() == typeof(AppContentLayeredStatusChangedReq))
             {

@@ -8,9 +8,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Runtime.InteropServices;
 using System.Windows;
-using RealPresenceDesktop.PrefUI.SubPanels;
 using RealPresenceDesktop.Model.Preference;
-using AppLog;
 
 namespace RealPresenceDesktop.Utilities
 {

@@ -7,10 +7,8 @@ using System.Net.Sockets;
 
 using RealPresenceDesktop.Properties;
 using RealPresenceDesktop.Model.Preference;
-using AppLog;
 using System.Threading;
 using System.Windows.Forms;
-using RealPresenceDesktop.PrefUI.SubPanels;
 using System.Windows.Controls;
 
 namespace RealPresenceDesktop.Utilities

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Security.Cryptography;
 using Microsoft.Win32;
 using RealPresenceDesktop.Model.Preference;
-using AppLog;
 
 namespace RealPresenceDesktop.Utilities
 {

@@ -1,4 +1,3 @@
-using RealPresenceDesktop.BfcpModel;
 using RealPresenceDesktop.ViewModel;
 using System;
 using System.Windows;

@@ -47,7 +47,7 @@ namespace RealPresenceDesktop.View
 
         private void ConnectingView_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (e.Property == UserControl.IsVisibleProperty)
+            if (e.Property == UIElement.IsVisibleProperty)
             {
                 bool isShown = (bool)e.NewValue;
                 if (isShown)

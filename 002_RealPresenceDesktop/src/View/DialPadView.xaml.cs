@@ -321,11 +321,11 @@ namespace RealPresenceDesktop.View
                 RoomDeviceCallStatus status = e.Status;
                 switch (status)
                 {
-                    case RoomDeviceCallStatus.Inactive:
+                    case RoomDeviceCallStatus.Disconnecting:
                     {
                         break;
                     }
-                    case RoomDeviceCallStatus.Active:
+                    case RoomDeviceCallStatus.Connected:
                     {
                         break;
                     }

@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using PresenceSDK;
-using BroadSoftPlugin;
 
 namespace RealPresenceDesktop.View
 {

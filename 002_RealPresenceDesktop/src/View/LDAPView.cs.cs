@@ -445,7 +445,7 @@ namespace RealPresenceDesktop.View
             // does not stay up.
             if (e.TriggerByRegister && !string.IsNullOrEmpty(searchTextBox.Text.Trim()) && ModuleContext.Instance.CMAConnectionManager.CMAServerConnectionStatus.Status == RealPresenceDesktop.Model.ServerConnectionManage.ServerConnectionStatus.Connected)
             {
-                if (e.ErrorCode != DirectoryServiceErrorCode.Connected)
+                if (e.ErrorCode != DirectoryServiceErrorCode.directoryServiceErrorCodeSuccess)
                 {
                     vm.IsLdapQuerying = false;
                 }
@@ -1141,7 +1141,7 @@ namespace RealPresenceDesktop.View
                     }
                     else
                     {
-                        ModuleContext.Instance.PlaceCallAssistant.PlaceCall(CallType.VIDEO, contactInfo.DialSIPUri, contactInfo.LDAPUserName);
+                        ModuleContext.Instance.PlaceCallAssistant.PlaceCall(CallType.SIP, contactInfo.DialSIPUri, contactInfo.LDAPUserName);
                     }
                     // The dial count is raised only when a call was actually placed, not when
                     // details are shown instead.
@@ -1183,7 +1183,7 @@ namespace RealPresenceDesktop.View
                 }
                 else
                 {
-                    ModuleContext.Instance.PlaceCallAssistant.PlaceCall(CallType.VIDEO, vm.ToCallContact.DialSIPUri, vm.ToCallContact.LDAPUserName);
+                    ModuleContext.Instance.PlaceCallAssistant.PlaceCall(CallType.SIP, vm.ToCallContact.DialSIPUri, vm.ToCallContact.LDAPUserName);
                 }
                 vm.IncreaseLocalDialCount(vm.ToCallContact);
             }

@@ -4,7 +4,6 @@ using System.Windows;
 using System.IO;
 using System.Diagnostics;
 using RealPresenceDesktop.MigrateTool;
-using RealPresenceDesktop.EventReceiver.Interface;
 using RealPresenceDesktop.View;
 
 namespace RealPresenceDesktop.View
@@ -38,12 +37,9 @@ namespace RealPresenceDesktop.View
             String exeFile = Path.Combine(appFullPath, "CMADMigrationTool.exe");
             Process exe = new Process();
             ProcessStartInfo startInfo = new ProcessStartInfo(exeFile);
-            if (chkUninstall.IsChecked.Value)
-            {
-                // The flag is only passed when the uninstall box is ticked. Without it, the tool
-                // starts with no arguments.
-                startInfo.Arguments = " true";
-            }
+            // "true" also uninstalls the old client; "false" only migrates (the tool does nothing
+            // without an argument).
+            startInfo.Arguments = chkUninstall.IsChecked.Value ? " true" : " false";
             exe.StartInfo = startInfo;
             exe.Start();
             // The app exits right after launching the tool and does not wait for it. DialogResult

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Reflection;
-using RealPresenceDesktop.Interface;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 

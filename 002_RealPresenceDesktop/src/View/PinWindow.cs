@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Reflection;
-using RealPresenceDesktop.Interface;
 
 namespace RealPresenceDesktop.View
 {

@@ -14,7 +14,6 @@ using Microsoft.Win32;
 
 using System.IO;
 using System.Runtime.InteropServices;
-using RealPresenceDesktop.Framework;
 using RealPresenceDesktop.Utilities;
 using Bitmap = System.Drawing.Bitmap;
 using Rectangle = System.Drawing.Rectangle;

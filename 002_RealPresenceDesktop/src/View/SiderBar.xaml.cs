@@ -5,7 +5,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using RealPresenceDesktop.Model.Call;
 using RealPresenceDesktop.Utilities;
-using RealPresenceDesktop.Model.Contact;
 using RealPresenceDesktop.View.SideBarInCall;
 using System.Collections.Specialized;
 

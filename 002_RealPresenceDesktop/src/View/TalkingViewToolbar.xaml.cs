@@ -11,9 +11,7 @@ using System.Threading;
 using RealPresenceDesktop.Utilities;
 using RealPresenceDesktop.Model.Call;
 using RealPresenceDesktop.ViewModel;
-using RealPresenceDesktop.ViewModel.Call;
 using RealPresenceDesktop.ViewCommands;
-using RealPresenceDesktop.View.Call;
 using RealPresenceDesktop.Model.Preference;
 using RealPresenceDesktop.View.PreviewWindow;
 

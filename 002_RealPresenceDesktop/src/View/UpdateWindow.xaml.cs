@@ -87,7 +87,7 @@ namespace RealPresenceDesktop.View
 			StreamReader sr = null;
 
             // The trailing separator lets the file names below be appended directly.
-            string appDataPath = String.Format("{0}{1}", Application.Current.GetAppDataPath(), Path.DirectorySeparatorChar);
+            string appDataPath = String.Format("{0}{1}", Application.Current.GetUserAppDataPath(), Path.DirectorySeparatorChar);
 
 			try
 			{

@@ -19,10 +19,8 @@ using RealPresenceDesktop.Model;
 using RealPresenceDesktop.ViewModel;
 using RealPresenceDesktop.Model.Preference;
 using RealPresenceDesktop.ViewModel.PPCIP;
-using RealPresenceDesktop.View.Preference;
 
 using RealPresenceDesktop.Model.MediaControl;
-using RealPresenceDesktop.Model.Lync;
 using System.Windows.Threading;
 using RealPresenceDesktop.View.Setting;
 using RealPresenceDesktop.Model.XMPP;
@@ -31,26 +29,17 @@ using RealPresenceDesktop.Model.CCE;
 using RealPresenceDesktop.Telstar;
 using RealPresenceDesktop.XMLAPI.schema;
 using System.Windows.Forms;
-using RealPresenceDesktop.Model.InstanceLock;
 using RealPresenceDesktop.Model.LDAP;
 using System.Windows.Resources;
-using RealPresenceDesktop.View.UsbConfiguration;
-using RealPresenceDesktop.Model.Account;
-using RealPresenceDesktop.Message;
 using RealPresenceDesktop.View.Statusbar;
-using RealPresenceDesktop.Model.NTP;
-using RealPresenceDesktop.Model.ExternalResource;
 using System.Windows.Media.Animation;
 using Application = System.Windows.Application;
 using Clipboard = System.Windows.Clipboard;
 using Color = System.Windows.Media.Color;
 using Screen = System.Windows.Forms.Screen;
+using WindowState = System.Windows.WindowState;
 using RealPresenceDesktop.ViewModel.Setting;
-using RealPresenceDesktop.ViewModel.Setting.PreferenceItem;
 using RealPresenceDesktop.Model.SmartPairing;
-using RealPresenceDesktop.ViewModel.NoticePanel;
-using RealPresenceDesktop.View.Statusbar.StatusIndicator;
-using RealPresenceDesktop.View.Statusbar.InRoomModeIndicator;
 using RealPresenceDesktop.ViewModel.CallStability;
 
 namespace RealPresenceDesktop.View
@@ -262,7 +251,7 @@ namespace RealPresenceDesktop.View
                 // whole area is used for the local video.
                 if (this.CallStatus == CallStatus.connected)
                 {
-                    DeviceUtils.MoveMPVideo(callSessionId, WindowId.VideoWindowLocalDual, wpfWindowHandle, rect.X, rect.Y, rect.Width, rect.Height - TALKINGTOOLBAR_HEIGHT);
+                    DeviceUtils.MoveMPVideo(callSessionId, WindowId.REMOTEPEOPLE_ID, wpfWindowHandle, rect.X, rect.Y, rect.Width, rect.Height - TALKINGTOOLBAR_HEIGHT);
                 }
                 else
                 {
@@ -321,11 +310,11 @@ namespace RealPresenceDesktop.View
                     if (ModuleContext.Instance.CallManager.callSessions.Count == 0)
                     {
                         // The camera starts only with no call, when not compact, when the room
-                        // device is not connected, when unpaired or fullscreen-unpaired, and when
+                        // device is not connected, when unpaired or never paired, and when
                         // in call mode.
                         if (!IsCompact &&
                             smartPairingUIMgr.SmartPairingManager.ConnectionStatus != RoomDeviceConnectionStatus.Connected &&
-                            (ModuleContext.Instance.CCEManager.CurrentPairStatus == CCE_PAIR_STATUS.UNPAIRED || ModuleContext.Instance.CCEManager.CurrentPairStatus == CCE_PAIR_STATUS.FULLSCREEN_UNPAIRED) &&
+                            (ModuleContext.Instance.CCEManager.CurrentPairStatus == CCE_PAIR_STATUS.UNPAIRED || ModuleContext.Instance.CCEManager.CurrentPairStatus == CCE_PAIR_STATUS.UNKNOWN) &&
                             siderBar.MainPanel.ViewModel.IsCallMode)
                         {
                             StartCamera();
@@ -365,7 +354,7 @@ namespace RealPresenceDesktop.View
                     {
                         if (!IsCompact &&
                         smartPairingUIMgr.SmartPairingManager.ConnectionStatus != RoomDeviceConnectionStatus.Connected &&
-                            (ModuleContext.Instance.CCEManager.CurrentPairStatus == CCE_PAIR_STATUS.UNPAIRED || ModuleContext.Instance.CCEManager.CurrentPairStatus == CCE_PAIR_STATUS.FULLSCREEN_UNPAIRED) &&
+                            (ModuleContext.Instance.CCEManager.CurrentPairStatus == CCE_PAIR_STATUS.UNPAIRED || ModuleContext.Instance.CCEManager.CurrentPairStatus == CCE_PAIR_STATUS.UNKNOWN) &&
                             siderBar.MainPanel.ViewModel.IsCallMode && !App.IsContentOnlyRpwsCall())
                         {
                             StartCamera();

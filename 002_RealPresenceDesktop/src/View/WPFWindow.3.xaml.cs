@@ -13,49 +13,21 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.Xml.Serialization;
 using Microsoft.Win32;
-using RealPresenceDesktop.Fecc;
 using RealPresenceDesktop.Model;
 using RealPresenceDesktop.Model.Call;
-using RealPresenceDesktop.Model.Meeting;
 using RealPresenceDesktop.Model.Preference;
 using RealPresenceDesktop.Model.CCE;
-using RealPresenceDesktop.Model.Volume;
-using RealPresenceDesktop.Model.Camera;
-using RealPresenceDesktop.Model.Contact;
-using RealPresenceDesktop.Model.Exchange;
-using RealPresenceDesktop.Model.NotifyInfo;
-using RealPresenceDesktop.Model.Maximum;
 using RealPresenceDesktop.Model.SmartPairing;
-using RealPresenceDesktop.Model.Uc;
-using RealPresenceDesktop.Model.UserConfigInfo;
 using RealPresenceDesktop.Utilities;
-using RealPresenceDesktop.View.Dialog;
-using RealPresenceDesktop.View.DialogInput;
-using RealPresenceDesktop.View.DialogSearch;
-using RealPresenceDesktop.View.DialogSelect;
-using RealPresenceDesktop.View.Help;
-using RealPresenceDesktop.View.Maximum;
-using RealPresenceDesktop.View.Meeting;
-using RealPresenceDesktop.View.Settings;
-using RealPresenceDesktop.View.SmartPairing;
-using RealPresenceDesktop.View.Utilities;
-using RealPresenceDesktop.View.Settings.CCE;
-using RealPresenceDesktop.View.Settings.Device;
-using RealPresenceDesktop.View.Settings.General;
-using RealPresenceDesktop.View.Settings.MediaQuality;
 using RealPresenceDesktop.ViewModel;
 using RealPresenceDesktop.XMLAPI.schema;
-using RealPresenceDesktop.XMLAPI.schema.request;
-using RealPresenceDesktop.XMLAPI.schema.response;
 using RealPresenceDesktop.View.Licence;
 using System.Threading;
-using RealPresenceDesktop.Authentication;
-using RealPresenceDesktop.Common;
 using Application = System.Windows.Application;
 using DataFormats = System.Windows.DataFormats;
 using DragDropEffects = System.Windows.DragDropEffects;
 using DragEventArgs = System.Windows.DragEventArgs;
-using RealPresenceDesktop.Model.WebService;
+using WindowState = System.Windows.WindowState;
 
 namespace RealPresenceDesktop.View
 {
@@ -614,12 +586,12 @@ namespace RealPresenceDesktop.View
             // Some scenario should no start camera
             if (this.CentralPanel != null)
             {
-                if (this.CentralPanel is View.Maximum.SelectScenarioView)
+                if (this.CentralPanel is View.SelectScenarioView)
                 {
                     LogManager.Debug("In SelectScenarioView,do not start camera");
                     startCamera = false;
                 }
-                else if (this.CentralPanel is View.Maximum.EntranceView)
+                else if (this.CentralPanel is View.EntranceView)
                 {
                     LogManager.Debug("In EntranceView,do not start camera");
                     startCamera = false;
@@ -988,7 +960,7 @@ namespace RealPresenceDesktop.View
             m_notifyIcon = null;
             terminateeTelStarClient();
             
-            if (ModuleContext.Instance.CCEManager.CurrentPairStatus != CCE_PAIR_STATUS.CCE_UNPAIRED && ModuleContext.Instance.CCEManager.CurrentPairStatus != CCE_PAIR_STATUS.UNPAIRED)
+            if (ModuleContext.Instance.CCEManager.CurrentPairStatus != CCE_PAIR_STATUS.UNKNOWN && ModuleContext.Instance.CCEManager.CurrentPairStatus != CCE_PAIR_STATUS.UNPAIRED)
             {
                 ModuleContext.Instance.CCEManager.Unpair();
             }
@@ -1038,7 +1010,7 @@ namespace RealPresenceDesktop.View
         /// </summary>
         private bool parsetoProtocolandAddress(string input, out CallType type, out string address)
         {
-            type = CallType.h323;
+            type = CallType.H323;
             address = string.Empty;
             var index = input.IndexOf(':');
             if (index < 0) return false;
@@ -1058,12 +1030,12 @@ namespace RealPresenceDesktop.View
                     if (item.Value != null)
                     {
                         string dialing = item.Value.ToUpper().Trim();
-                        CallType ckt = "H323".Equals(dialing) ? CallType.h323 : CallType.sip;
+                        CallType ckt = "H323".Equals(dialing) ? CallType.H323 : CallType.SIP;
                         type = ckt;
                     }
                     else
                     {
-                        type = CallType.sip;
+                        type = CallType.SIP;
                     }
                     
                     
@@ -1073,15 +1045,15 @@ namespace RealPresenceDesktop.View
                     // An unknown inner scheme leaves the default, h323, and still succeeds.
                     var realProtocol = callToproperty.Substring(0, callToproperty.IndexOf(':'));
                     if (realProtocol.Equals("sip", StringComparison.InvariantCultureIgnoreCase))
-                        type = CallType.sip;
+                        type = CallType.SIP;
                     else if (realProtocol.Equals("h323", StringComparison.InvariantCultureIgnoreCase) || realProtocol.Equals("h.323", StringComparison.InvariantCultureIgnoreCase))
-                        type = CallType.h323;
+                        type = CallType.H323;
                 }
             }
             else if (protocol.Equals("sip", StringComparison.InvariantCultureIgnoreCase))
-                type = CallType.sip;
+                type = CallType.SIP;
             else if (protocol.Equals("h323", StringComparison.InvariantCultureIgnoreCase) || protocol.Equals("h.323", StringComparison.InvariantCultureIgnoreCase))
-                type = CallType.h323;
+                type = CallType.H323;
             else
             {
                 LogManager.Debug("parsetoProtocolandAddress -- The protocol is not supported: {0}", protocol);

@@ -34,8 +34,6 @@ namespace RealPresenceDesktop.View
 
         public delegate void StartUpStatusEventHandler(string input);
 
-        public delegate void SysSettingChangedDelegate();
-
         public double CalculateWindowWith(bool showSideBar)
         {
             double tWith = 0;
@@ -58,7 +56,8 @@ namespace RealPresenceDesktop.View
                         tSysThickness.Left + tSysThickness.Right;
             }
             // add sidebar with
-            tWith = tWith + SIDEBAR_WIDTH; 
+            if (showSideBar)
+                tWith = tWith + SIDEBAR_WIDTH; 
            return tWith;
         }
 

@@ -12,19 +12,15 @@ using System.Windows.Automation.Provider;
 using System.Windows.Automation;
 using RealPresenceDesktop.Model.MediaControl;
 using RealPresenceDesktop.View.SideBarInCall;
-using RealPresenceDesktop.View.MediaBarcodeScannerModule.Model;
 using RealPresenceDesktop.Model.CCE;
 using RealPresenceDesktop.View.RPWS;
 using Jose;
 using System.Diagnostics;
 using RealPresenceDesktop.Model.SmartPairing;
 using RealPresenceDesktop.ViewModel.PPCIP;
-using RealPresenceDesktop.View.Statusbar.EventArgs;
-using RealPresenceDesktop.Model.Tunneling;
-using RealPresenceDesktop.View.MediaBarcodeScannerModule.Model.Rawdata;
-using RealPresenceDesktop.View.MediaBarcodeScannerModule.Model.VideoSource;
 using RealPresenceDesktop.Utilities;
 using RealPresenceDesktop.XMLAPI.schema;
+using WindowState = System.Windows.WindowState;
 
 namespace RealPresenceDesktop.View
 {
@@ -50,9 +46,9 @@ namespace RealPresenceDesktop.View
                 }
                 else
                 {
-                    if (callType == CallType.H323Call)
+                    if (callType == CallType.H323)
                         dialString = "h323:";
-                    else if (callType == CallType.SipCall)
+                    else if (callType == CallType.SIP)
                         dialString = "sip:";
                     dialString += callContent;
                 }
@@ -139,7 +135,7 @@ namespace RealPresenceDesktop.View
         void Instance_AutoDiscoveryReceived(object sender, ServiceEngine.AutoDiscoveryEventArgs e)
         {
             autoDiscoveryTimer.Stop();
-            if (e != null && (e.Status == Model.ServerConnectionManage.ServerConnectionStatus.Connected ||
+            if (e != null && (e.Status == ServiceEngine.AutoDiscoveryStatus.SUCCESS ||
                  e.Cause.Equals("DISCOVERY_ERROR_NO_MEDIA_PORT", StringComparison.InvariantCultureIgnoreCase)))
             {
                 App.CallCommand.TunnelEnable = false;
@@ -474,11 +470,11 @@ namespace RealPresenceDesktop.View
                 string callContent = string.Empty;
                 if (parsetoProtocolandAddress(CallString, out callType, out callContent))
                 {
-                    if (callType == CallType.SipCall)
+                    if (callType == CallType.SIP)
                     {
                         ModuleContext.Instance.CallServerConnectionMonitor.SipServerConnectionStatus.ConnectionStatusChanged += new EventHandler(SipServerConnectionStatus_ConnectionStatusChanged);
                     }
-                    else if (callType == CallType.H323Call)
+                    else if (callType == CallType.H323)
                     {
                         ModuleContext.Instance.CallServerConnectionMonitor.GkServerConnectionStatus.ConnectionStatusChanged += new EventHandler(GkServerConnectionStatus_ConnectionStatusChanged);
                     }

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using RealPresenceDesktop.Model.SmartPairing;
 using RealPresenceDesktop.Model.CCE;
 using System.Windows;
-using RealPresenceDesktop.RoomControlPanel.Model;
 
 namespace RealPresenceDesktop.ViewCommands {
     /// <summary>
@@ -40,8 +39,8 @@ namespace RealPresenceDesktop.ViewCommands {
                     bCanExec = true;
                 }
 
-                if (!ModuleContext.Instance.PlaceCallAssistant.IsCallTypeEnable(CallType.h323) &&
-                    !ModuleContext.Instance.PlaceCallAssistant.IsCallTypeEnable(CallType.sip))
+                if (!ModuleContext.Instance.PlaceCallAssistant.IsCallTypeEnable(CallType.H323) &&
+                    !ModuleContext.Instance.PlaceCallAssistant.IsCallTypeEnable(CallType.SIP))
                 {
                     LogManager.Debug("RPDCommandMakeCall::CanExecute - H323 and SIP both disabled");
                     bCanExec = false;
@@ -153,7 +152,7 @@ namespace RealPresenceDesktop.ViewCommands {
                         {
                             if (number.Substring(0, 4).ToLower().Equals("sip:"))
                             {
-                                callType = CallType.sip;
+                                callType = CallType.SIP;
                                 number = number.Substring(4, number.Length - 4).Trim();
                                 // Prefixed calls always pass false for the recall flag, unlike the
                                 // default path below.
@@ -165,7 +164,7 @@ namespace RealPresenceDesktop.ViewCommands {
                         {
                             if (number.Substring(0, 5).ToLower().Equals("h323:"))
                             {
-                                callType = CallType.h323;
+                                callType = CallType.H323;
                                 number = number.Substring(5, number.Length - 5).Trim();
                                 ModuleContext.Instance.PlaceCallAssistant.PlaceCall(callType, number, "", false);
                                 return;
@@ -175,7 +174,7 @@ namespace RealPresenceDesktop.ViewCommands {
                         {
                             if (number.Substring(0, 6).ToLower().Equals("h.323:"))
                             {
-                                callType = CallType.h323;
+                                callType = CallType.H323;
                                 number = number.Substring(6, number.Length - 6).Trim();
                                 ModuleContext.Instance.PlaceCallAssistant.PlaceCall(callType, number, "", false);
                                 return;

@@ -11,9 +11,7 @@ using RealPresenceDesktop.Model.PlaceCallHelper;
 using RealPresenceDesktop.XMLAPI.schema;
 
 using RealPresenceDesktop.ViewModel;
-using RealPresenceDesktop.ViewModel.Dialer;
 using RealPresenceDesktop.ViewModel.Calendar;
-using RealPresenceDesktop.ViewModel.KeyPadMenu;
 
 using RealPresenceDesktop.Model.LDAP;
 
@@ -62,7 +60,7 @@ namespace RealPresenceDesktop.ViewCommands
             }
 
             // This check comes last, so a disabled call type overrides the no-session result.
-            if ((ModuleContext.Instance.PlaceCallAssistant.IsCallTypeEnable(CallType.VideoCall) || ModuleContext.Instance.PlaceCallAssistant.IsCallTypeEnable(CallType.AudioCall)) == false)
+            if ((ModuleContext.Instance.PlaceCallAssistant.IsCallTypeEnable(CallType.H323) || ModuleContext.Instance.PlaceCallAssistant.IsCallTypeEnable(CallType.SIP)) == false)
 			{
 				toEvaluate = false;
 			}

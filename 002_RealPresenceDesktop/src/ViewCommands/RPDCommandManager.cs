@@ -148,6 +148,27 @@ namespace RealPresenceDesktop.ViewCommands {
             }
         }
 
+        /// <summary>
+        /// Completes a web-call target given without a protocol into a SIP address: digits alone
+        /// get the host of the call's SIP access point, so "1234" with the access point
+        /// "sip:user@sbc.example" gives "sip:1234@sbc.example"; a target that already names a
+        /// host only gets the "sip:" prefix.
+        /// </summary>
+        public string ParseDigitToAddress(string callTo) {
+            if (string.IsNullOrEmpty(callTo)) {
+                return callTo;
+            }
+            string target = callTo.Trim();
+            if (target.IndexOf('@') < 0 && App.CallCommand != null && App.CallCommand.AccessPoints != null) {
+                string dialString = App.CallCommand.GetAvailableDialString();
+                int at = string.IsNullOrEmpty(dialString) ? -1 : dialString.IndexOf('@');
+                if (at >= 0 && at < dialString.Length - 1) {
+                    target = target + "@" + dialString.Substring(at + 1);
+                }
+            }
+            return "sip:" + target;
+        }
+
         private RPDCommandSendFECC sendFecc;
 
         public RPDCommandSendFECC SendFecc {

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Input;
 using RealPresenceDesktop.Model.Call;
 using RealPresenceDesktop.Utilities;
-using RealPresenceDesktop.XMLAPI.command.content;
 using RealPresenceDesktop.XMLAPI.schema;
 using System.Collections.Generic;
 
@@ -13,11 +12,11 @@ namespace RealPresenceDesktop.ViewCommands {
     public class RPDCommandSendContent : ICommand {
 
         public bool CanExecute(object parameter) {
-            // Sharing needs a connected first call whose content status is known; an UNDEFINED
-            // status keeps the command disabled.
+            // Sharing needs a connected first call whose content status is known; a
+            // CONTENT_STATUS_UNDEFINED status keeps the command disabled.
             bool canSendContent = ModuleContext.Instance.CallManager.callSessions.Count != 0 &&
                                   ModuleContext.Instance.CallManager.callSessions[0].callStatus == CallStatus.connected &&
-                                  ModuleContext.Instance.CallManager.callSessions[0].mediaSession.CurrentContentStatus != ContentStatus.UNDEFINED;
+                                  ModuleContext.Instance.CallManager.callSessions[0].mediaSession.CurrentContentStatus != ContentStatus.CONTENT_STATUS_UNDEFINED;
 
             return canSendContent; 
         }

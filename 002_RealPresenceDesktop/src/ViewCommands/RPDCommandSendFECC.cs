@@ -1,6 +1,4 @@
 using System;
-using ConfLib.Model;
-using ConfLib.Model.FECC;
 using RealPresenceDesktop.Utilities;
 using System.Windows.Input;
 

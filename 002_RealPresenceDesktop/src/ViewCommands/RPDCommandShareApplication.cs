@@ -1,6 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using ConfLib.Model;
 using RealPresenceDesktop.Model.Call;
 using RealPresenceDesktop.Model.MediaControl;
 using RealPresenceDesktop.Utilities;

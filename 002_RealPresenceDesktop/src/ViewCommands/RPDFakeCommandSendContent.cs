@@ -9,8 +9,8 @@ namespace RealPresenceDesktop.ViewCommands
     {
         public bool CanExecute(object parameter)
         {
-            // Requires a connected first session whose content status is not NONE.
-            bool ret = ModuleContext.Instance.CallManager.callSessions.Count != 0 && ModuleContext.Instance.CallManager.callSessions[0].callStatus == CallStatus.connected && ModuleContext.Instance.CallManager.callSessions[0].mediaSession.CurrentContentStatus != XMLAPI.schema.ContentStatus.NONE;
+            // Requires a connected first session whose content status is not CONTENT_STATUS_UNDEFINED.
+            bool ret = ModuleContext.Instance.CallManager.callSessions.Count != 0 && ModuleContext.Instance.CallManager.callSessions[0].callStatus == CallStatus.connected && ModuleContext.Instance.CallManager.callSessions[0].mediaSession.CurrentContentStatus != XMLAPI.schema.ContentStatus.CONTENT_STATUS_UNDEFINED;
             if (ret == false && ModuleContext.Instance.CallManager.callSessions.Count != 0)
             {
                 LogManager.Debug("RPDFakeCommandSendContent::CanExecute DISABLE -- callStatus:{0}, CurrentContentStatus:{1}", ModuleContext.Instance.CallManager.callSessions[0].callStatus.ToString(), ModuleContext.Instance.CallManager.callSessions[0].mediaSession.CurrentContentStatus.ToString());

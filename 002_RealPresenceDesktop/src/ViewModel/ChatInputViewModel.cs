@@ -7,11 +7,9 @@ using System.Runtime.CompilerServices;
 using RealPresenceDesktop.Model.LDAP;
 using RealPresenceDesktop.XMLAPI.schema;
 using System.Windows.Controls;
-using RealPresenceDesktop.Model.CMA;
 using System.Collections.Specialized;
 using RealPresenceDesktop.Model.Call;
 using RealPresenceDesktop.Model.Preference;
-using RealPresenceDesktop.Model.SystemMessageNotification;
 
 
 namespace RealPresenceDesktop.ViewModel
@@ -284,7 +282,7 @@ namespace RealPresenceDesktop.ViewModel
             // listeners are not left waiting.
             if (e.TriggerByRegister)//judge if conflict with bindcode in topbar
             {
-                if (e.ErrorCode != DirectoryServiceErrorCode.success)
+                if (e.ErrorCode != DirectoryServiceErrorCode.directoryServiceErrorCodeSuccess)
                 {
                     query.QueryFinished -= QueryByJIDInUpdateChatorInfo_QueryFinished;
                     ModuleContext.Instance.LDAPManager.RemoveCurrentLDAPQuery();
@@ -315,12 +313,12 @@ namespace RealPresenceDesktop.ViewModel
         {
             // Binds only while the CMA server is connected; the method returns true as soon as a
             // bind is started, before its result is known.
-            if ((ModuleContext.Instance.LDAPManager.BindedResultCode == DirectoryServiceErrorCode.notBind) && (ModuleContext.Instance.CMAConnectionManager.CMAServerConnectionStatus.Status == Model.ServerConnectionManage.ServerConnectionStatus.Connected))
+            if ((ModuleContext.Instance.LDAPManager.BindedResultCode == DirectoryServiceErrorCode.directoryServiceErrorCodeCancelled) && (ModuleContext.Instance.CMAConnectionManager.CMAServerConnectionStatus.Status == Model.ServerConnectionManage.ServerConnectionStatus.Connected))
             {
                 ModuleContext.Instance.LDAPManager.BindLDAPServer();
                 return true;
             }
-            else if ((ModuleContext.Instance.LDAPManager.BindedResultCode == DirectoryServiceErrorCode.success) && (ModuleContext.Instance.CMAConnectionManager.CMAServerConnectionStatus.Status == Model.ServerConnectionManage.ServerConnectionStatus.Connected))
+            else if ((ModuleContext.Instance.LDAPManager.BindedResultCode == DirectoryServiceErrorCode.directoryServiceErrorCodeSuccess) && (ModuleContext.Instance.CMAConnectionManager.CMAServerConnectionStatus.Status == Model.ServerConnectionManage.ServerConnectionStatus.Connected))
             {
                 return true;
             }

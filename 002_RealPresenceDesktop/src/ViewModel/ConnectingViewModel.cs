@@ -1,4 +1,3 @@
-using RealPresenceDesktop.Event;
 using RealPresenceDesktop.Model.Call;
 using RealPresenceDesktop.Model.SmartPairing;
 using RealPresenceDesktop.Utilities;

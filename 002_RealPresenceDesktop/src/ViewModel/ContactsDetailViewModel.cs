@@ -7,7 +7,6 @@ using System.Windows;
 using RealPresenceDesktop.Model.LDAP;
 using RealPresenceDesktop.Utilities;
 using RealPresenceDesktop.XMLAPI.schema;
-using RealPresenceDesktop.Model.CallLog;
 using RealPresenceDesktop.Model.XMPP;
 using RealPresenceDesktop.Model.PlaceCallHelper;
 using System.Collections.ObjectModel;
@@ -263,7 +262,7 @@ namespace RealPresenceDesktop.ViewModel
                 else if (ModuleContext.Instance.CMAConnectionManager.CMAServerConnectionStatus.Status == ServerConnectionManage.ServerConnectionStatus.Disconnected)
                     return false;
                 else
-                    return contact.Status == ContactStatus.Online && !contact.IsCustom && contact.LocalDialCount >= 0 && !IsSelf;
+                    return contact.Status == ContactStatus.Available && !contact.IsCustom && contact.LocalDialCount >= 0 && !IsSelf;
             }
             // The value written is ignored. Assigning anything only forces bindings to re-read the
             // computed getter.
@@ -383,14 +382,14 @@ namespace RealPresenceDesktop.ViewModel
         /// </summary>
         public bool CheckLdapBinded()
         {
-            if (ldapManager.BindedResultCode == DirectoryServiceErrorCode.NoConnectionToServer && ModuleContext.Instance.CMAConnectionManager.CMAServerConnectionStatus.Status == ServerConnectionManage.ServerConnectionStatus.Connected)
+            if (ldapManager.BindedResultCode == DirectoryServiceErrorCode.directoryServiceErrorCodeCommunicationFail && ModuleContext.Instance.CMAConnectionManager.CMAServerConnectionStatus.Status == ServerConnectionManage.ServerConnectionStatus.Connected)
             {
                 //rebind
                 ldapManager.BindLDAPServer();
                 LogManager.Debug("Rebinded to ldap server");
                 return true;
             }
-            else if (ldapManager.BindedResultCode == DirectoryServiceErrorCode.OK && ModuleContext.Instance.CMAConnectionManager.CMAServerConnectionStatus.Status == ServerConnectionManage.ServerConnectionStatus.Connected)
+            else if (ldapManager.BindedResultCode == DirectoryServiceErrorCode.directoryServiceErrorCodeSuccess && ModuleContext.Instance.CMAConnectionManager.CMAServerConnectionStatus.Status == ServerConnectionManage.ServerConnectionStatus.Connected)
             {
                 return true;
             }
@@ -449,7 +448,7 @@ namespace RealPresenceDesktop.ViewModel
             LogManager.DebugMethodEnter();
             if (e.TriggerByRegister)
             {
-                if (e.ErrorCode == DirectoryServiceErrorCode.OK)
+                if (e.ErrorCode == DirectoryServiceErrorCode.directoryServiceErrorCodeSuccess)
                 {
                     //Do nothing.
                 }

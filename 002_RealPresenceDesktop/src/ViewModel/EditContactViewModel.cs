@@ -8,7 +8,6 @@ using RealPresenceDesktop.Utilities;
 using RealPresenceDesktop.ViewCommands;
 using RealPresenceDesktop.View;
 using RealPresenceDesktop.Model;
-using RealPresenceDesktop.View.ContentScreen;
 
 namespace RealPresenceDesktop.ViewModel
 {

@@ -5,8 +5,6 @@ namespace RealPresenceDesktop.ViewModel
     using RealPresenceDesktop.Model.Call;
     using RealPresenceDesktop.Utilities;
     using RealPresenceDesktop.View;
-    using RealPresenceDesktop.View.Call;
-    using RealPresenceDesktop.View.OffContentScreen;
     using RealPresenceDesktop.ViewCommands;
     /// <summary>
     /// Text and commands for the incoming-call prompt, built from the main window's current call

@@ -920,9 +920,10 @@ namespace RealPresenceDesktop.ViewModel
         /// <returns>true is binded status is OK now; otherwise false</returns>
         public bool CheckLdapBinded()
         {
-            // A bind result of @operator is treated as a failed bind. A rebind is only tried while
-            // the server connection is up, and true is returned before the bind result is known.
-            if (ldapManager.BindedResultCode == DirectoryServiceErrorCode.@operator)
+            // A CommunicationFail bind result is treated as a failed bind. A rebind is only tried
+            // while the server connection is up, and true is returned before the bind result is
+            // known.
+            if (ldapManager.BindedResultCode == DirectoryServiceErrorCode.directoryServiceErrorCodeCommunicationFail)
             {
                 if(ModuleContext.Instance.CMAConnectionManager.CMAServerConnectionStatus.Status 
                     == ServerConnectionStatus.Connected)
@@ -936,7 +937,7 @@ namespace RealPresenceDesktop.ViewModel
                     return false;
                 }
             }
-            else if (ldapManager.BindedResultCode == DirectoryServiceErrorCode.success && ModuleContext.Instance.CMAConnectionManager.CMAServerConnectionStatus.Status == ServerConnectionStatus.Connected)
+            else if (ldapManager.BindedResultCode == DirectoryServiceErrorCode.directoryServiceErrorCodeSuccess && ModuleContext.Instance.CMAConnectionManager.CMAServerConnectionStatus.Status == ServerConnectionStatus.Connected)
             {
                 return true;
             }
@@ -1394,7 +1395,7 @@ namespace RealPresenceDesktop.ViewModel
             LogManager.DebugMethodEnter();
             if (e.TriggerByRegister)
             {
-                if (e.ErrorCode == DirectoryServiceErrorCode.success)
+                if (e.ErrorCode == DirectoryServiceErrorCode.directoryServiceErrorCodeSuccess)
                 {
                 }
                 else
@@ -1432,7 +1433,7 @@ namespace RealPresenceDesktop.ViewModel
             // connected. The search spinner is stopped so the UI does not wait forever.
             if (e.TriggerByRegister && ModuleContext.Instance.CMAConnectionManager.CMAServerConnectionStatus.Status == ServerConnectionStatus.Connected)
             {
-                if (e.ErrorCode == DirectoryServiceErrorCode.@operator)
+                if (e.ErrorCode == DirectoryServiceErrorCode.directoryServiceErrorCodeCommunicationFail)
                 {
                     Promption = StringUtils.GetString("CANNOT_CONNECT_LDAP");
                     PromptionVisibility = Visibility.Visible;

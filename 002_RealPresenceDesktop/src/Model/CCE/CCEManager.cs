@@ -7,7 +7,6 @@ namespace RealPresenceDesktop.Model.CCE
 {
     using Model.CCE.RpwsResponse.MeetingCollab;
     using Model.CCE.RpwsResponse.Location;
-    using Model.CMA;
     using Model.Preference;
     using Model.ServerConnectionManage;
     using Utilities;

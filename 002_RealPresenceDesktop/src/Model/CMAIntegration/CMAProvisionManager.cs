@@ -7,6 +7,7 @@ using RealPresenceDesktop.ServiceEngine.CMAIntergrationEngine;
 using RealPresenceDesktop.ServiceEngine.XMPPEngine;
 using RealPresenceDesktop.Utilities;
 using RealPresenceDesktop.XMLAPI.schema;
+using Monitor = System.Threading.Monitor;
 
 namespace RealPresenceDesktop.Model.CMAIntegration
 {

@@ -7,6 +7,7 @@ using RealPresenceDesktop.Model.ServerConnectionManage;
 using RealPresenceDesktop.ServiceEngine.CMAIntergrationEngine;
 using RealPresenceDesktop.Utilities;
 using RealPresenceDesktop.XMLAPI.schema;
+using Monitor = System.Threading.Monitor;
 
 namespace RealPresenceDesktop.Model.CMAIntegration
 {
@@ -107,11 +108,11 @@ namespace RealPresenceDesktop.Model.CMAIntegration
             {
                 ProvisionResult = args.Result;
                 _connectionStatus.ErrorMessage = null;
-                if (_provisionData.statusCode == ProvisionStatus.Inprogress)
+                if (_provisionData.statusCode == ProvisionStatus.ProvisionStatus_Inprogress)
                 {
                     _connectionStatus.Status = ServerConnectionStatus.Connecting;
                 }
-                else if (_provisionData.statusCode == ProvisionStatus.Success)
+                else if (_provisionData.statusCode == ProvisionStatus.ProvisionStatus_Resolved)
                 {
                     // Data is raised before the status moves to Connected, so the settings are
                     // stored before anyone reacts to the new status.

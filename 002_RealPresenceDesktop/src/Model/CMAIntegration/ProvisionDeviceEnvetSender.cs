@@ -104,7 +104,7 @@ namespace RealPresenceDesktop.Model.CMAIntegration
             string serverAddress = null;
             // A failed bind is reported only when the feature is enabled; with it off, status is
             // null but the event is still sent if an address exists.
-            if (_ldapManager.BindedResultCode == DirectoryServiceErrorCode.SUCCESS)
+            if (_ldapManager.BindedResultCode == DirectoryServiceErrorCode.directoryServiceErrorCodeSuccess)
                 status = "LDAP_STATUS_OK";
             else
                 if (bool.Parse(ModuleContext.Instance.UserPreferenceRetriever.GetPreferenceValue(PreferenceKey.ENABLE_CMA)))

@@ -8,7 +8,6 @@ using RealPresenceDesktop.Utilities;
 using RealPresenceDesktop.XMLAPI.schema;
 using RealPresenceDesktop.XMLAPI.request;
 using RealPresenceDesktop.Model.SmartPairing;
-using RealPresenceDesktop.Model.Diagnostic;
 using RealPresenceDesktop.Model.CCE;
 using RealPresenceDesktop.Telstar;
 
@@ -102,7 +101,7 @@ namespace RealPresenceDesktop.Model.Call
             {
                 //this check is used for recall callrate. While if h323 call unreached and sip call reached
                 // sip call rate will crash immediately. asume if h323 call unreached, dont try other call protocal.
-                if (reqTargetSession.callStatus == CallStatus.dialPending && request.terminalStatus == TerminalStatus.closed && ModuleContext.Instance.PlaceCallAssistant.NeedRecall)
+                if (reqTargetSession.callStatus == CallStatus.dialPending && request.terminalStatus == TerminalStatus.TSClosed && ModuleContext.Instance.PlaceCallAssistant.NeedRecall)
                 {
                     _callEngine.callOver(reqTargetSession.callId);
                     reqTargetSession.callStatusChanged -= new EventHandler(onCallStatusChanged);
@@ -113,12 +112,12 @@ namespace RealPresenceDesktop.Model.Call
                     return;
                 }
 
-                if (request.terminalStatus == TerminalStatus.connected)
+                if (request.terminalStatus == TerminalStatus.TSConnected)
                 {
                     // Each call may be smartpoarling call, pc-based call.
                     SaveLastUsedCallType( _callType);
                 }
-                else if (request.terminalStatus == TerminalStatus.ringingIn)
+                else if (request.terminalStatus == TerminalStatus.TSRinging)
                 {
                     // For ringing-in the type comes from the remote terminal info, not from the
                     // last dial.
@@ -142,9 +141,9 @@ namespace RealPresenceDesktop.Model.Call
                 newSession.HandleIncomingCallReq(request);
 
                 // Incoming calls are rejected while the room device is in any state other than
-                // Disconnected, or while CCE pairing is neither NONE nor UNPAIRED.
+                // Disconnected, or while CCE pairing is neither UNKNOWN nor UNPAIRED.
                 if (smartPairingMgr.ConnectionStatus != RoomDeviceConnectionStatus.Disconnected
-                    || (ModuleContext.Instance.CCEManager.CurrentPairStatus != CCE_PAIR_STATUS.NONE && ModuleContext.Instance.CCEManager.CurrentPairStatus != CCE_PAIR_STATUS.UNPAIRED))
+                    || (ModuleContext.Instance.CCEManager.CurrentPairStatus != CCE_PAIR_STATUS.UNKNOWN && ModuleContext.Instance.CCEManager.CurrentPairStatus != CCE_PAIR_STATUS.UNPAIRED))
                 {
                     // A rejected session is never added to the list, so only its status events can
                     // track it.
@@ -221,6 +220,40 @@ namespace RealPresenceDesktop.Model.Call
 
         public ObservableCollection<ICallSession> callSessions { get { return _callSessions; } }
 
+        public bool Callbar { get; set; } = true;
+
+        /// <summary>
+        /// The target's "sip:" or "h323:" prefix picks the protocol; a target without one is
+        /// dialled as SIP, the protocol of the web client's meetings.
+        /// </summary>
+        public string MakePolyRpwsCall(View.RPWS.MakeCallCmdParameter param)
+        {
+            if (param == null || string.IsNullOrWhiteSpace(param.OriginalTarget))
+            {
+                return DialTerminalResult.ILLEGAL_ADDRESS_INFO.ToString();
+            }
+
+            string target = param.OriginalTarget.Trim();
+            CallType callType = CallType.SIP;
+            if (target.StartsWith("sip:", StringComparison.OrdinalIgnoreCase))
+            {
+                target = target.Substring(4).Trim();
+            }
+            else if (target.StartsWith("h323:", StringComparison.OrdinalIgnoreCase))
+            {
+                callType = CallType.H323;
+                target = target.Substring(5).Trim();
+            }
+            else if (target.StartsWith("h.323:", StringComparison.OrdinalIgnoreCase))
+            {
+                callType = CallType.H323;
+                target = target.Substring(6).Trim();
+            }
+
+            LogManager.Debug("CallManager::MakePolyRpwsCall {0} call to {1}", callType, target);
+            return ModuleContext.Instance.PlaceCallAssistant.PlaceCall(callType, target, param.CallName ?? string.Empty, false);
+        }
+
         public event EventHandler CallUnreached;
 
         private void onCallStatusChanged(object sender, EventArgs args)
@@ -257,6 +290,8 @@ namespace RealPresenceDesktop.Model.Call
                 }
                 // send call status changes to Telestar.
                 HIDHandler.GetInstance().hidRecvMsgFromRPDCallStatus(callSession.callStatus);
+                // Face brightening and video fencing follow the call.
+                ServiceEngineFactory.Instance().GetFaceLightenEngine().onCallStatusChanged(sender, args);
             }
         }
     }

@@ -6,18 +6,9 @@ using RealPresenceDesktop.XMLAPI.request;
 using RealPresenceDesktop.ServiceEngine;
 using RealPresenceDesktop.XMLAPI.response;
 using RealPresenceDesktop.Utilities;
-using RealPresenceDesktop.BusinessLayer;
-using RealPresenceDesktop.DataAccessLayer;
-using RealPresenceDesktop.Service.Local_contact_cache_service.request;
-using RealPresenceDesktop.Model.Contact;
-using RealPresenceDesktop.Service.Bookmarks_service.request;
 using RealPresenceDesktop.Model.MediaControl;
 using RealPresenceDesktop.Model.ErrorManager;
 
-using ArchitectedResCategory = RealPresenceDesktop.Model.ErrorManager.ArchitectedResCategory;
-using AssumptionCategory = RealPresenceDesktop.Model.ErrorManager.AssumptionCategory;
-using ResObjectType = RealPresenceDesktop.Model.ErrorManager.ResObjectType;
-using WarningCategory = RealPresenceDesktop.Model.ErrorManager.WarningCategory;
 using ErrorCatetory = RealPresenceDesktop.Model.ErrorManager.ErrorCatetory;
 using System.Windows;
 
@@ -146,13 +137,13 @@ namespace RealPresenceDesktop.Model.Call
                                 // in the call manager, not by this session's own id; with no
                                 // sessions an empty string is used.
                                 string mpID = 0 < ModuleContext.Instance.CallManager.callSessions.Count ? ModuleContext.Instance.CallManager.callSessions[0].terminalId : "";
-                                DeviceUtils.StopMPVideo(mpID, WindowId.remote_people.ToString());
+                                DeviceUtils.StopMPVideo(mpID, "remote_people");
                                 int handle = ViewUtils.MainWindowHandle;
                                 // Stop and start are 100 ms apart, and this runs while holding the
                                 // status lock, so other status handlers and hangUp wait or are
                                 // skipped meanwhile.
                                 System.Threading.Thread.Sleep(100);
-                                DeviceUtils.StartMPVideo(mpID, WindowId.remote_people.ToString(), handle);
+                                DeviceUtils.StartMPVideo(mpID, "remote_people", handle);
 
                                 Thickness magicThickness = ViewUtils.WindowBorderThickness();
                                 // The width shrinks by 290 while the sidebar is visible, for
@@ -160,7 +151,7 @@ namespace RealPresenceDesktop.Model.Call
                                 // that is 703.
                                 Rect videoMainDisplayArea = new Rect(magicThickness.Left, magicThickness.Top, 1024 - ((ViewUtils.GetSidebar().Visibility == Visibility.Visible ? 290 : 0)), 768);
 
-                                DeviceUtils.MoveMPVideo(mpID, WindowId.remote_people, handle, videoMainDisplayArea.X, videoMainDisplayArea.Y, videoMainDisplayArea.Width, videoMainDisplayArea.Height - 65);
+                                DeviceUtils.MoveMPVideo(mpID, WindowId.REMOTEPEOPLE_ID, handle, videoMainDisplayArea.X, videoMainDisplayArea.Y, videoMainDisplayArea.Width, videoMainDisplayArea.Height - 65);
                                 ViewUtils.WPFWindow().AdjustVideoPosition();
                             }
                             break;
@@ -426,10 +417,10 @@ namespace RealPresenceDesktop.Model.Call
             RemoteAddressInfo remoteAddress = new RemoteAddressInfo();
             remoteAddress.displayName = terminalInfo.srcDisplayName;
 
-            remoteAddress.addressMap.Add(AddressType.E164, terminalInfo.e164Number);
-            remoteAddress.addressMap.Add(AddressType.H323, terminalInfo.h323Alias);
-            remoteAddress.addressMap.Add(AddressType.IP, terminalInfo.ipAddress);
-            remoteAddress.addressMap.Add(AddressType.SIP, terminalInfo.sipAddress);
+            remoteAddress.addressMap.Add(AddressType.E_164_NUMBER, terminalInfo.e164Number);
+            remoteAddress.addressMap.Add(AddressType.H323_ID, terminalInfo.h323Alias);
+            remoteAddress.addressMap.Add(AddressType.IP_ADDRESS, terminalInfo.ipAddress);
+            remoteAddress.addressMap.Add(AddressType.TELEPHONE_NUMBER, terminalInfo.sipAddress);
 
             _remoteAddressInfo = remoteAddress;
         }

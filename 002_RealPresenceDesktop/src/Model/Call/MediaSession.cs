@@ -329,11 +329,11 @@ namespace RealPresenceDesktop.Model.Call
         {
             switch (req.terminalStatus)
             {
-                case TerminalStatus.TERMINAL_STATUS_REGISTERED:
-                case TerminalStatus.TERMINAL_STATUS_IN_CONFERENCE:
+                case TerminalStatus.TSRinging:
+                case TerminalStatus.TSConnected:
 
-                    // Only REGISTERED clears sending; IN_CONFERENCE just takes the terminal ID.
-                    if (req.terminalStatus != TerminalStatus.TERMINAL_STATUS_IN_CONFERENCE)
+                    // Only TSRinging clears sending; TSConnected just takes the terminal ID.
+                    if (req.terminalStatus != TerminalStatus.TSConnected)
                     {
                         IsSendingContent = false;
                     }
@@ -345,7 +345,7 @@ namespace RealPresenceDesktop.Model.Call
 
                 // A stopped terminal clears all streams but keeps the old terminal ID, so mute and
                 // hide calls can still reach the engine.
-                case TerminalStatus.TERMINAL_STATUS_STOPPED:
+                case TerminalStatus.TSClosed:
                     IsSendingContent = false;
                     RemoveAllStreams();
                     break;
@@ -363,17 +363,17 @@ namespace RealPresenceDesktop.Model.Call
             {
                 // Three fixed names identify the remote content, remote people and self view;
                 // RemoveContentStreams depends on "remote_content" staying the same.
-                case WindowId.WINDOWID_CONTENT:
+                case WindowId.REMOTECONTENT_ID:
                     addStreamOrChangeResolution("remote_content", VideoType.content,
                         new System.Drawing.Size(args.Resolution.width, args.Resolution.height));
                     break;
-                case WindowId.WINDOWID_NONE:
+                case WindowId.NONE_ID:
                     break;
-                case WindowId.WINDOWID_PRESENTER:
+                case WindowId.REMOTEPEOPLE_ID:
                     addStreamOrChangeResolution("remote_people", VideoType.people,
                         new System.Drawing.Size(args.Resolution.width, args.Resolution.height));
                     break;
-                case WindowId.WINDOWID_SELF:
+                case WindowId.LOCALPEOPLE_ID:
                     addStreamOrChangeResolution("pip_video", VideoType.people,
                         new System.Drawing.Size(args.Resolution.width, args.Resolution.height));
                     break;

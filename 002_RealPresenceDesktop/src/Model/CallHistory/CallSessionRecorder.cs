@@ -124,23 +124,23 @@ namespace RealPresenceDesktop.Model.CallHistory
                     Dictionary<AddressType, string> addressDict = CallSession.remoteAddressInfo.addressMap;
                     string address = null;
 
-                    if (addressDict.TryGetValue(AddressType.h323Alias, out address) && address != null)
+                    if (addressDict.TryGetValue(AddressType.H323_ID, out address) && address != null)
                     {
                         _detailInfo.H323Alias = address;
                     }
-                    if (addressDict.TryGetValue(AddressType.dialString, out address) && address != null)
+                    if (addressDict.TryGetValue(AddressType.E_164_NUMBER, out address) && address != null)
                     {
                         _detailInfo.H323E164 = address;
                     }
-                    if (addressDict.TryGetValue(AddressType.url, out address) && address != null)
+                    if (addressDict.TryGetValue(AddressType.H323_URL, out address) && address != null)
                     {
                         _detailInfo.H323URL = address;
                     }
-                    if (addressDict.TryGetValue(AddressType.sipUrl, out address) && address != null)
+                    if (addressDict.TryGetValue(AddressType.TELEPHONE_NUMBER, out address) && address != null)
                     {
                         _detailInfo.SIPURI = address;
                     }
-                    if (addressDict.TryGetValue(AddressType.ip, out address) && address != null)
+                    if (addressDict.TryGetValue(AddressType.IP_ADDRESS, out address) && address != null)
                     {
                         _detailInfo.IPAddress = address;
                     }

@@ -56,10 +56,10 @@ namespace RealPresenceDesktop.Model.CallStatistics
             switch (callSession.callType)
             { 
                 
-                case CallType.h323:
+                case CallType.H323:
                     report.CallType = "H323";
                     break;
-                case CallType.sip:
+                case CallType.SIP:
                     report.CallType = "SIP";
                     break;
             }

@@ -1,7 +1,7 @@
 using System;
 namespace RealPresenceDesktop.Model.Chator
 {
-    public class AddBuddyRequestEventArgs : EventArgs
+    public class XMPPAddBuddyRequestEventArgs : EventArgs
     {
         #region Data members 
         string jid;
@@ -13,7 +13,7 @@ namespace RealPresenceDesktop.Model.Chator
         /// Both values are stored unchecked, so null or empty strings pass through; private setters
         /// fix them after construction.
         /// </summary>
-        public AddBuddyRequestEventArgs(string jid, string name)
+        public XMPPAddBuddyRequestEventArgs(string jid, string name)
         {
             JID = jid;
             Name = name;

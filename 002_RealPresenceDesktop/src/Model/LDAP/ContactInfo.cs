@@ -87,7 +87,7 @@ namespace RealPresenceDesktop.Model.LDAP
         {
             get
             {
-                if (Status == ContactStatus.OnLine && !IsCustom)
+                if (Status == ContactStatus.Available && !IsCustom)
                 {
                     return StringUtils.GetString("RPD_CONTACT_ITEM_TOOLTIP");
                 }

@@ -286,7 +286,7 @@ namespace RealPresenceDesktop.Model.LDAP
         {
             get
             {
-                string key = PreferenceKey.ENABLE_H323;
+                PreferenceKey key = PreferenceKey.ENABLE_H323;
                 PreferenceItem preferenceItem = ModuleContext.Instance.PreferenceInfluxRetriever.GetPreferenceItem(key);
                 // bool.Parse accepts only "True" or "False" (any case, surrounding spaces allowed)
                 // and throws FormatException for anything else, including null.
@@ -300,7 +300,7 @@ namespace RealPresenceDesktop.Model.LDAP
             {
                 bool enable = false;
 
-                string key = PreferenceKey.ENABLE_H323;
+                PreferenceKey key = PreferenceKey.ENABLE_H323;
                 PreferenceItem preferenceItem = ModuleContext.Instance.PreferenceInfluxRetriever.GetPreferenceItem(key);
                 enable = bool.Parse(preferenceItem.Value);
 
@@ -330,7 +330,7 @@ namespace RealPresenceDesktop.Model.LDAP
         {
             get
             {
-                string key = PreferenceKey.ENABLE_SIP;
+                PreferenceKey key = PreferenceKey.ENABLE_SIP;
                 PreferenceItem preferenceItem = ModuleContext.Instance.PreferenceInfluxRetriever.GetPreferenceItem(key);
                 return bool.Parse(preferenceItem.Value);
             }
@@ -342,7 +342,7 @@ namespace RealPresenceDesktop.Model.LDAP
             {
                 bool enable = false;
 
-                string key = PreferenceKey.ENABLE_SIP;
+                PreferenceKey key = PreferenceKey.ENABLE_SIP;
                 PreferenceItem preferenceItem = ModuleContext.Instance.PreferenceInfluxRetriever.GetPreferenceItem(key);
                 enable = bool.Parse(preferenceItem.Value);
 

@@ -5,6 +5,7 @@ using System.Windows.Interop;
 
 using RealPresenceDesktop.Utilities;
 using RealPresenceDesktop.XMLAPI.schema;
+using WindowState = RealPresenceDesktop.XMLAPI.schema.WindowState;
 using RealPresenceDesktop.ServiceEngine;
 
 

@@ -8,7 +8,6 @@ using System;
 using static System.Environment;
 using RealPresenceDesktop.Utilities;
 using RealPresenceDesktop.Model.Preference;
-using RealPresenceDesktop.Model.Remote;
 using System.Windows.Threading;
 
 namespace RealPresenceDesktop.Model.Network

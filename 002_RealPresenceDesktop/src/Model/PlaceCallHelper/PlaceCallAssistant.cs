@@ -1,6 +1,5 @@
 using System;
 using RealPresenceDesktop.Model.Call;
-using RealPresenceDesktop.Model.Contact.Phone;
 using RealPresenceDesktop.Model.Preference;
 using RealPresenceDesktop.Model.ServerConnectionManage;
 using RealPresenceDesktop.Utilities;

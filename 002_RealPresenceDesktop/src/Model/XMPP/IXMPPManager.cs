@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using RealPresenceDesktop.Model.Chator;
 
 namespace RealPresenceDesktop.Model.XMPP
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using RealPresenceDesktop.XMPP;
 using RealPresenceDesktop.ServiceEngine;
 using RealPresenceDesktop.ServiceEngine.XMPPEngine;
 using RealPresenceDesktop.Utilities;
@@ -11,10 +10,10 @@ using RealPresenceDesktop.ServiceEngine.CMAIntergrationEngine;
 using RealPresenceDesktop.ViewModel.Setting;
 using RealPresenceDesktop.View.Setting;
 using RealPresenceDesktop.View;
-using RealPresenceDesktop.CmaSiteManagement;
 using RealPresenceDesktop.XMLAPI.schema;
 using System.Timers;
 using RealPresenceDesktop.Model.ServerConnectionManage;
+using RealPresenceDesktop.Model.Chator;
 
 namespace RealPresenceDesktop.Model.XMPP
 {
@@ -447,7 +446,7 @@ namespace RealPresenceDesktop.Model.XMPP
             }
 
             // success
-            if (e.Result.statusCode == ProvisionStatus.Success)
+            if (e.Result.statusCode == ProvisionStatus.ProvisionStatus_Resolved)
             {
                 // update xmpp settings
                 AllowIM = e.Result.XMPPSetting.allowIM;
@@ -487,7 +486,7 @@ namespace RealPresenceDesktop.Model.XMPP
                 }
             }
             // dirty logout
-            else if (e.Result.statusCode == ProvisionStatus.Up)
+            else if (e.Result.statusCode == ProvisionStatus.ProvisionStatus_Unknown)
             {
                 // clear XMPP ldapObserveEventCache
                 ldapObserveEventCache.Clear();

@@ -5,7 +5,6 @@ using System;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using NAudio;
 using System.Net.NetworkInformation;
 using RealPresenceDesktop.Utilities;
 

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Interop;
-using RealPresenceDesktop.label;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;

@@ -4,7 +4,6 @@ using RealPresenceDesktop.Utilities;
 using RealPresenceDesktop.ViewModel.Licence;
 using System.Windows.Media.Animation;
 using RealPresenceDesktop.View;
-using IServiceManagerSoap = XMLAPI.IServiceManagerSoap;
 
 namespace RealPresenceDesktop.View.Licence
 {

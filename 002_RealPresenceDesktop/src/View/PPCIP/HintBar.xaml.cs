@@ -2,12 +2,9 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using RealPresenceDesktop.Utilities.Animation.Color;
-using RealPresenceDesktop.Utilities.Animation.Thickness;
 using RealPresenceDesktop.Utilities.Animation.Double;
 using System.Windows.Interop;
 
-using RealPresenceDesktop.Interface;
 using System.Windows.Threading;
 using RealPresenceDesktop.ViewModel.PPCIP;
 

@@ -107,13 +107,13 @@ namespace RealPresenceDesktop.View.PPCIP {
         void PPCIP_RoomDeviceConnectErrored(object sender, RoomDeviceConnectErrorEventArgs e)
         {
             if (smartPairingUIMgr.SmartPairingManager.CurrentSmartPairingMode == SmartPairingMode.RoomControl
-                && e.Error == PPCIPError.PPCIP_TERMINAL_BUSY)
+                && e.Error == PPCIPError.deviceBusy)
             {
                 String msg = StringUtils.GetString("RPD_PPCIP_FAREND_BUSY");
                 hintBar.ShowHint(msg, true, true);
             }
             else if (smartPairingUIMgr.SmartPairingManager.CurrentSmartPairingMode == SmartPairingMode.RoomControl
-                    && e.Error == PPCIPError.PPCIP_INTERNAL_ERROR)
+                    && e.Error == PPCIPError.unknownError)
             {
                 String msg = StringUtils.GetString("RPD_PPCIP_UNKNOWN");
                 hintBar.ShowHint(msg, true, true);

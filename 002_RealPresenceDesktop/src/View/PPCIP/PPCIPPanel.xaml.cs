@@ -1,6 +1,5 @@
 using RealPresenceDesktop.Model.SmartPairing;
 using RealPresenceDesktop.Utilities;
-using RealPresenceDesktop.View.ContentSharing;
 using RealPresenceDesktop.ViewModel.PPCIP;
 using RealPresenceDesktop.ViewModel.Setting;
 using System;

@@ -1,5 +1,4 @@
 using RealPresenceDesktop.Utilities;
-using RealPresenceDesktop.View.NetworkSetting;
 using RealPresenceDesktop.ViewModel.PPCIP;
 using System.Windows;
 using System.Windows.Controls;

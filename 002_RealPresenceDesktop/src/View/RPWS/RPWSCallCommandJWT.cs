@@ -134,6 +134,12 @@ namespace RealPresenceDesktop.View.RPWS
             return url;
         }
 
+        //The address dialed to join the meeting.
+        public string CallTo
+        {
+            get { return GetAvailableDialString(); }
+        }
+
         //Gets the dial string from RPWS call info. First Tunnel and then AccessPoints.
         public string GetAvailableDialString()
         {

@@ -2,10 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using UC.CML;
 using RealPresenceDesktop.Utilities;
-using RealPresenceDesktop.Common;
-using LogLibrary;
 
 namespace RealPresenceDesktop.View.RPWS
 {

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using RealPresenceDesktop.ViewModel.Setting;
 using RealPresenceDesktop.Utilities;
-using Commons.Log4Net;
 using RealPresenceDesktop.ViewModel;
 
 namespace RealPresenceDesktop.View.Setting {

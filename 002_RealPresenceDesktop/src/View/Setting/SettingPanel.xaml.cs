@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using RealPresenceDesktop.Utilities;
 using RealPresenceDesktop.Model.CMAIntegration;
-using RealPresenceDesktop.View.Call;
 using RealPresenceDesktop.ViewModel.Setting;
 using System.ComponentModel;
 using RealPresenceDesktop.Model.Call;
@@ -240,6 +239,8 @@ namespace RealPresenceDesktop.View.Setting
             // stays open, and no message is shown here.
             if (settingsModel.H323PanelVM.CanSave() && settingsModel.SipPanelVM.CanSave() && settingsModel.NATSettingsVM.CanSave())
             {
+                // Every page is written to the preferences before the panel closes.
+                settingsModel.SaveAll();
                 ClosePanel();
                 DialPadPanel dialpad = ViewUtils.WPFWindow().siderBar.MainPanel.dialpadPanel;
                 dialpad.ResetDialPadPanel(ViewUtils.WPFWindow());
@@ -266,6 +267,8 @@ namespace RealPresenceDesktop.View.Setting
                 ModuleContext.Instance.AVInputOutputManager.SetVideoInputByPreference();
             }
 
+            // Every page drops its edits and shows the stored preferences again.
+            SettingsViewModel.getInstance().CancelAll();
             ClosePanel();
 
             CameraSettingsViewModel.IsDirty = false;
@@ -503,8 +506,8 @@ namespace RealPresenceDesktop.View.Setting
             SmartPairingManager.SharedInstance().StopDiscoveringDevices();
 
             ViewUtils.WPFWindow().StopCamera();
-            // The sign-in mode is set to NoLogin before Logout runs.
-            ModuleContext.Instance.CurrentSigninMode = LoginStatus.NoLogin;
+            // The sign-in mode is set to none before Logout runs.
+            ModuleContext.Instance.CurrentSigninMode = (int)LoginMode.Nothing;
             ModuleContext.Instance.CmaSigninAssistant.Logout();
             // Both preference changes are queued with ChangeValueAndNotify and broadcast together
             // by NotifyChanges.

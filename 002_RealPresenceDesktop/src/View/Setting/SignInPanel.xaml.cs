@@ -2,10 +2,8 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using RealPresenceDesktop.ViewModel.StatusIcon;
 using RealPresenceDesktop.ViewModel.Setting;
 using RealPresenceDesktop.Utilities;
-using ConnectionModule.Configs;
 using RealPresenceDesktop.Model.ServerConnectionManage;
 using System.ComponentModel;
 

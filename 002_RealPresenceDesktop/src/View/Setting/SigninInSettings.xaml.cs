@@ -6,7 +6,6 @@ using RealPresenceDesktop.Utilities;
 using RealPresenceDesktop.Model;
 using RealPresenceDesktop.Model.Preference;
 using RealPresenceDesktop.Model.ServerConnectionManage;
-using RealPresenceDesktop.View.UpDownSpinner;
 
 namespace RealPresenceDesktop.View.Setting
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using RealPresenceDesktop.Model.CCE;
-using RealPresenceDesktop.Model.App;
 using System.Windows.Threading;
 using System.Diagnostics;
 using RealPresenceDesktop.Utilities;
@@ -21,7 +20,6 @@ using System.Security.Cryptography;
 using RealPresenceDesktop.Model.Call;
 using RealPresenceDesktop.View;
 using RealPresenceDesktop.View.PreviewWindow;
-using RealPresenceDesktop.Logic.Call;
 using System.Runtime.InteropServices;
 
 namespace RealPresenceDesktop.View.SideBarInCall
@@ -231,7 +229,7 @@ namespace RealPresenceDesktop.View.SideBarInCall
             IResponse response = (IResponse)RpwsUtils.ParseDetailResponse(arg, responseType);
 
 
-            if (response is RpwsResponse.RpwsInitResponse)
+            if (response is RpwsInitResponse)
             {
                 // mInitComplete makes login run only on the first successful init, so a repeated
                 // init event does not log in again.

@@ -198,8 +198,8 @@ namespace RealPresenceDesktop.View.SideBarInCall
                 if (App.CallCommand == null)
                 {
                     // Without a CallCommand, sharing is offered only when content is not
-                    // notAvailable and the call is not audio-only.
-                    if (ModuleContext.Instance.CallManager.callSessions[0].mediaSession.CurrentContentStatus == XmlApiProtocol.schema.ContentStatus.notAvailable || ModuleContext.Instance.CallManager.callSessions[0].mediaSession.AudioOnlyFlag)
+                    // CONTENT_STATUS_NA and the call is not audio-only.
+                    if (ModuleContext.Instance.CallManager.callSessions[0].mediaSession.CurrentContentStatus == XmlApiProtocol.schema.ContentStatus.CONTENT_STATUS_NA || ModuleContext.Instance.CallManager.callSessions[0].mediaSession.AudioOnlyFlag)
                     {
                         sendContent.IsEnabled = false;
                         LogManager.Debug("SideViewToolbar::registerEvents set sendContent button IsEnable to false---call is ready before talkingtoolbar loaded.");
@@ -216,7 +216,7 @@ namespace RealPresenceDesktop.View.SideBarInCall
                     // IsSupportRpwsContent plus either HTML5 content or content availability on a
                     // call that is not audio-only. The same rule appears in
                     // mediaSession_CommandStatusChanged and setButtonStatusForRPWSCall.
-                    if (ViewModel.IsSupportRpwsContent && (App.CallCommand.SupportHTML5Content || (ModuleContext.Instance.CallManager.callSessions[0].mediaSession.CurrentContentStatus != XmlApiProtocol.schema.ContentStatus.notAvailable && !ModuleContext.Instance.CallManager.callSessions[0].mediaSession.AudioOnlyFlag)))
+                    if (ViewModel.IsSupportRpwsContent && (App.CallCommand.SupportHTML5Content || (ModuleContext.Instance.CallManager.callSessions[0].mediaSession.CurrentContentStatus != XmlApiProtocol.schema.ContentStatus.CONTENT_STATUS_NA && !ModuleContext.Instance.CallManager.callSessions[0].mediaSession.AudioOnlyFlag)))
                     {
                         LogManager.Debug("SideViewToolbar::registerEvents set sendContent button IsEnable to true --- RPWS call");
                         sendContent.IsEnabled = true;                        
@@ -293,9 +293,10 @@ namespace RealPresenceDesktop.View.SideBarInCall
         {
             if (App.CallCommand == null)
             {
-                // Only available enables sharing here, and only on calls that are not audio-only.
-                // Statuses other than available or notAvailable leave the button as it is.
-                if (ModuleContext.Instance.CallManager.callSessions[0].mediaSession.CurrentContentStatus == XmlApiProtocol.schema.ContentStatus.available)
+                // Only CONTENT_STATUS_STOPPED (available, not sending) enables sharing here, and
+                // only on calls that are not audio-only. Statuses other than STOPPED or NA leave
+                // the button as it is.
+                if (ModuleContext.Instance.CallManager.callSessions[0].mediaSession.CurrentContentStatus == XmlApiProtocol.schema.ContentStatus.CONTENT_STATUS_STOPPED)
                 {
                     if (!ModuleContext.Instance.CallManager.callSessions[0].mediaSession.AudioOnlyFlag)
                     {
@@ -303,7 +304,7 @@ namespace RealPresenceDesktop.View.SideBarInCall
                         LogManager.Debug("SideViewToolbar::mediaSession_CommandStatusChanged set sendContent button IsEnable to true.");
                     }                
                 }
-                else if (ModuleContext.Instance.CallManager.callSessions[0].mediaSession.CurrentContentStatus == XmlApiProtocol.schema.ContentStatus.notAvailable)
+                else if (ModuleContext.Instance.CallManager.callSessions[0].mediaSession.CurrentContentStatus == XmlApiProtocol.schema.ContentStatus.CONTENT_STATUS_NA)
                 {
                     sendContent.IsEnabled = false;
                     LogManager.Debug("SideViewToolbar::mediaSession_CommandStatusChanged  set sendContent button IsEnable to false.");
@@ -311,9 +312,9 @@ namespace RealPresenceDesktop.View.SideBarInCall
             }
             else
             {                 
-                // Here any status other than notAvailable counts, the same rule as in
+                // Here any status other than CONTENT_STATUS_NA counts, the same rule as in
                 // RegisterEvent.
-                if (ViewModel.IsSupportRpwsContent && (App.CallCommand.SupportHTML5Content || (ModuleContext.Instance.CallManager.callSessions[0].mediaSession.CurrentContentStatus != XmlApiProtocol.schema.ContentStatus.notAvailable && !ModuleContext.Instance.CallManager.callSessions[0].mediaSession.AudioOnlyFlag)))
+                if (ViewModel.IsSupportRpwsContent && (App.CallCommand.SupportHTML5Content || (ModuleContext.Instance.CallManager.callSessions[0].mediaSession.CurrentContentStatus != XmlApiProtocol.schema.ContentStatus.CONTENT_STATUS_NA && !ModuleContext.Instance.CallManager.callSessions[0].mediaSession.AudioOnlyFlag)))
                 {                    
                     LogManager.Debug("SideViewToolbar::mediaSession_CommandStatusChanged set sendContent button IsEnable to true --- RPWS call");
                     sendContent.IsEnabled = true;
@@ -879,7 +880,7 @@ namespace RealPresenceDesktop.View.SideBarInCall
         /// </summary>
         public void setButtonStatusForRPWSCall()
         {
-            if (ViewModel.IsSupportRpwsContent && (App.CallCommand.SupportHTML5Content || (ModuleContext.Instance.CallManager.callSessions.Count != 0 && ModuleContext.Instance.CallManager.callSessions[0].callStatus == RealPresenceDesktop.Model.Call.CallStatus.connected && ModuleContext.Instance.CallManager.callSessions[0].mediaSession.CurrentContentStatus != XmlApiProtocol.schema.ContentStatus.notAvailable && !ModuleContext.Instance.CallManager.callSessions[0].mediaSession.AudioOnlyFlag)))
+            if (ViewModel.IsSupportRpwsContent && (App.CallCommand.SupportHTML5Content || (ModuleContext.Instance.CallManager.callSessions.Count != 0 && ModuleContext.Instance.CallManager.callSessions[0].callStatus == RealPresenceDesktop.Model.Call.CallStatus.connected && ModuleContext.Instance.CallManager.callSessions[0].mediaSession.CurrentContentStatus != XmlApiProtocol.schema.ContentStatus.CONTENT_STATUS_NA && !ModuleContext.Instance.CallManager.callSessions[0].mediaSession.AudioOnlyFlag)))
             {
                 LogManager.Debug("SideViewToolbar::setButtonStatusForRPWSCall set sendContent button IsEnable to true --- RPWS call");
                 sendContent.IsEnabled = true;

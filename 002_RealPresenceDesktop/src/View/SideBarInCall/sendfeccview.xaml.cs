@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Timers;
 
 
-using RealPresenceDesktop.Brand;
 using RealPresenceDesktop.XMLAPI;
 using RealPresenceDesktop.XMLAPI.schema;
 using RealPresenceDesktop.ViewModel.SideBarInCall;

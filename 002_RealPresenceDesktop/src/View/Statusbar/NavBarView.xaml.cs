@@ -1,23 +1,14 @@
 using RealPresenceDesktop.ViewModel;
 using RealPresenceDesktop.ViewModel.Statusbar;
-using RealPresenceDesktop.View.Scenario;
 using RealPresenceDesktop.Utilities;
 using System.Windows.Controls;
-using RealPresenceDesktop.View.Control;
 using System;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows;
 using System.Reflection;
 using RealPresenceDesktop.View.Setting;
-using RealPresenceDesktop.ViewModel.Login;
-using RealPresenceDesktop.Control.Utilities;
-using RealPresenceDesktop.PlatformSpecific;
-using RealPresenceDesktop.PlatformService.UI;
-using RealPresenceDesktop.PlatformService;
-using RealPresenceDesktop.View.Meeting;
 using RealPresenceDesktop.Model.Call;
-using RealPresenceDesktop.View.Diagnostic;
 
 namespace RealPresenceDesktop.View.Statusbar
 {

@@ -1,6 +1,5 @@
 using RealPresenceDesktop.ViewModel;
 using RealPresenceDesktop.Utilities;
-using RealPresenceDesktop.ViewModel.Call;
 using RealPresenceDesktop.Model;
 using System;
 using System.ComponentModel;
@@ -9,29 +8,13 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using RealPresenceDesktop.ViewModel.Statusbar;
 
-using RealPresenceDesktop.Language;
-using RealPresenceDesktop.ViewModel.SelectScenario;
-using RealPresenceDesktop.Model.Login;
-using RealPresenceDesktop.ViewModel.Login;
-using RealPresenceDesktop.View.Login;
 using System.Runtime.CompilerServices;
-using RealPresenceDesktop.ViewModel.Meeting;
-using RealPresenceDesktop.View.Scenario;
 using RealPresenceDesktop.View.Setting;
-using RealPresenceDesktop.View.Meeting;
-using RealPresenceDesktop.ViewModel.Scenario;
-using RealPresenceDesktop.AssistantService.UI;
-using RealPresenceDesktop.ViewModel.PresentSource;
-using RealPresenceDesktop.PlatformService.UI;
-using RealPresenceDesktop.PlatformService;
-using RealPresenceDesktop.View.UploadLog;
 using System.Windows.Media;
-using RealPresenceDesktop.View.Control;
 using System.Windows.Media.Animation;
 using RealPresenceDesktop.Model.Call;
 using System.Windows.Interop;
 using System.Diagnostics;
-using RealPresenceDesktop.View.Call;
 
 namespace RealPresenceDesktop.View.Statusbar
 {

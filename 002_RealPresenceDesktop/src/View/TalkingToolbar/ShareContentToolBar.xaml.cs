@@ -151,7 +151,7 @@ namespace RealPresenceDesktop.View.TalkingToolbar
         private void HideContentBar()
         {
             Storyboard sb = this.FindResource("SB_Content_Sharing_Bar_Hiding") as Storyboard;
-            sb.Begin();
+            sb.Begin(this);
             // Only the panel's opacity goes to 0; the window and its handle row stay in place, so
             // hovering the handle row can bring the panel back through Handdle_MouseEnter.
             m_isContentBarHide = true;
@@ -714,7 +714,7 @@ namespace RealPresenceDesktop.View.TalkingToolbar
             if (m_isContentBarHide)
             {
                 Storyboard sb = this.FindResource("SB_Content_Sharing_Bar_Showing") as Storyboard;
-                sb.Begin();
+                sb.Begin(this);
                 m_isContentBarHide = false;
                 // Restarts the 5-second countdown, so the panel fades again once the pointer has
                 // left it for a full tick.

@@ -7,13 +7,10 @@ using System.Windows;
 
 using RealPresenceDesktop.Model.CCE;
 using RealPresenceDesktop.ServiceEngine;
-using RealPresenceDesktop.ServiceEngine.CCE;
-using RealPresenceDesktop.UtilityHelper;
 using RealPresenceDesktop.Model.CCE.RpwsResponse.Epctrl;
 using RealPresenceDesktop.Model.CCE.RpwsResponse.MeetingCollab;
 using RealPresenceDesktop.Model.CCE.AssistEvent;
 using RealPresenceDesktop.Utilities;
-using RealPresenceDesktop.Model.Contact;
 using RealPresenceDesktop.View;
 
 namespace RealPresenceDesktop.ViewModel.CCE
@@ -485,9 +482,9 @@ namespace RealPresenceDesktop.ViewModel.CCE
             else if (e.Response.GetType() == typeof(DropDownEventArgs))
             {
                 // The unpair offer is only made while some pairing exists, meaning not UNPAIRED
-                // and not DATABASE_EMPTY. A duplicate login gets its own wording. ShowMessageBox
+                // and not UNKNOWN. A duplicate login gets its own wording. ShowMessageBox
                 // is modal, so this handler waits for the user's answer.
-                if (ModuleContext.Instance.CCEManager.CurrentPairStatus != CCE_PAIR_STATUS.UNPAIRED && ModuleContext.Instance.CCEManager.CurrentPairStatus != CCE_PAIR_STATUS.DATABASE_EMPTY)
+                if (ModuleContext.Instance.CCEManager.CurrentPairStatus != CCE_PAIR_STATUS.UNPAIRED && ModuleContext.Instance.CCEManager.CurrentPairStatus != CCE_PAIR_STATUS.UNKNOWN)
                 {
                     string message = string.Empty;
 
@@ -512,7 +509,7 @@ namespace RealPresenceDesktop.ViewModel.CCE
             {
                 // "Meeting has ended" dialog displays only when CCE is in call
                 if (ModuleContext.Instance.CCEManager.CurrentPairStatus != CCE_PAIR_STATUS.UNPAIRED
-                    && ModuleContext.Instance.CCEManager.CurrentPairStatus != CCE_PAIR_STATUS.DATABASE_EMPTY
+                    && ModuleContext.Instance.CCEManager.CurrentPairStatus != CCE_PAIR_STATUS.UNKNOWN
                     && CCEStatusManager.Instance.PairStatus != CCE_PAIR_STATUS.JOINING)
                 {
                     MessageBoxResult result = ShowMessageBox(StringUtils.GetString("RPD_CCE_MEETING_END_UNPAIR_CONFIRM_MESSAGE"), StringUtils.GetString("RPD_CCE_DROP_DOWN_UNPAIR_CONFIRM_CAPTION"), MessageBoxButton.YesNo);
@@ -528,7 +525,7 @@ namespace RealPresenceDesktop.ViewModel.CCE
         private void CCEManager_CCEPairStatusChanged(object sender, CCEPairStatusChangedEventArgs e)
         {
             // The new status is stored before the per-state handling runs, so bindings already see
-            // it. DATABASE_EMPTY and any status not listed below change only this property.
+            // it. UNKNOWN and any status not listed below change only this property.
             this.CurrentCCEPairStatus = e.CCEPairStatus;
 
             switch (e.CCEPairStatus)

@@ -8,9 +8,7 @@ using System.Windows;
 
 using RealPresenceDesktop.Model.CCE;
 using RealPresenceDesktop.Utilities;
-using RealPresenceDesktop.NativeLayer;
 using RealPresenceDesktop.Model.Preference;
-using ConstantDefinitions = RealPresenceDesktop.Utilities.ConstantDefinations;
 
 namespace RealPresenceDesktop.ViewModel.CCE
 {

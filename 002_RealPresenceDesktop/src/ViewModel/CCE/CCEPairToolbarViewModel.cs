@@ -2,7 +2,6 @@ using System.Windows;
 using RealPresenceDesktop.Utilities;
 
 using RealPresenceDesktop.Model.CCE;
-using RealPresenceDesktop.Commands;
 
 namespace RealPresenceDesktop.ViewModel.CCE
 {

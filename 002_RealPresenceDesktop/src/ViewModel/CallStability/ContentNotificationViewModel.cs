@@ -68,7 +68,7 @@ namespace RealPresenceDesktop.ViewModel.CallStability
 
             switch (e.ContentStatus.contentStatus)
             {
-                case ContentStatus.pending:
+                case ContentStatus.CONTENT_STATUS_PENDING:
                     // Reasons are compared as exact, case-sensitive strings.
                     if (e.ContentStatus.reason == "remoteReject")
                     {
@@ -89,7 +89,7 @@ namespace RealPresenceDesktop.ViewModel.CallStability
                         wpfWindow.HideNotificationWindow();
                     }             
                     break;
-                case ContentStatus.remoteSending:
+                case ContentStatus.CONTENT_STATUS_RECEIVING:
                     if (e.ContentStatus.reason == "remoteReject")
                     {
                         NotificationVisibility = true;
@@ -109,9 +109,9 @@ namespace RealPresenceDesktop.ViewModel.CallStability
                         wpfWindow.HideNotificationWindow();
                     }
                     break;
-                case ContentStatus.active:                    
+                case ContentStatus.CONTENT_STATUS_SENDING:                    
                     break;
-                case ContentStatus.inactive:                    
+                case ContentStatus.CONTENT_STATUS_STOPPED:                    
                     break;
             }
         }

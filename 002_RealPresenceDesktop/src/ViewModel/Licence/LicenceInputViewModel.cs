@@ -7,7 +7,6 @@ using RealPresenceDesktop.Model.LicenseManage;
 using RealPresenceDesktop.Model.Preference;
 using RealPresenceDesktop.Utilities;
 using RPDUtils = RealPresenceDesktop.Utilities;
-using UMBase;
 using Microsoft.Win32;
 
 namespace RealPresenceDesktop.ViewModel.Licence

@@ -3,7 +3,6 @@ using RealPresenceDesktop.ViewCommands;
 using RealPresenceDesktop.Utilities;
 using System.Windows.Input;
 using RealPresenceDesktop.View;
-using RealPresenceDesktop.Model.Diagnostics;
 using RealPresenceDesktop.Model.LicenseManage;
 using RealPresenceDesktop.View.Setting;
 

@@ -7,16 +7,11 @@ using System.Windows;
 using System.Windows.Controls;
 using RealPresenceDesktop.Model.SmartPairing;
 using RealPresenceDesktop.Model.SmartPairing.PPCIP;
-using RealPresenceDesktop.Service.ImageUtilities;
 using RealPresenceDesktop.Utilities;
 using RealPresenceDesktop.View.PPCIP;
-using RealPresenceDesktop.View.SmartPairing;
 using RealPresenceDesktop.ViewModel.Setting;
 using RealPresenceDesktop.XMLAPI.schema;
-using RealPresenceDesktop.UserControls;
 using System.Text;
-using RealPresenceDesktop.Controller;
-using RealPresenceDesktop.Service.GSEvent;
 using RealPresenceDesktop.ServiceEngine;
 
 namespace RealPresenceDesktop.ViewModel.PPCIP

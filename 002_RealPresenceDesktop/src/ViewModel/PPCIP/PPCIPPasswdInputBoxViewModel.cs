@@ -1,17 +1,16 @@
 using System;
 using System.Windows;
-using RealPresenceDesktop.UserControls;
 
 
 namespace RealPresenceDesktop.ViewModel.PPCIP
 {
-    public class PPCIPPasswdInputBoxViewModel : ViewModelBase
+    public class PPCIPInputPasswdBoxViewModel : ViewModelBase
     {
         //定义字段
         private UIElement _element = null;
 
         //定义类构造函数
-        public PPCIPPasswdInputBoxViewModel(UIElement element)
+        public PPCIPInputPasswdBoxViewModel(UIElement element)
         {
 
             _element = element;

@@ -10,6 +10,7 @@ using RealPresenceDesktop.Utilities;
 using RealPresenceDesktop.Model.RoomControlManager;
 using System.IO;
 using System.Collections.ObjectModel;
+using SmartPairingItem = RealPresenceDesktop.Model.SmartPairing.SmartPairingItem;
 
 namespace RealPresenceDesktop.ViewModel.PPCIP
 {

@@ -3,13 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls.Primitives;
-using RealPresenceDesktop.InCall.Video;
-using RealPresenceDesktop.Model.DataBase;
 using RealPresenceDesktop.Model.MediaControl;
 using RealPresenceDesktop.Model.Preference;
-using RealPresenceDesktop.Model.Utilities;
-using RealPresenceDesktop.PresenceAPI.EventSystem;
-using RealPresenceDesktop.PresenceAPI.Provision;
 using RealPresenceDesktop.Telstar;
 using RealPresenceDesktop.Utilities;
 using RealPresenceDesktop.View;
@@ -19,15 +14,6 @@ using Path = System.IO.Path;
 using System.Management;
 using System.IO;
 using System.Windows.Input;
-using RealPresenceDesktop.XMLAPI.util;
-using RealPresenceDesktop.XMLAPI.@interface;
-using RealPresenceDesktop.Interface;
-using RealPresenceDesktop.View.Call;
-using RealPresenceDesktop.Version;
-using RealPresenceDesktop.InCall.Content;
-using RealPresenceDesktop.Model.AccountSystem;
-using RealPresenceDesktop.PresenceAPI.Utilities;
-using RealPresenceDesktop.Launch;
 
 namespace RealPresenceDesktop.ViewModel.Setting
 {
@@ -344,7 +330,7 @@ namespace RealPresenceDesktop.ViewModel.Setting
         private void OnAVMuteStatusChanged( object sender, AVMuteStatusChangedEventArgs e )
         {
             LogManager.Debug("AVPanelViewModel::OnAVMuteStatusChanged start");
-            if (e.Device == SystemMuteDevice.AUDIO_INPUT)
+            if (e.Device == SystemMuteDevice.MUTE_DEV_AUDIO_IN)
             {
                 AudioInputMuted = e.Muted;
                 LogManager.Debug("AVPanelViewModel::OnAVMuteStatusChanged AudioInputMuted changed to : {0}" , e.Muted);

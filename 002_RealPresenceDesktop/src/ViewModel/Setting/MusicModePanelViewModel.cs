@@ -3,7 +3,6 @@ using RealPresenceDesktop.Model.MusicMode;
 using RealPresenceDesktop.Model.Preference;
 
 using RealPresenceDesktop.Utilities;
-using RealPresenceDesktop.ViewModel.Helper;
 using RealPresenceDesktop.ViewModel.SideBarInCall;
 
 namespace RealPresenceDesktop.ViewModel.Setting

@@ -7,7 +7,6 @@ using System.Collections.Specialized;
 using RealPresenceDesktop.Model.Preference;
 using RealPresenceDesktop.ViewCommands;
 using RealPresenceDesktop.ViewModel.PPCIP;
-using RealPresenceDesktop.Model.UI;
 using M = RealPresenceDesktop.Model;
 using RealPresenceDesktop.Model.Call;
 using RealPresenceDesktop.Model.SmartPairing;

@@ -191,7 +191,7 @@ namespace RealPresenceDesktop.Model.SmartPairing.PPCIP
             //
             // Handle password needed
             //
-            if ( e.Error == PPCIPError.PasswordError )
+            if ( e.Error == PPCIPError.invaildPassword )
             {
                 RoomDeviceConnectionAuthenticationEventArgs eventArgs = new RoomDeviceConnectionAuthenticationEventArgs();
                 eventArgs.AuthenticationStatus = RoomDeviceAuthenticationStatus.Needed;

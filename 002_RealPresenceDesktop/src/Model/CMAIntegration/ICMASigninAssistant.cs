@@ -1,0 +1,29 @@
+namespace RealPresenceDesktop.Model.CMAIntegration
+{
+    /// <summary>
+    /// Sign-in to the provisioning (management) server: the saved sign-in details, the server
+    /// lookup from an e-mail address, and logging in and out.
+    /// </summary>
+    public interface ICMASigninAssistant
+    {
+        void Login(SigninInfo info);
+
+        void Logout();
+
+        /// <summary>
+        /// Turns the management server off for this user and logs out.
+        /// </summary>
+        void SkipLogin();
+
+        bool IsSigninInfoCompleted(SigninInfo info);
+
+        /// <summary>
+        /// Looks the server up in the DNS service record of the e-mail domain; 0 means found.
+        /// </summary>
+        int ResolveCMAAddressByEmail(string emailAddress, out string resolvedAddress, out int port);
+
+        SigninInfo CurrentSavedSigninInfo { get; }
+
+        bool InitCMAServerConnection();
+    }
+}

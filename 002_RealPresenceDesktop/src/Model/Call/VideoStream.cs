@@ -1,0 +1,41 @@
+using System.ComponentModel;
+using System.Drawing;
+
+namespace RealPresenceDesktop.Model.Call
+{
+    /// <summary>
+    /// One video picture of a call ("remote_people", "remote_content" or "pip_video"); the media
+    /// session updates Resolution as the engine reports new sizes.
+    /// </summary>
+    public class VideoStream : INotifyPropertyChanged
+    {
+        private Size _resolution;
+
+        public string callID { get; set; }
+
+        public string name { get; set; }
+
+        public string displayName { get; set; }
+
+        public VideoType type { get; set; }
+
+        public Size Resolution
+        {
+            get { return _resolution; }
+            set
+            {
+                if (_resolution != value)
+                {
+                    _resolution = value;
+                    PropertyChangedEventHandler handler = PropertyChanged;
+                    if (handler != null)
+                    {
+                        handler(this, new PropertyChangedEventArgs("Resolution"));
+                    }
+                }
+            }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Windows.Input;
+using RealPresenceDesktop.Model.Call;
+using RealPresenceDesktop.Utilities;
+
+namespace RealPresenceDesktop.ViewCommands
+{
+    /// <summary>
+    /// Ends the first call session: an incoming call is declined, a call being dialed or in
+    /// progress is hung up.
+    /// </summary>
+    public class RPDCommandHangUp : ICommand
+    {
+        public bool CanExecute(object parameter)
+        {
+            ObservableCollection<ICallSession> callSessions = ModuleContext.Instance.CallManager.callSessions;
+            // Only states the session itself can end are accepted; a hangup already pending or a
+            // closed call gives nothing to do.
+            bool canHangUp = (callSessions.Count != 0)
+                && ((callSessions[0].callStatus == CallStatus.connected)
+                    || (callSessions[0].callStatus == CallStatus.incomingCall)
+                    || (callSessions[0].callStatus == CallStatus.ringing)
+                    || (callSessions[0].callStatus == CallStatus.dialPending));
+            return canHangUp;
+        }
+
+        public void Execute(object parameter)
+        {
+            ObservableCollection<ICallSession> callSessions = ModuleContext.Instance.CallManager.callSessions;
+            if (callSessions.Count == 0)
+            {
+                LogManager.Debug("RPDCommandHangUp::Execute - no call session");
+                return;
+            }
+
+            ICallSession session = callSessions[0];
+            if (session.callStatus == CallStatus.incomingCall)
+            {
+                LogManager.Debug("RPDCommandHangUp::Execute - decline incoming call {0}", session.callId);
+                session.declineCall();
+            }
+            else
+            {
+                LogManager.Debug("RPDCommandHangUp::Execute - hang up call {0}, status {1}", session.callId, session.callStatus.ToString());
+                session.hangUp();
+            }
+        }
+
+        public event EventHandler CanExecuteChanged
+        {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
+    }
+}
