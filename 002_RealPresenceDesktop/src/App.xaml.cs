@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading;
 using System.Windows;
 using RealPresenceDesktop.MigrateTool;
+using RealPresenceDesktop.Model.MediaControl;
 using RealPresenceDesktop.Model.Preference;
 using RealPresenceDesktop.Model.Startup;
 using RealPresenceDesktop.Utilities;
@@ -67,8 +68,11 @@ namespace RealPresenceDesktop
         /// <summary>
         /// A web meeting is joined without the management server: its call rate and noise
         /// blocking come from the call command, and SIP calls go straight to its access point.
-        /// The call-server monitor rewrites the call-control engine's provisioning file from
-        /// these preferences (and the command's tunnel) and restarts the connection.
+        /// The values go to the merged settings the call-server monitor and call placing read
+        /// (the user's own stored settings stay as they are); the noise blocker is set on the
+        /// media engine. The monitor then rewrites the call-control engine's provisioning file
+        /// (with the command's tunnel, which is no preference) and restarts the connection, also
+        /// when no value changed.
         /// </summary>
         public static void SetRPWSCallControlConfig()
         {
@@ -82,21 +86,15 @@ namespace RealPresenceDesktop
             {
                 SetPreference(PreferenceKey.DEFAULT_CALL_RATE, "CALLRATE" + CallCommand.DefaultCallRate);
             }
-            SetPreference(PreferenceKey.ENABLE_NOISE_BLOCKER, CallCommand.NoiseBlock.ToString());
+            MediaController.Instance().EnableNoiseBlocker(CallCommand.NoiseBlock);
+            ModuleContext.Instance.CallServerConnectionMonitor.FiniCallServerConnection();
+            ModuleContext.Instance.CallServerConnectionMonitor.InitCallServerConnection();
             PreferenceNotificationMediatorManager.Instance.NotifyChanges();
         }
 
         private static void SetPreference(PreferenceKey key, string value)
         {
-            PreferenceItem item = ModuleContext.Instance.UserPreferenceRetriever.GetPreferenceItem(key);
-            if (item == null)
-            {
-                ModuleContext.Instance.UserPrefereneStoreManager.AddPreferenceItem(new PreferenceItem(key, value));
-            }
-            else
-            {
-                item.ChangeValueAndNotify(value, null);
-            }
+            ModuleContext.Instance.PreferenceInfluxRetriever.GetPreferenceItem(key).ChangeValueAndNotify(value, null);
         }
 
         protected override void OnStartup(StartupEventArgs e)

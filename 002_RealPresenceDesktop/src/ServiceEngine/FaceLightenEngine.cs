@@ -18,12 +18,12 @@ namespace RealPresenceDesktop.ServiceEngine
             _mediaEngine = engine;
         }
         /// <summary>
-        /// A preference change is acted on only while a call is dial-pending; in any other state it
-        /// is ignored.
+        /// A preference change is acted on only while a call is connected; in any other state it
+        /// is ignored, and the next call applies it when it starts.
         /// </summary>
         private void item_PreferenceItemChanged(object sender, PreferenceValueChangedEventArgs e)
         {
-            if (_callStatus == CallStatus.dialPending)
+            if (_callStatus == CallStatus.connected)
             {
                 string enableString = ModuleContext.Instance.UserPreferenceRetriever.GetPreferenceValue(PreferenceKey.ENABLE_AUTO_FACE_BRIGHTEN);
                 // Boolean.Parse throws unless the stored value is "true" or "false", ignoring
@@ -34,7 +34,7 @@ namespace RealPresenceDesktop.ServiceEngine
         }
         private void itemVF_PreferenceItemChanged(object sender, PreferenceValueChangedEventArgs e)
         {
-            if (_callStatus == CallStatus.dialPending)
+            if (_callStatus == CallStatus.connected)
             {
                 string enableString = ModuleContext.Instance.UserPreferenceRetriever.GetPreferenceValue(PreferenceKey.ENABLE_VIDEO_FENCE);
                 bool enable = Boolean.Parse(enableString);
@@ -64,12 +64,11 @@ namespace RealPresenceDesktop.ServiceEngine
                 bool enable = Boolean.Parse(enableString);
 
                 string enableDemoString = ModuleContext.Instance.UserPreferenceRetriever.GetPreferenceValue(PreferenceKey.ENABLE_FACE_BRIGHTEN_DEMOMODE);
-                // The demo-mode value is parsed, so a bad value still throws here, but it is never
-                // applied.
                 bool enableDemo = Boolean.Parse(enableDemoString);
 
                 // set preferred value according to config 
                 EnableFaceLighten(enable);
+                EnableFaceLightenDemoMode(enableDemo);
 
                 preferenceVF.PreferenceItemChanged -= itemVF_PreferenceItemChanged;
                 preferenceVF.PreferenceItemChanged += itemVF_PreferenceItemChanged;

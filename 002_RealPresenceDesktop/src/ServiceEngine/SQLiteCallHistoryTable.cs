@@ -281,7 +281,7 @@ namespace RealPresenceDesktop.ServiceEngine
                         connection.Open();
                         SQLiteCommand command = connection.CreateCommand();
                         command.CommandText = m_strQueryDetailForGroupCommand;
-                        SQLiteParameter parameter = new SQLiteParameter("@GroupID", System.Data.DbType.UInt32);
+                        SQLiteParameter parameter = new SQLiteParameter("@GroupID", System.Data.DbType.Int32);
                         parameter.Value = groupID;
                         command.Parameters.Add(parameter);
                         SQLiteDataReader reader = command.ExecuteReader();
@@ -675,7 +675,7 @@ namespace RealPresenceDesktop.ServiceEngine
                 connection.Open();
                 SQLiteCommand command = connection.CreateCommand();
                 command.CommandText = m_strDeleteDetailForGroupCommand;
-                SQLiteParameter parameter = new SQLiteParameter("@ID", System.Data.DbType.UInt32);
+                SQLiteParameter parameter = new SQLiteParameter("@ID", System.Data.DbType.Int32);
                 parameter.Value = groupID;
                 command.Parameters.Add(parameter);
                 Int32 count = command.ExecuteNonQuery();
@@ -696,7 +696,7 @@ namespace RealPresenceDesktop.ServiceEngine
                 connection.Open();
                 SQLiteCommand command = connection.CreateCommand();
                 command.CommandText = m_strDeleteGroupCommand;
-                SQLiteParameter parameter = new SQLiteParameter("@ID", System.Data.DbType.UInt32);
+                SQLiteParameter parameter = new SQLiteParameter("@ID", System.Data.DbType.Int32);
                 parameter.Value = groupID;
                 command.Parameters.Add(parameter);
                 Int32 count = command.ExecuteNonQuery();
@@ -905,7 +905,7 @@ namespace RealPresenceDesktop.ServiceEngine
                 connection.Open();
                 SQLiteCommand command = connection.CreateCommand();
                 command.CommandText = m_strCountOfGroupDetailCommand;
-                SQLiteParameter parameter = new SQLiteParameter("@GroupID", System.Data.DbType.UInt32);
+                SQLiteParameter parameter = new SQLiteParameter("@GroupID", System.Data.DbType.Int32);
                 parameter.Value = groupID;
                 command.Parameters.Add(parameter);
                 nCount = Convert.ToInt32(command.ExecuteScalar());

@@ -984,6 +984,7 @@ namespace RealPresenceDesktop.ServiceEngine
                     {
                         ret = true;
                     }
+                    rdr.Close();
                 }
             }
             catch (Exception e)
@@ -1045,6 +1046,7 @@ namespace RealPresenceDesktop.ServiceEngine
                     {
                         already = true;
                     }
+                    rdr.Close();
 
                     // second, according to if it exist, add it
                     
@@ -1278,6 +1280,7 @@ namespace RealPresenceDesktop.ServiceEngine
                     {
                         DialCount = rdr.GetInt32(rdr.GetOrdinal("LOCAL_DialCount"));
                     }
+                    rdr.Close();
                     // DialCount stays -1 when no row matched, so this also covers unknown
                     // contacts.
                     if (DialCount < 0)

@@ -174,6 +174,7 @@ namespace RealPresenceDesktop.ServiceEngine
                     {
                         isExist = true;
                     }
+                    sdr.Close();
                 }
             }
             return isExist;

@@ -120,7 +120,13 @@ namespace RealPresenceDesktop.ServiceEngine
 
                         if(socket.Poll(200, SelectMode.SelectRead))
                         {
-                            bytesLeft -= socket.Receive(buffer, rcvPtrLen - bytesLeft, bytesLeft, SocketFlags.None);
+                            int received = socket.Receive(buffer, rcvPtrLen - bytesLeft, bytesLeft, SocketFlags.None);
+                            if (received == 0)
+                            {
+                                // Readable but nothing to read: the engine closed the connection.
+                                throw new SocketException((int)SocketError.ConnectionReset);
+                            }
+                            bytesLeft -= received;
                         }
                         else if (_stopThread)
                         {

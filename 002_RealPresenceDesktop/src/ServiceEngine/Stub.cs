@@ -129,6 +129,11 @@ namespace RealPresenceDesktop.ServiceEngine
                     while (bytesLeft > 0)
                     {
                         bytes = _socket.Receive(buffer, rcvPtrLen - bytesLeft, bytesLeft, SocketFlags.None);
+                        if (bytes == 0)
+                        {
+                            // The engine closed the connection in the middle of its answer.
+                            throw new SocketException((int)SocketError.ConnectionReset);
+                        }
                         bytesLeft -= bytes;
                     }
 

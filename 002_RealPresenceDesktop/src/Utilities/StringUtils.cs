@@ -201,6 +201,8 @@ namespace RealPresenceDesktop.Utilities
             { "RPD_EXPORT_CALL_LOG", "Call history" },
             { "RPD_EXPORT_LOCAL_CONTACTS", "Local contacts" },
             { "RPD_EXPORT_CONFIGURATION", "Configuration" },
+            { "RPD_IMPORT_SUCCESS_MSG", "The following were imported:" },
+            { "RPD_IMPORT_FAILED_MSG", "The file cannot be imported. Choose a file made by Export." },
 
             // Licence
             { "RPD_LICENSE_ACTIVEERRORMSG", "Activation failed. Check the license number and activation key." },

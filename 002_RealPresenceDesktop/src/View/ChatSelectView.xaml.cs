@@ -90,6 +90,8 @@ namespace RealPresenceDesktop.View {
             LDAPViewModel vm = this.DataContext as LDAPViewModel;
             if (vm != null) {
                 vm.PromptionVisibility = Visibility.Hidden;
+                // Contacts added or removed since the view was built are listed too.
+                vm.QueryLocalContacts();
             }
             this.Visibility = Visibility.Visible;
 

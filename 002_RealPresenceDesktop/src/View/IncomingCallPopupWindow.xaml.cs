@@ -31,10 +31,10 @@ namespace RealPresenceDesktop.View
         private void AcceptBtn_Click(object sender, RoutedEventArgs e)
         {
            this.Close();
-           // After accepting, the main window is brought back if it is not visible so the call can
-           // be seen.
+           // After accepting, the main window is brought back if it is hidden or minimized so the
+           // call can be seen.
            var window = Utilities.ViewUtils.WPFWindow();
-           if (window.Visibility != Visibility.Visible)
+           if (window.Visibility != Visibility.Visible || window.WindowState == WindowState.Minimized)
            {
                window.restoreWindow();
            }

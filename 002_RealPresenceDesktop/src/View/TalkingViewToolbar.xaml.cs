@@ -343,8 +343,9 @@ namespace RealPresenceDesktop.View
                     // reset video button to enable state.
                     resetVideoMute();
 
-                    // The microphone is muted as part of the disconnect reset, before the timer
-                    // stops and the duration label goes back to zeros.
+                    // The microphone is unmuted as part of the disconnect reset (the command
+                    // inverts its argument), before the timer stops and the duration label goes
+                    // back to zeros.
                     ViewModel.MicMute.Execute(true);
 
                     resetLocalVideoHide();

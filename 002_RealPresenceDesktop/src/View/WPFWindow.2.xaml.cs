@@ -472,6 +472,7 @@ namespace RealPresenceDesktop.View
                 talkingtoolbar.videoMute.Visibility = System.Windows.Visibility.Collapsed;
                 talkingtoolbar.micMuteGrid.Visibility = System.Windows.Visibility.Collapsed;
                 talkingtoolbar.volumeSlider.Visibility = System.Windows.Visibility.Collapsed;
+                talkingtoolbar.volumeTuner.Visibility = System.Windows.Visibility.Collapsed;
                 talkingtoolbar.ViewModel.UIVisibility = Visibility.Visible;
 
                 Grid.SetColumn(talkingtoolbar.hangupButton, 0);

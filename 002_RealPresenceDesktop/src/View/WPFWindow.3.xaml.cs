@@ -537,6 +537,11 @@ namespace RealPresenceDesktop.View
 
         public void RestartAutoDismissTimer(double interval = 3000d)
         {
+            // The call toolbar is shown again until the timer hides it (AutoDismissTimer_Tick).
+            if (this.talkingtoolbar != null)
+            {
+                this.talkingtoolbar.ViewModel.UIVisibility = Visibility.Visible;
+            }
             this.ViewModel.RestartAutoDismissTimer(interval);
         }
         #endregion

@@ -12,7 +12,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Microsoft.Win32;
 using RealPresenceDesktop.Model.Call;
-using RealPresenceDesktop.Model.LicenseManage;
+using RealPresenceDesktop.Model.ImportExport;
 using RealPresenceDesktop.Model.Preference;
 using RealPresenceDesktop.Model.SmartPairing;
 using RealPresenceDesktop.Model.Startup;
@@ -21,6 +21,7 @@ using RealPresenceDesktop.Telstar;
 using RealPresenceDesktop.Utilities;
 using RealPresenceDesktop.View.CCE;
 using RealPresenceDesktop.View.Licence;
+using RealPresenceDesktop.ViewModel.CallStability;
 using RealPresenceDesktop.ViewModel.PPCIP;
 using RealPresenceDesktop.XMLAPI.schema;
 using Application = System.Windows.Application;
@@ -109,6 +110,12 @@ namespace RealPresenceDesktop.View
         private bool _isIncomingCall = false;
         private CallStatus _lastCallStatus = CallStatus.idle;
 
+        // Shown for an incoming call while the main window is hidden, minimized or inactive.
+        private IncomingCallPopupWindow _incomingCallPopup = null;
+
+        // Switches a tunnelled web meeting call to audio only when the far end limits video.
+        private readonly BandwidthLimitationViewModel _bandwidthLimitation = new BandwidthLimitationViewModel();
+
         // Licence pairing mode: only room pairing is offered.
         private bool _isPairingMode = false;
 
@@ -127,6 +134,8 @@ namespace RealPresenceDesktop.View
         {
             LogManager.Debug("WPFWindow::WPFWindow enter");
             InitializeComponent();
+            // A second start finds this window by its title (App.HandOnToRunningInstance).
+            this.Title = NativeMethods.processWindowName;
             ViewUtils.SetWPFWindow(this);
             // Only the audio-only notice binds to the window's view model; the hosted views keep
             // their own view models.
@@ -135,6 +144,7 @@ namespace RealPresenceDesktop.View
             switchTabletModeTimer = new DispatcherTimer();
             switchTabletModeTimer.Interval = TimeSpan.FromMilliseconds(1000);
             switchTabletModeTimer.Tick += new EventHandler(switchTabletModeTimer_Tick);
+            this.AutoDismissTimer.Tick += new EventHandler(AutoDismissTimer_Tick);
 
             this.SourceInitialized += new EventHandler(WPFWindow_SourceInitialized);
 
@@ -168,7 +178,12 @@ namespace RealPresenceDesktop.View
         public string CallString
         {
             get { return _callString; }
-            set { _callString = value; }
+            set
+            {
+                _callString = value;
+                // The call is placed as soon as the call server of its protocol registers.
+                RegisterEventsForAutoMakeCall();
+            }
         }
 
         /// <summary>
@@ -330,6 +345,18 @@ namespace RealPresenceDesktop.View
             }
         }
 
+        /// <summary>
+        /// The call toolbar goes once the pointer has left the window, or a while after the last
+        /// key; RestartAutoDismissTimer shows it again.
+        /// </summary>
+        private void AutoDismissTimer_Tick(object sender, EventArgs e)
+        {
+            if (CallStatus == CallStatus.connected && !this.IsMouseOver && this.talkingtoolbar != null)
+            {
+                this.talkingtoolbar.ViewModel.UIVisibility = Visibility.Hidden;
+            }
+        }
+
         private void Window_MouseLeave(object sender, MouseEventArgs e)
         {
             if (CallStatus == CallStatus.connected)
@@ -348,6 +375,10 @@ namespace RealPresenceDesktop.View
                     break;
                 case "IsContentVideoArrived":
                     responseToContentVideoArrival(IsContentVideoArrived);
+                    break;
+                case "IsRemoteVideoArrived":
+                case "IsPipVideoArrived":
+                    responseToCallVideoArrival(e.PropertyName == "IsPipVideoArrived" ? "pip_video" : "remote_people");
                     break;
                 case "ContentOnlyCallStatus":
                     // A content only web meeting has no call session; its toolbar follows the
@@ -369,6 +400,7 @@ namespace RealPresenceDesktop.View
                 if (status == CallStatus.connected)
                 {
                     this.talkingtoolbar.Visibility = Visibility.Visible;
+                    RestartAutoDismissTimer();
                 }
                 else if (status == CallStatus.disconnected || status == CallStatus.closed || status == CallStatus.idle)
                 {
@@ -381,6 +413,23 @@ namespace RealPresenceDesktop.View
                 case CallStatus.incomingCall:
                     _isIncomingCall = true;
                     _callCameIn = true;
+                    bool autoAnswer;
+                    if (ModuleContext.Instance.CallManager.callSessions.Count == 1
+                        && bool.TryParse(ModuleContext.Instance.UserPreferenceRetriever.GetPreferenceValue(PreferenceKey.AUTOANSWER), out autoAnswer) && autoAnswer)
+                    {
+                        // Answered once every view has seen the call come in; the setting's video
+                        // and microphone mute follow when it connects (IsAutoAnswer*Mute).
+                        this.Dispatcher.BeginInvoke(new Action(() => RealPresenceDesktop.ViewCommands.RPDCommandManager.Instance.AcceptIncomingCall.Execute(null)));
+                        break;
+                    }
+                    // The connecting view answers the call in the window; a window that cannot be
+                    // seen gets the popup in the corner of the screen.
+                    if (_incomingCallPopup == null && (!this.IsVisible || !this.IsActive || this.WindowState == WindowState.Minimized))
+                    {
+                        _incomingCallPopup = new IncomingCallPopupWindow();
+                        _incomingCallPopup.Closed += (s, args) => { _incomingCallPopup = null; };
+                        _incomingCallPopup.Show();
+                    }
                     break;
                 case CallStatus.dialPending:
                 case CallStatus.ringing:
@@ -401,6 +450,11 @@ namespace RealPresenceDesktop.View
                     break;
                 default:
                     break;
+            }
+
+            if (status != CallStatus.incomingCall && _incomingCallPopup != null)
+            {
+                _incomingCallPopup.Close();
             }
 
             _lastCallStatus = status;
@@ -575,6 +629,22 @@ namespace RealPresenceDesktop.View
                 DeviceUtils.StopMPVideo(terminalId, "remote_content");
                 this.contentWindow.Hide();
             }
+        }
+
+        /// <summary>
+        /// The far end's video and the self view of a call are shown in the video area once they
+        /// arrive. A web meeting call shows them from its own views (RPWSDisconnectingView).
+        /// </summary>
+        private void responseToCallVideoArrival(string streamName)
+        {
+            bool arrived = (streamName == "pip_video") ? IsPipVideoArrived : IsRemoteVideoArrived;
+            ICallSession session = ViewModel.CurrentCallSession;
+            if (!arrived || session == null || App.CallCommand != null)
+            {
+                return;
+            }
+            DeviceUtils.StartMPVideo(session.terminalId, streamName, ViewUtils.MainWindowHandle, 0, 0, 1, 1);
+            AdjustVideoPosition();
         }
 
         // The content goes to the second monitor when the user asks for it and one exists,
@@ -888,35 +958,33 @@ namespace RealPresenceDesktop.View
         #region System menu: import, export, about, software update
 
         /// <summary>
-        /// Import: activates the client with a licence file.
+        /// Import: reads back a user profile file written by Export (call history, local
+        /// contacts, configuration).
         /// </summary>
         private void showImportWindow()
         {
             Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog();
-            dialog.DefaultExt = ".txt";
-            dialog.Filter = "All Files (*.*)|*.*";
+            dialog.DefaultExt = ".xml";
+            dialog.Filter = "XML Files (*.xml)|*.xml";
             bool? result = dialog.ShowDialog(this);
             if (result != true)
             {
                 return;
             }
 
-            string licenseNumber;
-            ActiveSoftwareResult activeResult = ModuleContext.Instance.LicenseManager.ImportLicenseFile(dialog.FileName, out licenseNumber);
-            if (activeResult == ActiveSoftwareResult.Success)
+            string[] imported = ImportExportManager.Instance.ImportUserProfile(dialog.FileName);
+            if (imported == null)
             {
-                ViewUtils.LicenseNumber = licenseNumber;
-                if (ViewUtils.LicenseStatus != null)
-                {
-                    ViewUtils.LicenseStatus.status = 3;
-                }
-                SetPairingMode(false);
-                CustomMessageBoxHelper.Show(StringUtils.GetString("RPD_LICENSE_IMPORT_SUCCESS_MSG"), StringUtils.GetString("RPD_MENU_IMPORT"), MessageBoxButton.OK);
+                CustomMessageBoxHelper.Show(StringUtils.GetString("RPD_IMPORT_FAILED_MSG"), StringUtils.GetString("RPD_MENU_IMPORT"), MessageBoxButton.OK);
+                return;
             }
-            else
+
+            string content = StringUtils.GetString("RPD_IMPORT_SUCCESS_MSG");
+            foreach (string part in imported)
             {
-                CustomMessageBoxHelper.Show(StringUtils.GetString("RPD_LICENSE_ACTIVEERRORMSG"), StringUtils.GetString("RPD_MENU_IMPORT"), MessageBoxButton.OK);
+                content += "\n" + StringUtils.GetString(part);
             }
+            CustomMessageBoxHelper.Show(content, StringUtils.GetString("RPD_MENU_IMPORT"), MessageBoxButton.OK);
         }
 
         private void showExportWindow()
@@ -944,6 +1012,16 @@ namespace RealPresenceDesktop.View
             }
             IntPtr menuHandle = GetSystemMenu(handle, false);
             EnableMenuItem(menuHandle, SOFTWARE_UPDATE_MENU_ID, MF_BYCOMMAND | (enable ? MF_ENABLED : MF_GRAYED));
+        }
+
+        /// <summary>
+        /// The update check goes through the management server, so the software update item is
+        /// offered while signed in to it (not in a web meeting launch, which brings its own).
+        /// </summary>
+        private void CMAServerConnectionStatus_ConnectionStatusChanged(object sender, EventArgs e)
+        {
+            EnableSoftwareUpdateMenu(App.CallCommand == null
+                && ModuleContext.Instance.CMAConnectionManager.CMAServerConnectionStatus.Status == Model.ServerConnectionManage.ServerConnectionStatus.Connected);
         }
 
         /// <summary>

@@ -549,6 +549,7 @@ namespace RealPresenceDesktop.View
             ModuleContext.Instance.XMPPManager.XMPPUnSubscribeBuddy += new EventHandler<RealPresenceDesktop.Model.XMPP.XMPPUnSubscribeBuddyEventArgs>(XMPPManager_XMPPUnSubscribeBuddy);
             
             ModuleContext.Instance.CCEManager.CCEPairStatusChanged += new EventHandler<CCEPairStatusChangedEventArgs>(CCEManager_CCEPairStatusChanged);
+            ModuleContext.Instance.CMAConnectionManager.CMAServerConnectionStatus.ConnectionStatusChanged += new EventHandler(CMAServerConnectionStatus_ConnectionStatusChanged);
             RegisterEventsForAutoMakeCall();
             navBar.IsVisibleChanged += new DependencyPropertyChangedEventHandler(navBar_IsVisibleChanged);
             LogManager.Debug("WPFWindow::registerEvents exit");

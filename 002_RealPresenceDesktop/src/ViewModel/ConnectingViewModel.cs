@@ -94,6 +94,8 @@ namespace RealPresenceDesktop.ViewModel
             // CallIndicatorVisibility is computed from CallStatus and has no setter, so it is
             // announced here after the base class updates the status.
             OnPropertyChanged("CallIndicatorVisibility");
+            // IgnoreString is computed from CallStatus too, which the base class has only now set.
+            OnPropertyChanged("IgnoreString");
             LogManager.Debug("ConnectingViewModel::onCallStatusChanged exit");
         }
         #endregion

@@ -16,6 +16,11 @@ namespace RealPresenceDesktop.Model.LicenseManage
 
         ActiveStatus Status { get; }
 
+        /// <summary>
+        /// Days of trial left in the last trial notice of the licence module; -1 before any.
+        /// </summary>
+        int TrialDays { get; }
+
         LicenseStatus StartLicenseModule();
 
         ActiveSoftwareResult DoActive(string license, string keycode);

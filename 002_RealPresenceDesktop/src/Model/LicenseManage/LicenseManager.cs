@@ -67,11 +67,14 @@ namespace RealPresenceDesktop.Model.LicenseManage
             LicenseStatus ret= _engine.StartLicenseModule();
 
             // Status is set on the WPF UI thread, so ActiveStatusChanged fires there and after
-            // this method has already returned.
-            System.Windows.Application.Current.Dispatcher.BeginInvoke((Action)(() =>
+            // this method has already returned. Without an answer the status stays as it is.
+            if (ret != null)
             {
-                this.Status = (ActiveStatus)ret.status;
-            }));
+                System.Windows.Application.Current.Dispatcher.BeginInvoke((Action)(() =>
+                {
+                    this.Status = (ActiveStatus)ret.status;
+                }));
+            }
 
             currTime = System.DateTime.Now;
             LogManager.Debug("Performance detect------StartLicenseModule exit: " + currTime.ToString("HH:mm:ss.fff"));
@@ -145,8 +148,20 @@ namespace RealPresenceDesktop.Model.LicenseManage
             }
         }
 
+        /// <summary>
+        /// Days of trial left in the licence module's last notice; -1 until one came. Kept so a
+        /// trial screen opened after the notice still shows them.
+        /// </summary>
+        public int TrialDays
+        {
+            get { return _trialDays; }
+        }
+
+        private int _trialDays = -1;
+
         private void OnTrialNotification(object sender, TrialNotificationEventArgs args)
         {
+            _trialDays = args.Days;
             if (TrialNotificationEvent != null)
             {
                 TrialNotificationEvent(this, args);

@@ -435,6 +435,8 @@ namespace RealPresenceDesktop.Model.SmartPairing{
 
 		public void StartDiscoveringDevices()
 		{
+			RoomControl.StartDiscoveringDevices();
+			_isDiscoveringDevices = true;
 		}
 
 		/** 

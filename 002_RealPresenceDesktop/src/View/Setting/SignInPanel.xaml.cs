@@ -106,6 +106,9 @@ namespace RealPresenceDesktop.View.Setting
                 if (ViewUtils.WPFWindow().CentralPanel != null && ViewUtils.WPFWindow().CentralPanel == ViewUtils.WPFWindow().signInView)
                 {
                     ViewUtils.CloseCentralPanel();
+                    // Signed in: on to the choice between calling and pairing (or the remembered one).
+                    ViewUtils.WPFWindow().selectScenarioView.ShowPanel();
+                    ViewUtils.ShowNavBar(true, false);
                 }
             }
             LogManager.Debug("SignInPanel::CMAStatusChanged end!");

@@ -377,6 +377,8 @@ namespace RealPresenceDesktop.View.SideBarInCall
                         // This calls the handler directly rather than raising ClickEvent.
                         ChatButton_Click(ChatButton, new RoutedEventArgs());
                         ViewUtils.GetSidebar().chatView.DirectToConcreteChatorInputView(ModuleContext.Instance.ChatManager.CallChatorJID);
+                        // Used once: a later call placed elsewhere does not open this chat again.
+                        ModuleContext.Instance.ChatManager.IsCallFromChat = false;
                         NotifyPropertyChanged();
                     }
                     else if (ViewUtils.WPFWindow().siderBar.shouldExpandChatInputView)

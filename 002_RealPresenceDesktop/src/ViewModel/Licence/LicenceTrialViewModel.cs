@@ -24,6 +24,11 @@ namespace RealPresenceDesktop.ViewModel.Licence
             }
             if (licenceMgr != null)
             {
+                // A notice that came before this screen was built still counts.
+                if (licenceMgr.TrialDays >= 0)
+                {
+                    _trialDaysLeft = licenceMgr.TrialDays;
+                }
                 licenceMgr.TrialNotificationEvent += LicenceMgr_TrialNotificationEvent;
                 licenceMgr.ActiveStatusChanged += LicenceMgr_ActiveStatusChanged;
             }

@@ -98,7 +98,9 @@ namespace RealPresenceDesktop.ViewModel.Setting
 
         protected override string CheckRequiredFields()
         {
-            if (String.IsNullOrEmpty((ServerAddress ?? string.Empty).Trim()) && String.IsNullOrEmpty((Email ?? string.Empty).Trim()))
+            // The server is the one found from the e-mail address or the one typed; with neither
+            // the sign-in assistant has nothing to connect to and the page would wait for ever.
+            if (String.IsNullOrEmpty((ServerAddress ?? string.Empty).Trim()))
             {
                 return StringUtils.GetString("RPD_SIGNIN_EMPTY_SERVER");
             }

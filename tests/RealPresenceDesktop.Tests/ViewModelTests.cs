@@ -1,0 +1,515 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using RealPresenceDesktop.Model.CMAIntegration;
+using RealPresenceDesktop.Model.ErrorManager;
+using RealPresenceDesktop.Model.Preference;
+using RealPresenceDesktop.Model.ServerConnectionManage;
+using RealPresenceDesktop.ServiceEngine;
+using RealPresenceDesktop.ViewModel;
+using RealPresenceDesktop.View.Setting;
+using RealPresenceDesktop.ViewModel.Setting;
+using Xunit;
+
+namespace RealPresenceDesktop.Tests
+{
+    /// <summary>
+    /// The view models of the dial pad, the settings pages and the sign-in pages over the real
+    /// preference store: a UserPreferenceManager on a fresh RPD.s3db, filled with the install
+    /// defaults the way start-up does it (DBManager.Initialize, Init, PreferenceValidator).
+    /// What the store holds after an action is also read back from the database.
+    /// </summary>
+    public class ViewModelTests : IDisposable
+    {
+        private readonly string _dir;
+        private readonly UserPreferenceManager _store;
+        private readonly List<PreferenceNotificationMediator> _watchers = new List<PreferenceNotificationMediator>();
+
+        public ViewModelTests()
+        {
+            _dir = Path.Combine(Path.GetTempPath(), "rpd-vm-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _dir);
+            // StartupManager makes the user folder before the database is opened.
+            Directory.CreateDirectory(Path.Combine(_dir, "RealPresence Desktop"));
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            Assert.True(DBManager.Instance.Initialize());
+
+            _store = new UserPreferenceManager(DBManager.Instance.PreferenceDbAccessor);
+            Assert.True(_store.Init());
+            Assert.True(new PreferenceValidator(_store, _store, "./Resources/PreferenceInitialValue.xml").Validate());
+        }
+
+        public void Dispose()
+        {
+            foreach (PreferenceNotificationMediator watcher in _watchers)
+            {
+                PreferenceNotificationMediatorManager.Instance.FinishUsingMediator(watcher);
+            }
+            try
+            {
+                Directory.Delete(_dir, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+
+        #region Helpers
+
+        /// <summary>
+        /// Watches the keys the way the call-server monitor does; the counter goes up on each event.
+        /// </summary>
+        private int[] Watch(params PreferenceKey[] keys)
+        {
+            int[] count = new int[1];
+            PreferenceNotificationMediator watcher = PreferenceNotificationMediatorManager.Instance.ObserveAmongSettings(new List<PreferenceKey>(keys), _store);
+            watcher.SomePreferenceItemChanged += (s, e) => count[0]++;
+            _watchers.Add(watcher);
+            return count;
+        }
+
+        /// <summary>
+        /// The value a restart would load from the database.
+        /// </summary>
+        private static string Reloaded(PreferenceKey key)
+        {
+            UserPreferenceManager fresh = new UserPreferenceManager(DBManager.Instance.PreferenceDbAccessor);
+            Assert.True(fresh.Init());
+            return fresh.GetPreferenceValue(key);
+        }
+
+        private void Set(PreferenceKey key, string value)
+        {
+            _store.GetPreferenceItem(key).ChangeValueAndNotify(value, null);
+        }
+
+        /// <summary>
+        /// Stands for the provisioning engine behind the sign-in pages; records what reaches it.
+        /// </summary>
+        private class RecordingSigninAssistant : ICMASigninAssistant
+        {
+            public readonly List<SigninInfo> Logins = new List<SigninInfo>();
+
+            public void Login(SigninInfo info)
+            {
+                Logins.Add(info);
+            }
+
+            public void Logout()
+            {
+            }
+
+            public void SkipLogin()
+            {
+            }
+
+            public bool IsSigninInfoCompleted(SigninInfo info)
+            {
+                return true;
+            }
+
+            /// <summary>Only example.com has a provisioning server.</summary>
+            public int ResolveCMAAddressByEmail(string emailAddress, out string resolvedAddress, out int port)
+            {
+                bool found = emailAddress.EndsWith("@example.com");
+                resolvedAddress = found ? "cma.example.com" : string.Empty;
+                port = found ? 443 : -1;
+                return found ? 0 : -1;
+            }
+
+            public SigninInfo CurrentSavedSigninInfo
+            {
+                get { return null; }
+            }
+
+            public bool InitCMAServerConnection()
+            {
+                return true;
+            }
+        }
+
+        private class CmaStatus : IServerConnectionStatusIndicator
+        {
+            public event EventHandler ConnectionStatusChanged;
+
+            public ServerConnectionStatus Status { get; private set; }
+
+            public string ServerAddress
+            {
+                get { return "cma.example.com"; }
+            }
+
+            public ErrorMessage ErrorMessage { get; private set; }
+
+            public void Report(ServerConnectionStatus status, ErrorMessage error)
+            {
+                Status = status;
+                ErrorMessage = error;
+                ConnectionStatusChanged(this, EventArgs.Empty);
+            }
+        }
+
+        #endregion
+
+        #region 1. Dial pad codes
+
+        [Fact]
+        public void SimpleSdpCodeFlipsTheStoredSettingAndTellsItsWatcherOnce()
+        {
+            DialPadPanelViewModel dialPad = new DialPadPanelViewModel(_store);
+            int[] told = Watch(PreferenceKey.SUPPORT_SIMPLE_SDP);
+
+            Assert.True(dialPad.ToggleShortenSDP());
+            Assert.Equal("True", _store.GetPreferenceValue(PreferenceKey.SUPPORT_SIMPLE_SDP));
+            Assert.Equal("True", Reloaded(PreferenceKey.SUPPORT_SIMPLE_SDP));
+            Assert.Equal(1, told[0]);
+
+            Assert.False(dialPad.ToggleShortenSDP());
+            Assert.Equal("False", Reloaded(PreferenceKey.SUPPORT_SIMPLE_SDP));
+            Assert.Equal(2, told[0]);
+        }
+
+        [Fact]
+        public void MusicModeCodeFlipsStoredMusicModeOnly()
+        {
+            DialPadPanelViewModel dialPad = new DialPadPanelViewModel(_store);
+            int[] told = Watch(PreferenceKey.ENABLE_MUSIC_MODE);
+
+            Assert.True(dialPad.ToggleMusicMode());
+
+            Assert.Equal("True", Reloaded(PreferenceKey.ENABLE_MUSIC_MODE));
+            Assert.Equal("False", Reloaded(PreferenceKey.SUPPORT_SIMPLE_SDP));
+            Assert.Equal(1, told[0]);
+        }
+
+        [Fact]
+        public void TypingANumberChangesNoPreference()
+        {
+            DialPadPanelViewModel dialPad = new DialPadPanelViewModel(_store);
+            int[] told = Watch(PreferenceKey.SUPPORT_SIMPLE_SDP, PreferenceKey.ENABLE_MUSIC_MODE);
+            List<string> changed = new List<string>();
+            dialPad.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            dialPad.CallAddress = "5551234";
+            dialPad.CallAddress = null;
+
+            Assert.Equal(string.Empty, dialPad.CallAddress);
+            Assert.Equal(new[] { "CallAddress", "CallAddress" }, changed);
+            Assert.Equal(0, told[0]);
+            Assert.Equal("False", Reloaded(PreferenceKey.SUPPORT_SIMPLE_SDP));
+            Assert.Equal("false", Reloaded(PreferenceKey.ENABLE_MUSIC_MODE));
+        }
+
+        [Theory]
+        [InlineData(null)]
+        [InlineData("yes")]
+        public void DialPadCodeTreatsAMissingOrUnreadableValueAsOff(string stored)
+        {
+            if (stored == null)
+            {
+                _store.RemovePreferenceItem(PreferenceKey.SUPPORT_SIMPLE_SDP);
+            }
+            else
+            {
+                Set(PreferenceKey.SUPPORT_SIMPLE_SDP, stored);
+            }
+
+            Assert.True(new DialPadPanelViewModel(_store).ToggleShortenSDP());
+
+            Assert.Equal("True", _store.GetPreferenceValue(PreferenceKey.SUPPORT_SIMPLE_SDP));
+            Assert.Equal("True", Reloaded(PreferenceKey.SUPPORT_SIMPLE_SDP));
+        }
+
+        #endregion
+
+        #region 2. Settings save and cancel
+
+        [Fact]
+        public void H323PageSaveReachesTheStoreAndTellsTheWatcherOnce()
+        {
+            H323PanelViewModel h323 = new H323PanelViewModel(_store);
+            int[] told = Watch(PreferenceKey.ENABLE_H323, PreferenceKey.GK_SERVER_REGISTRATION, PreferenceKey.GK_ADDRESS, PreferenceKey.H323_ENABLE_H460);
+
+            h323.UseGatekeeper = true;
+            h323.GatekeeperAddress = " gk.example.com ";
+            h323.EnableH460 = true;
+            Assert.True(h323.CanSave());
+            h323.SaveAll();
+            // What SettingsViewModel.SaveAll does after the pages have saved.
+            PreferenceNotificationMediatorManager.Instance.NotifyChanges();
+
+            Assert.Equal("True", _store.GetPreferenceValue(PreferenceKey.GK_SERVER_REGISTRATION));
+            Assert.Equal("gk.example.com", Reloaded(PreferenceKey.GK_ADDRESS));
+            Assert.Equal("enabled", Reloaded(PreferenceKey.H323_ENABLE_H460));
+            Assert.Equal("True", Reloaded(PreferenceKey.ENABLE_H323));
+            Assert.Equal(1, told[0]);
+        }
+
+        [Fact]
+        public void SipPageCancelRestoresTheStoredValues()
+        {
+            SipPanelViewModel sip = new SipPanelViewModel(_store);
+            int edits = 0;
+            sip.SettingChanged += (s, e) => edits++;
+
+            sip.UseSipServer = true;
+            sip.ProxyServer = "proxy.example.com";
+            sip.UserName = "alice";
+            sip.UserName = "alice";
+            Assert.Equal(3, edits);
+
+            sip.CancelSetting();
+
+            Assert.False(sip.UseSipServer);
+            Assert.Equal(string.Empty, sip.ProxyServer);
+            Assert.Equal(string.Empty, sip.UserName);
+            Assert.Equal(string.Empty, Reloaded(PreferenceKey.SIP_PROXY_SERVER));
+            Assert.Equal("False", _store.GetPreferenceValue(PreferenceKey.SIP_SERVER_REGISTRATION));
+        }
+
+        [Fact]
+        public void PageSaveAddsAPreferenceTheStoreLacks()
+        {
+            _store.RemovePreferenceItem(PreferenceKey.SIP_DOMAIN);
+            SipPanelViewModel sip = new SipPanelViewModel(_store);
+
+            sip.Domain = "example.com";
+            sip.SaveAll();
+
+            Assert.Equal("example.com", _store.GetPreferenceValue(PreferenceKey.SIP_DOMAIN));
+            Assert.Equal("example.com", Reloaded(PreferenceKey.SIP_DOMAIN));
+        }
+
+        #endregion
+
+        #region 3. Sign-in: empty fields
+
+        [Theory]
+        [InlineData("", " ", "alice", "pw", "Enter the server address.")]
+        [InlineData("", "cma.example.com", " ", "pw", "Enter your user name.")]
+        [InlineData("", "cma.example.com", "alice", "", "Enter your password.")]
+        public void EnterpriseSignInWithAnEmptyFieldSaysWhichAndSendsNothing(string email, string server, string user, string password, string message)
+        {
+            RecordingSigninAssistant engine = new RecordingSigninAssistant();
+            SignInPanelViewModel signIn = new SignInPanelViewModel(_store, engine, new CmaStatus());
+            signIn.Email = email;
+            signIn.ServerAddress = server;
+            signIn.UserName = user;
+            signIn.Password = password;
+
+            Assert.False(signIn.SignIn());
+
+            Assert.Equal(message, signIn.RegisteErrorMsg);
+            Assert.True(signIn.IsRegisteErrorMsgVisible);
+            Assert.False(signIn.IsSigningIn);
+            Assert.Empty(engine.Logins);
+            Assert.Equal("False", Reloaded(PreferenceKey.ENABLE_CMA));
+            Assert.Equal(string.Empty, Reloaded(PreferenceKey.CMA_USER_NAME));
+        }
+
+        [Theory]
+        [InlineData("", "pw", "Enter your user name.")]
+        [InlineData("bob", "", "Enter your password.")]
+        public void CloudSignInWithAnEmptyFieldSaysWhichAndSendsNothing(string user, string password, string message)
+        {
+            RecordingSigninAssistant engine = new RecordingSigninAssistant();
+            RPCloudSignInPanelViewModel signIn = new RPCloudSignInPanelViewModel(_store, engine, new CmaStatus());
+            signIn.UserName = user;
+            signIn.Password = password;
+
+            Assert.False(signIn.SignIn());
+
+            Assert.Equal(message, signIn.RegisteErrorMsg);
+            Assert.Empty(engine.Logins);
+            Assert.Equal(string.Empty, Reloaded(PreferenceKey.RPCLOUD_CMA_USER_NAME));
+            Assert.Equal("Enterprise", Reloaded(PreferenceKey.CMA_SIGN_IN_MODE));
+        }
+
+        #endregion
+
+        #region 4. Rules and branches
+
+        [Fact]
+        public void EnterpriseSignInTakesTheServerFoundFromTheEmailAndNoAccountWithIntegratedLogin()
+        {
+            RecordingSigninAssistant engine = new RecordingSigninAssistant();
+            SignInPanelViewModel signIn = new SignInPanelViewModel(_store, engine, new CmaStatus());
+            int[] told = Watch(PreferenceKey.ENABLE_CMA);
+            signIn.Email = " alice@example.com ";
+            signIn.EnableIntegratedLogin = true;
+            signIn.SetCurrentStage(SignInStage.ServerStatge);
+
+            Assert.True(signIn.SignIn());
+
+            SigninInfo sent = Assert.Single(engine.Logins);
+            Assert.Equal("alice@example.com", sent._email);
+            Assert.Equal("cma.example.com", sent._serverAddress);
+            Assert.True(sent._isIntegratedLogin);
+            Assert.Equal(CMASignInMode.Enterprise, sent._signinMode);
+            Assert.Equal("alice@example.com", Reloaded(PreferenceKey.CMA_EMAIL));
+            Assert.Equal("True", Reloaded(PreferenceKey.CMA_INTEGRATED_LOGIN));
+            Assert.Equal("True", Reloaded(PreferenceKey.ENABLE_CMA));
+            Assert.Equal(1, told[0]);
+            Assert.True(signIn.IsSigningIn);
+            Assert.False(signIn.SignInCommand.CanExecute(null));
+        }
+
+        [Fact]
+        public void CloudSignInStoresTheAccountButNoUnsavedPassword()
+        {
+            RecordingSigninAssistant engine = new RecordingSigninAssistant();
+            RPCloudSignInPanelViewModel signIn = new RPCloudSignInPanelViewModel(_store, engine, new CmaStatus());
+            signIn.UserName = " bob ";
+            signIn.Password = "secret";
+            signIn.IsSavePassword = false;
+
+            Assert.True(signIn.SignIn());
+
+            SigninInfo sent = Assert.Single(engine.Logins);
+            Assert.Equal("bob", sent._username);
+            Assert.Equal("secret", sent._password);
+            Assert.Equal(CMASignInMode.RPCloud, sent._signinMode);
+            Assert.Equal("RPCloud", Reloaded(PreferenceKey.CMA_SIGN_IN_MODE));
+            Assert.Equal("bob", Reloaded(PreferenceKey.RPCLOUD_CMA_USER_NAME));
+            Assert.Equal("False", Reloaded(PreferenceKey.IS_SAVING_RPCLOUD_CMA_PASSWORD));
+            Assert.Equal(string.Empty, Reloaded(PreferenceKey.RPCLOUD_CMA_PASSWORD));
+        }
+
+        [Theory]
+        [InlineData("Wrong user name or password.", "Wrong user name or password.")]
+        [InlineData(null, "Sign-in failed.")]
+        public void SignInRefusedByTheServerShowsItsReason(string serverMessage, string shown)
+        {
+            CmaStatus status = new CmaStatus();
+            RPCloudSignInPanelViewModel signIn = new RPCloudSignInPanelViewModel(_store, new RecordingSigninAssistant(), status);
+            signIn.UserName = "bob";
+            signIn.Password = "secret";
+            signIn.IsSavePassword = false;
+            Assert.True(signIn.SignIn());
+
+            status.Report(ServerConnectionStatus.Disconnected, serverMessage == null ? null : new ErrorMessage { BreifMessage = serverMessage });
+
+            Assert.False(signIn.IsSigningIn);
+            Assert.True(signIn.IsRegisteErrorMsgVisible);
+            Assert.Equal(shown, signIn.RegisteErrorMsg);
+        }
+
+        [Fact]
+        public void ServerAnswerWhileNotSigningInIsIgnored()
+        {
+            CmaStatus status = new CmaStatus();
+            SignInPanelViewModel signIn = new SignInPanelViewModel(_store, new RecordingSigninAssistant(), status);
+
+            status.Report(ServerConnectionStatus.Disconnected, new ErrorMessage { BreifMessage = "Connection lost." });
+
+            Assert.False(signIn.IsRegisteErrorMsgVisible);
+            Assert.Equal(string.Empty, signIn.RegisteErrorMsg);
+        }
+
+        [Theory]
+        [InlineData(1023, 3230, false, "The UDP start port must be between 1024 and 65528.")]
+        [InlineData(65529, 3230, false, "The UDP start port must be between 1024 and 65528.")]
+        [InlineData(1024, 65528, true, "")]
+        [InlineData(3230, 1000, false, "The TCP start port must be between 1024 and 65528.")]
+        public void NatPortRangeMustLieBetween1024And65535(int udpStart, int tcpStart, bool valid, string message)
+        {
+            NATSettingsViewModel nat = new NATSettingsViewModel(_store);
+
+            nat.UdpStartPort = udpStart;
+            nat.TcpStartPort = tcpStart;
+
+            Assert.Equal(valid, nat.CanSave());
+            Assert.Equal(message, nat.ErrorMsg);
+        }
+
+        [Fact]
+        public void NatRangeKeepsItsStoredWidthAndABackwardRangeGetsTheDefault()
+        {
+            Set(PreferenceKey.CALL_UDP_START_PORT, "5000");
+            Set(PreferenceKey.CALL_UDP_END_PORT, "5010");
+            Set(PreferenceKey.CALL_TCP_START_PORT, "6000");
+            Set(PreferenceKey.CALL_TCP_END_PORT, "5000");
+            NATSettingsViewModel nat = new NATSettingsViewModel(_store);
+            Assert.Equal(6007, nat.TcpEndPort);
+
+            nat.UdpStartPort = 7000;
+            nat.SaveAll();
+
+            Assert.Equal(7010, nat.UdpEndPort);
+            Assert.Equal("7000", Reloaded(PreferenceKey.CALL_UDP_START_PORT));
+            Assert.Equal("7010", Reloaded(PreferenceKey.CALL_UDP_END_PORT));
+            Assert.Equal("6007", Reloaded(PreferenceKey.CALL_TCP_END_PORT));
+        }
+
+        [Theory]
+        [InlineData(false, false, "not an address", true)]
+        [InlineData(true, true, "not an address", true)]
+        [InlineData(true, false, "203.0.113.7", true)]
+        [InlineData(true, false, "203.0.113", false)]
+        [InlineData(true, false, "203.0.113.256", false)]
+        [InlineData(true, false, "203.0.x.7", false)]
+        [InlineData(true, false, "", false)]
+        public void NatTypedWanAddressMustBeIPv4(bool useNat, bool autoDetect, string address, bool valid)
+        {
+            NATSettingsViewModel nat = new NATSettingsViewModel(_store);
+            nat.UseNatConfig = useNat;
+            nat.AutoDetectNatAddress = autoDetect;
+            nat.NatWanAddress = address;
+
+            Assert.Equal(valid, nat.CanSave());
+            Assert.Equal(valid ? string.Empty : "The NAT public (WAN) address is not a valid IPv4 address.", nat.ErrorMsg);
+        }
+
+        [Theory]
+        [InlineData(true, true, " ", false)]
+        [InlineData(true, true, "gk.example.com", true)]
+        [InlineData(true, false, "", true)]
+        [InlineData(false, true, "", true)]
+        public void GatekeeperRegistrationNeedsAnAddress(bool h323, bool useGatekeeper, string address, bool valid)
+        {
+            H323PanelViewModel page = new H323PanelViewModel(_store);
+            page.EnableH323Call = h323;
+            page.UseGatekeeper = useGatekeeper;
+            page.GatekeeperAddress = address;
+
+            Assert.Equal(valid, page.CanSave());
+        }
+
+        [Theory]
+        [InlineData("enabled", true)]
+        [InlineData("True", true)]
+        [InlineData("disabled", false)]
+        public void H460IsReadFromTheEngineNamesOrABooleanAndSavedAsTheEngineName(string stored, bool enabled)
+        {
+            Set(PreferenceKey.H323_ENABLE_H460, stored);
+
+            H323PanelViewModel page = new H323PanelViewModel(_store);
+            Assert.Equal(enabled, page.EnableH460);
+
+            page.SaveAll();
+            Assert.Equal(enabled ? "enabled" : "disabled", Reloaded(PreferenceKey.H323_ENABLE_H460));
+        }
+
+        [Theory]
+        [InlineData(true, true, "", "", "alice", false)]
+        [InlineData(true, true, "registrar.example.com", "", "alice", true)]
+        [InlineData(true, true, "", "proxy.example.com", "alice", true)]
+        [InlineData(true, true, "registrar.example.com", "", " ", false)]
+        [InlineData(true, false, "", "", "", true)]
+        [InlineData(false, true, "", "", "", true)]
+        public void SipRegistrationNeedsAServerAndAUser(bool sip, bool useServer, string registrar, string proxy, string user, bool valid)
+        {
+            SipPanelViewModel page = new SipPanelViewModel(_store);
+            page.EnableSipCall = sip;
+            page.UseSipServer = useServer;
+            page.RegistrarServer = registrar;
+            page.ProxyServer = proxy;
+            page.UserName = user;
+
+            Assert.Equal(valid, page.CanSave());
+        }
+
+        #endregion
+    }
+}
