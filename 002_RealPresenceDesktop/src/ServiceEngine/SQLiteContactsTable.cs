@@ -1159,7 +1159,6 @@ namespace RealPresenceDesktop.ServiceEngine
                     else
                         ucmd.Parameters.Add(new SQLiteParameter("@LDAP_XmppJid", contact.LDAPXmppJid));
 
-                    // For custom contacts @IsCustom is not bound here.
                     int i = 1;
                     if (true == contact.IsCustom)
                     {
@@ -1173,8 +1172,9 @@ namespace RealPresenceDesktop.ServiceEngine
                     else
                     {
                         i = 0;
-                        ucmd.Parameters.Add(new SQLiteParameter("@IsCustom", i));
                     }
+                    // A custom contact is already deleted above, so the update then changes no row.
+                    ucmd.Parameters.Add(new SQLiteParameter("@IsCustom", i));
                     ucmd.ExecuteNonQuery();
 
                     conn.Close();

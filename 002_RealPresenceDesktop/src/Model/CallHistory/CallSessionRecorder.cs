@@ -101,10 +101,11 @@ namespace RealPresenceDesktop.Model.CallHistory
                         _detailInfo.CallDirection = CallDirection.IncomingCallMissed;
                     }
 
+                    // An outgoing call that never reached connected is stored as unreachable.
                     if (_detailInfo.CallDirection == CallDirection.OutgoingCall && 
                         _isOutgoingcallReached == false)
                     {
-                        _detailInfo.CallDirection = CallDirection.OutgoingCall;
+                        _detailInfo.CallDirection = CallDirection.OutgoingCallUnreachable;
                     }
 
                     // The direction is saved here and written back below, so the address copying
