@@ -150,6 +150,7 @@ namespace RealPresenceDesktop.View
             DialPadViewViewModel viewmodel = new DialPadViewViewModel();
             this.DataContext = viewmodel;
             _viewmodel = viewmodel;
+            _viewmodel.NeedRedirectToDialPadPanel += _viewmodel_NeedRedirectToDialPadPanel;
         }
         /// <summary>
         /// This CCE subscription is made once, in the constructor. The other subscriptions are
