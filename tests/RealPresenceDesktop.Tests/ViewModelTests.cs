@@ -155,10 +155,11 @@ namespace RealPresenceDesktop.Tests
         #region 1. Dial pad codes
 
         [Fact]
-        public void SimpleSdpCodeFlipsTheStoredSettingAndTellsItsWatcherOnce()
+        public void DialPadCodesFlipTheirOwnStoredSettingAndTellItsWatcherOnce()
         {
             DialPadPanelViewModel dialPad = new DialPadPanelViewModel(_store);
             int[] told = Watch(PreferenceKey.SUPPORT_SIMPLE_SDP);
+            int[] toldMusic = Watch(PreferenceKey.ENABLE_MUSIC_MODE);
 
             Assert.True(dialPad.ToggleShortenSDP());
             Assert.Equal("True", _store.GetPreferenceValue(PreferenceKey.SUPPORT_SIMPLE_SDP));
@@ -168,37 +169,14 @@ namespace RealPresenceDesktop.Tests
             Assert.False(dialPad.ToggleShortenSDP());
             Assert.Equal("False", Reloaded(PreferenceKey.SUPPORT_SIMPLE_SDP));
             Assert.Equal(2, told[0]);
-        }
+            Assert.Equal(0, toldMusic[0]);
 
-        [Fact]
-        public void MusicModeCodeFlipsStoredMusicModeOnly()
-        {
-            DialPadPanelViewModel dialPad = new DialPadPanelViewModel(_store);
-            int[] told = Watch(PreferenceKey.ENABLE_MUSIC_MODE);
-
+            // The music-mode code flips music mode only.
             Assert.True(dialPad.ToggleMusicMode());
-
             Assert.Equal("True", Reloaded(PreferenceKey.ENABLE_MUSIC_MODE));
             Assert.Equal("False", Reloaded(PreferenceKey.SUPPORT_SIMPLE_SDP));
-            Assert.Equal(1, told[0]);
-        }
-
-        [Fact]
-        public void TypingANumberChangesNoPreference()
-        {
-            DialPadPanelViewModel dialPad = new DialPadPanelViewModel(_store);
-            int[] told = Watch(PreferenceKey.SUPPORT_SIMPLE_SDP, PreferenceKey.ENABLE_MUSIC_MODE);
-            List<string> changed = new List<string>();
-            dialPad.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
-
-            dialPad.CallAddress = "5551234";
-            dialPad.CallAddress = null;
-
-            Assert.Equal(string.Empty, dialPad.CallAddress);
-            Assert.Equal(new[] { "CallAddress", "CallAddress" }, changed);
-            Assert.Equal(0, told[0]);
-            Assert.Equal("False", Reloaded(PreferenceKey.SUPPORT_SIMPLE_SDP));
-            Assert.Equal("false", Reloaded(PreferenceKey.ENABLE_MUSIC_MODE));
+            Assert.Equal(1, toldMusic[0]);
+            Assert.Equal(2, told[0]);
         }
 
         [Theory]

@@ -29,6 +29,7 @@ namespace RealPresenceDesktop.UpdateModule
         private string _packageUri = string.Empty;
         private string _downloadPath;
         private volatile bool _cancelRequested = false;
+        private volatile bool _downloading = false;
 
         public RPDUpdater(string uri)
         {
@@ -79,12 +80,13 @@ namespace RealPresenceDesktop.UpdateModule
         }
 
         /// <summary>
-        /// Asks a running download to stop; the partly downloaded file is removed.
+        /// Asks a running download to stop; the partly downloaded file is removed. False when no
+        /// download is running (none started, or it has already ended).
         /// </summary>
         public bool CancelDownload()
         {
             _cancelRequested = true;
-            return true;
+            return _downloading;
         }
 
         /// <summary>
@@ -99,6 +101,7 @@ namespace RealPresenceDesktop.UpdateModule
             }
 
             _cancelRequested = false;
+            _downloading = true;
             try
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(_packageUri);
@@ -152,6 +155,10 @@ namespace RealPresenceDesktop.UpdateModule
             {
                 LogManager.Error("RPDUpdater::download of {0} failed: {1}", _packageUri, e.Message);
                 return false;
+            }
+            finally
+            {
+                _downloading = false;
             }
         }
 

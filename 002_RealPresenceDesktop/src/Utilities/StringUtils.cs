@@ -206,7 +206,6 @@ namespace RealPresenceDesktop.Utilities
 
             // Licence
             { "RPD_LICENSE_ACTIVEERRORMSG", "Activation failed. Check the license number and activation key." },
-            { "RPD_LICENSE_IMPORT_SUCCESS_MSG", "The license was imported and the product is activated." },
             { "RPD_LICENSE_NOT_ACTIVATED", "The product is not activated." },
             { "RPD_LICENSE_NOT_USABLE", "The license cannot be used." },
             { "RPD_LICENSE_ACTIVATED", "The product is activated." },

@@ -18,19 +18,9 @@ namespace RealPresenceDesktop.View
             DependencyProperty.RegisterAttached("ImageUri", typeof(Uri), typeof(ButtonImageDependencyObject),
                 new FrameworkPropertyMetadata(null));
 
-        public static ImageSource GetImage(DependencyObject obj)
-        {
-            return (ImageSource)obj.GetValue(ImageProperty);
-        }
-
         public static void SetImage(DependencyObject obj, ImageSource value)
         {
             obj.SetValue(ImageProperty, value);
-        }
-
-        public static Uri GetImageUri(DependencyObject obj)
-        {
-            return (Uri)obj.GetValue(ImageUriProperty);
         }
 
         public static void SetImageUri(DependencyObject obj, Uri value)

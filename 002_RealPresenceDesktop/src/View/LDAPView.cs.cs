@@ -1130,7 +1130,7 @@ namespace RealPresenceDesktop.View
                 if (contactInfo.ShouldMakeCallDirectely())
                 {
                     // A single device is dialled with its full set of addresses and the user's
-                    // call type and recall choice. With several devices, a video call goes to
+                    // call type and recall choice. With several devices, a SIP call goes to
                     // DialSIPUri.
                     if (contactInfo.DevicesCount == 1)
                     {

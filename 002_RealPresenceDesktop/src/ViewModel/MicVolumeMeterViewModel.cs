@@ -15,8 +15,6 @@ namespace RealPresenceDesktop.ViewModel
         private WaveInStatus _status = WaveInStatus.Idle;
         private double _level = 0;
 
-        public event EventHandler<MaxSampleEventArgs> MaximumCalculated;
-
         public double Level
         {
             get { return _level; }
@@ -100,10 +98,6 @@ namespace RealPresenceDesktop.ViewModel
                 app.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     Level = Math.Max(Math.Abs(args.MinSample), Math.Abs(args.MaxSample)) * 100d;
-                    if (MaximumCalculated != null)
-                    {
-                        MaximumCalculated(this, args);
-                    }
                 }));
             }
         }

@@ -33,7 +33,6 @@ namespace RealPresenceDesktop.ViewModel
         private bool _isLocalViewHide = false;
         private bool _isSendContent = false;
         private bool _audioOutputMuted = false;
-        private bool _audioInputMuted = false;
         private bool _aecBad = false;
         private Visibility _aecBtnVisibility = Visibility.Collapsed;
         private Visibility _uiVisibility = Visibility.Visible;
@@ -90,7 +89,6 @@ namespace RealPresenceDesktop.ViewModel
 
             _avRetriever = ModuleContext.Instance.AvailableAvInputOutputRetriever;
             _audioOutputMuted = _avRetriever.AudioOutputMuted;
-            _audioInputMuted = _avRetriever.AudioInputMuted;
 
             registerEvents();
         }
@@ -210,11 +208,7 @@ namespace RealPresenceDesktop.ViewModel
 
         private void avRetriever_AVMuteStatusChanged(object sender, AVMuteStatusChangedEventArgs e)
         {
-            if (e.Device == SystemMuteDevice.MUTE_DEV_AUDIO_IN)
-            {
-                AudioInputMuted = e.Muted;
-            }
-            else
+            if (e.Device != SystemMuteDevice.MUTE_DEV_AUDIO_IN)
             {
                 AudioOutputMuted = e.Muted;
             }
@@ -553,22 +547,6 @@ namespace RealPresenceDesktop.ViewModel
             }
         }
 
-        /// <summary>
-        /// The system mute of the microphone device.
-        /// </summary>
-        public bool AudioInputMuted
-        {
-            get { return _audioInputMuted; }
-            set
-            {
-                if (_audioInputMuted != value)
-                {
-                    _audioInputMuted = value;
-                    OnPropertyChanged("AudioInputMuted");
-                }
-            }
-        }
-
         public Visibility AECBtnVisibility
         {
             get { return _aecBtnVisibility; }
@@ -892,19 +870,9 @@ namespace RealPresenceDesktop.ViewModel
             get { return RPDCommandManager.Instance.MicMute; }
         }
 
-        public ICommand VideoMute
-        {
-            get { return RPDCommandManager.Instance.VideoMute; }
-        }
-
         public ICommand SpeakerMute
         {
             get { return RPDCommandManager.Instance.SpeakerMute; }
-        }
-
-        public ICommand ShowPIP
-        {
-            get { return RPDCommandManager.Instance.ShowPIP; }
         }
 
         public ICommand HangUp

@@ -3,9 +3,7 @@ using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Threading;
 using RealPresenceDesktop.Model.Call;
-using RealPresenceDesktop.Model.SmartPairing;
 using RealPresenceDesktop.Model.SoftwareUpdate;
-using RealPresenceDesktop.Model.Startup;
 using RealPresenceDesktop.Utilities;
 using RealPresenceDesktop.View;
 
@@ -13,21 +11,14 @@ namespace RealPresenceDesktop.ViewModel
 {
     /// <summary>
     /// State of the main window: the panel shown in its centre, the call's layout (full screen,
-    /// self view, preview) and which video pictures arrived, the bad-speaker notice, the
-    /// software-update notice and the start-up status.
+    /// self view, preview) and which video pictures arrived, the bad-speaker notice and the
+    /// software-update notice.
     /// </summary>
     public class WPFWindowViewModel : CallSessionViewModelBase
     {
         private const string PIP_VIDEO_STREAM = "pip_video";
         private const string REMOTE_PEOPLE_STREAM = "remote_people";
         private const string REMOTE_CONTENT_STREAM = "remote_content";
-
-        /// <summary>
-        /// True while a call holds the window that room pairing (PPCIP) mode had before it; the
-        /// pairing view leaves the local video alone until the call is closed and the mode is
-        /// restored.
-        /// </summary>
-        public static bool _needRestorePPCIPMode = false;
 
         private UIElement _centralPanel = null;
         private UIElement _needsToRestoredCentralPanel = null;
@@ -43,7 +34,6 @@ namespace RealPresenceDesktop.ViewModel
         private bool _isContentVideoArrived = false;
         private bool _isShowNoneUpdateNotify = false;
         private CallStatus _contentOnlyCallStatus = CallStatus.idle;
-        private StartupStatus _postStartupStatus = StartupStatus.Unstart;
 
         /// <summary>
         /// The session whose media events are followed; the first one in the call manager.
@@ -70,10 +60,6 @@ namespace RealPresenceDesktop.ViewModel
         protected override void registerEvents()
         {
             ModuleContext.Instance.SoftUpdateManager.SoftwareUpdateNotify += SoftUpdateManager_SoftwareUpdateNotify;
-
-            StartupManager startupManager = StartupManager.Instance();
-            _postStartupStatus = startupManager.PostStartupStatus;
-            startupManager.OnStartupStatusChanged += StartupManager_OnStartupStatusChanged;
 
             base.registerEvents();
         }
@@ -143,7 +129,7 @@ namespace RealPresenceDesktop.ViewModel
 
         /// <summary>
         /// At the start of a call the current full-screen state is kept so the call's end can put
-        /// it back, and a room pairing in use is marked for restoring.
+        /// it back.
         /// </summary>
         protected override void onCallStatusChanged(ICallSession session)
         {
@@ -154,7 +140,6 @@ namespace RealPresenceDesktop.ViewModel
                 (next == CallStatus.dialPending || next == CallStatus.incomingCall || next == CallStatus.ringing))
             {
                 IsOriginalFullScreen = IsFullScreen;
-                _needRestorePPCIPMode = SmartPairingManager.SharedInstance().ConnectionStatus == RoomDeviceConnectionStatus.Connected;
             }
 
             base.onCallStatusChanged(session);
@@ -166,7 +151,6 @@ namespace RealPresenceDesktop.ViewModel
         protected override void resetViewModel()
         {
             base.resetViewModel();
-            _needRestorePPCIPMode = false;
             ContentOnlyCallStatus = CallStatus.idle;
             WatchSession(CurrentCallSession);
         }
@@ -321,37 +305,6 @@ namespace RealPresenceDesktop.ViewModel
                     OnPropertyChanged("IsShowNoneUpdateNotify");
                 }
             }
-        }
-
-        #endregion
-
-        #region Start-up
-
-        private void StartupManager_OnStartupStatusChanged(object sender, EventArgs e)
-        {
-            PostStartupStatus = StartupManager.Instance().PostStartupStatus;
-        }
-
-        /// <summary>
-        /// The status of the post start-up (sign-in, call server, licence, devices).
-        /// </summary>
-        public StartupStatus PostStartupStatus
-        {
-            get { return _postStartupStatus; }
-            private set
-            {
-                if (_postStartupStatus != value)
-                {
-                    _postStartupStatus = value;
-                    OnPropertyChanged("PostStartupStatus");
-                    OnPropertyChanged("IsStartUpDone");
-                }
-            }
-        }
-
-        public bool IsStartUpDone
-        {
-            get { return _postStartupStatus == StartupStatus.Success; }
         }
 
         #endregion

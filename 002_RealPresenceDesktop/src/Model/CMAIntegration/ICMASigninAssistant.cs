@@ -10,11 +10,6 @@ namespace RealPresenceDesktop.Model.CMAIntegration
 
         void Logout();
 
-        /// <summary>
-        /// Turns the management server off for this user and logs out.
-        /// </summary>
-        void SkipLogin();
-
         bool IsSigninInfoCompleted(SigninInfo info);
 
         /// <summary>
@@ -23,7 +18,5 @@ namespace RealPresenceDesktop.Model.CMAIntegration
         int ResolveCMAAddressByEmail(string emailAddress, out string resolvedAddress, out int port);
 
         SigninInfo CurrentSavedSigninInfo { get; }
-
-        bool InitCMAServerConnection();
     }
 }

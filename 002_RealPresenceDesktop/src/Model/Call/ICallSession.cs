@@ -19,10 +19,6 @@ namespace RealPresenceDesktop.Model.Call
 
         CallStatus callStatus { get; }
 
-        bool isEarlyMedia { get; }
-
-        RealPresenceDesktop.XMLAPI.schema.Call callInfo { get; }
-
         RemoteAddressInfo remoteAddressInfo { get; }
 
         IMediaSession mediaSession { get; }
@@ -36,8 +32,6 @@ namespace RealPresenceDesktop.Model.Call
         /// Raised on every status assignment, with the session as sender and null arguments.
         /// </summary>
         event EventHandler callStatusChanged;
-
-        event EventHandler callUnreached;
 
         event EventHandler BadSpeakerNotifyRecieved;
 

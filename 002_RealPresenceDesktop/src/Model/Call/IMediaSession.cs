@@ -30,8 +30,6 @@ namespace RealPresenceDesktop.Model.Call
 
         ObservableCollection<VideoStream> streams { get; }
 
-        string TerminalID { get; set; }
-
         bool IsMute { get; }
 
         bool IsLocalViewHide { get; }

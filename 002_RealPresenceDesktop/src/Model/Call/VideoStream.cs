@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using System.Drawing;
 
 namespace RealPresenceDesktop.Model.Call
@@ -7,10 +6,8 @@ namespace RealPresenceDesktop.Model.Call
     /// One video picture of a call ("remote_people", "remote_content" or "pip_video"); the media
     /// session updates Resolution as the engine reports new sizes.
     /// </summary>
-    public class VideoStream : INotifyPropertyChanged
+    public class VideoStream
     {
-        private Size _resolution;
-
         public string callID { get; set; }
 
         public string name { get; set; }
@@ -19,23 +16,6 @@ namespace RealPresenceDesktop.Model.Call
 
         public VideoType type { get; set; }
 
-        public Size Resolution
-        {
-            get { return _resolution; }
-            set
-            {
-                if (_resolution != value)
-                {
-                    _resolution = value;
-                    PropertyChangedEventHandler handler = PropertyChanged;
-                    if (handler != null)
-                    {
-                        handler(this, new PropertyChangedEventArgs("Resolution"));
-                    }
-                }
-            }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
+        public Size Resolution { get; set; }
     }
 }

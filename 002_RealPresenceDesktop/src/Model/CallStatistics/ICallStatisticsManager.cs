@@ -3,7 +3,7 @@ using RealPresenceDesktop.Model.Call;
 namespace RealPresenceDesktop.Model.CallStatistics
 {
     /// <summary>
-    /// Media statistics of a call, and the call-start report to the provisioning server.
+    /// Media statistics of a call.
     /// </summary>
     public interface ICallStatisticsManager
     {
@@ -11,7 +11,5 @@ namespace RealPresenceDesktop.Model.CallStatistics
         /// Returns the same report object on every call, refilled for the given session.
         /// </summary>
         StatisticsInfo GetMediaStatistics(ICallSession callSession);
-
-        void SendCallStats(ICallSession callSession);
     }
 }

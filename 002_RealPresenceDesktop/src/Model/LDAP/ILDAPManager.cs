@@ -16,8 +16,6 @@ namespace RealPresenceDesktop.Model.LDAP
 
         bool BindLDAPServer();
 
-        bool UnbindLDAPServer();
-
         ILDAPQuery CreateLDAPQuery(string pattern);
 
         /// <summary>

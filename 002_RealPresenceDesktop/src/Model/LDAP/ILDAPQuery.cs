@@ -9,10 +9,6 @@ namespace RealPresenceDesktop.Model.LDAP
     /// </summary>
     public interface ILDAPQuery
     {
-        string Pattern { get; }
-
-        string QueryId { get; }
-
         bool IsQueryByJID { get; set; }
 
         bool IsQueryByGroupID { get; set; }

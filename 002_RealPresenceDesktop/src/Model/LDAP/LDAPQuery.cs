@@ -36,16 +36,6 @@ namespace RealPresenceDesktop.Model.LDAP
             _queryId = queryId;
         }
 
-        public string Pattern
-        {
-            get { return _pattern; }
-        }
-
-        public string QueryId
-        {
-            get { return _queryId; }
-        }
-
         public bool IsQueryByJID { get; set; }
 
         public bool IsQueryByGroupID { get; set; }

@@ -1,15 +1,12 @@
 using System;
-using RealPresenceDesktop.XMLAPI.schema;
 
 namespace RealPresenceDesktop.Model.MediaControl
 {
     /// <summary>
-    /// The monitors content can be shared from, and the event raised when that list changes.
+    /// Raises MonitorInputsChanged when the monitors content can be shared from change.
     /// </summary>
     public interface IAvailabeMonitorInputs
     {
         event EventHandler MonitorInputsChanged;
-
-        Monitor[] MonitorInputs { get; }
     }
 }

@@ -3,16 +3,10 @@ using System;
 namespace RealPresenceDesktop.Model.Preference
 {
     /// <summary>
-    /// One preference: a key, its string value, and the change notification of that value.
+    /// One preference whose value is changed with notification of its listeners.
     /// </summary>
     public interface IPreferenceItem
     {
-        PreferenceKey Key { get; }
-
-        string Value { get; }
-
-        event EventHandler<PreferenceValueChangedEventArgs> PreferenceItemChanged;
-
         /// <summary>
         /// Sets the value; when it differs from the current one, PreferenceItemChanged is raised with
         /// the given modificator.

@@ -32,17 +32,6 @@ namespace RealPresenceDesktop.Model.Preference
 
         public event EventHandler SomePreferenceItemChanged;
 
-        public bool HasPendingChange
-        {
-            get
-            {
-                lock (_pendingLock)
-                {
-                    return _hasPendingChange;
-                }
-            }
-        }
-
         private void OnObservedItemChanged(object sender, PreferenceValueChangedEventArgs e)
         {
             lock (_pendingLock)

@@ -191,6 +191,9 @@ namespace RealPresenceDesktop.View.SideBarInCall
             // cast yields null and the subscription throws.
             TalkingViewToolbarViewModel viewModel = this.DataContext as TalkingViewToolbarViewModel;
             viewModel.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(ViewModel_PropertyChanged);
+            // The buttons also follow the side bar when a panel is shown or closed elsewhere.
+            ViewUtils.WPFWindow().siderBar.PanelVisibilityChanged -= viewModel.SiderBar_PanelVisibilityChanged;
+            ViewUtils.WPFWindow().siderBar.PanelVisibilityChanged += viewModel.SiderBar_PanelVisibilityChanged;
 
             //initial status
             if ((ModuleContext.Instance.CallManager.callSessions.Count != 0) && (ModuleContext.Instance.CallManager.callSessions[0].callStatus == RealPresenceDesktop.Model.Call.CallStatus.connected))

@@ -34,13 +34,5 @@ namespace RealPresenceDesktop.ViewModel.Licence
                 return message;
             }
         }
-
-        /// <summary>
-        /// The licence module's state code behind the message.
-        /// </summary>
-        public int LicenceStatus
-        {
-            get { return STATUS_FIELD; }
-        }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Windows.Input;
 using RealPresenceDesktop.Model.Preference;
 using RealPresenceDesktop.Utilities;
 
@@ -35,8 +34,6 @@ namespace RealPresenceDesktop.ViewModel.Setting
         private readonly AdvanceSettingsViewModel _advanceSettingsVM;
 
         private bool _isSettingsDirty = false;
-        private ICommand _saveCommand;
-        private ICommand _cancelCommand;
 
         /// <summary>
         /// The one instance, built on first use; the second check inside the lock stops two
@@ -158,36 +155,6 @@ namespace RealPresenceDesktop.ViewModel.Setting
             }
             IsSettingsDirty = false;
             LogManager.Debug("SettingsViewModel::CancelAll exit!");
-        }
-
-        /// <summary>
-        /// The Save button: saves every page when the checked pages are valid.
-        /// </summary>
-        public ICommand SaveCommand
-        {
-            get
-            {
-                if (_saveCommand == null)
-                {
-                    _saveCommand = new RelayCommand(param => SaveAll());
-                }
-                return _saveCommand;
-            }
-        }
-
-        /// <summary>
-        /// The Cancel button: drops the edits of every page.
-        /// </summary>
-        public ICommand CancelCommand
-        {
-            get
-            {
-                if (_cancelCommand == null)
-                {
-                    _cancelCommand = new RelayCommand(param => CancelAll());
-                }
-                return _cancelCommand;
-            }
         }
 
         /// <summary>

@@ -21,7 +21,6 @@ namespace RealPresenceDesktop.ViewModel.Setting
         private bool _enableIntegratedLogin;
         private bool _isServerAddrReadOnly;
         private bool _isEmailResolved;
-        private SignInStage _currentStage = SignInStage.EmailStage;
 
         public SignInPanelViewModel()
             : this(ModuleContext.Instance.UserPreferenceRetriever,
@@ -62,12 +61,11 @@ namespace RealPresenceDesktop.ViewModel.Setting
         }
 
         /// <summary>
-        /// Records the step shown. Entering the server step looks the server up from the e-mail
-        /// address; a found server is filled in.
+        /// A step is shown: the last error goes. Entering the server step looks the server up from
+        /// the e-mail address; a found server is filled in.
         /// </summary>
         public void SetCurrentStage(SignInStage stage)
         {
-            CurrentStage = stage;
             HideError();
             if (stage == SignInStage.ServerStatge)
             {
@@ -195,19 +193,6 @@ namespace RealPresenceDesktop.ViewModel.Setting
                 {
                     _isServerAddrReadOnly = value;
                     OnPropertyChanged("IsServerAddrReadOnly");
-                }
-            }
-        }
-
-        public SignInStage CurrentStage
-        {
-            get { return _currentStage; }
-            private set
-            {
-                if (_currentStage != value)
-                {
-                    _currentStage = value;
-                    OnPropertyChanged("CurrentStage");
                 }
             }
         }

@@ -1,13 +1,10 @@
 using System;
-using System.Windows.Input;
-using RealPresenceDesktop.ViewCommands;
 
 namespace RealPresenceDesktop.ViewModel.SideBarInCall
 {
     /// <summary>
     /// The far-end camera control pad: which of its buttons is held down (the pad's images follow
-    /// it) and whether the pointer is over the pad. The camera moves are sent by the pad itself;
-    /// SendFecc tells whether the far end accepts camera control.
+    /// it) and whether the pointer is over the pad. The camera moves are sent by the pad itself.
     /// </summary>
     public class SendFECCViewModel : ViewModelBase
     {
@@ -18,14 +15,6 @@ namespace RealPresenceDesktop.ViewModel.SideBarInCall
         private bool _isZoomInButtonDown;
         private bool _isZoomOutButtonDown;
         private bool _isMouseEnter;
-
-        /// <summary>
-        /// Enabled while the call's far end accepts camera control.
-        /// </summary>
-        public ICommand SendFecc
-        {
-            get { return RPDCommandManager.Instance.SendFecc; }
-        }
 
         private void Set(ref bool field, bool value, string propertyName)
         {

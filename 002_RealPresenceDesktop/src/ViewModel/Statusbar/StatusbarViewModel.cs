@@ -13,7 +13,6 @@ namespace RealPresenceDesktop.ViewModel.Statusbar
         private Visibility _activityIndicatorVisibility = Visibility.Collapsed;
         private int _leftButtonImageIndex = (int)StatusbarButtonImage.Normal;
         private int _rightButtonImageIndex = (int)StatusbarButtonImage.Normal;
-        private int _indicatorImageIndex = (int)StatusbarIndicatorImage.Normal;
 
         /// <summary>
         /// Follows the call sessions from creation on, so CallStatus tracks the current call.
@@ -74,22 +73,6 @@ namespace RealPresenceDesktop.ViewModel.Statusbar
                 {
                     _rightButtonImageIndex = value;
                     OnPropertyChanged("RightButtonImageIndex");
-                }
-            }
-        }
-
-        /// <summary>
-        /// See StatusbarIndicatorImage.
-        /// </summary>
-        public int IndicatorImageIndex
-        {
-            get { return _indicatorImageIndex; }
-            set
-            {
-                if (_indicatorImageIndex != value)
-                {
-                    _indicatorImageIndex = value;
-                    OnPropertyChanged("IndicatorImageIndex");
                 }
             }
         }
