@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.IO;
 using RealPresenceDesktop.Model.CMAIntegration;
 using RealPresenceDesktop.Model.ErrorManager;
 using RealPresenceDesktop.Model.Preference;
@@ -22,17 +21,12 @@ namespace RealPresenceDesktop.Tests
     /// </summary>
     public class ViewModelTests : IDisposable
     {
-        private readonly string _dir;
+        private readonly ClientDataFolder _data = new ClientDataFolder();
         private readonly UserPreferenceManager _store;
         private readonly List<PreferenceNotificationMediator> _watchers = new List<PreferenceNotificationMediator>();
 
         public ViewModelTests()
         {
-            _dir = Path.Combine(Path.GetTempPath(), "rpd-vm-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _dir);
-            // StartupManager makes the user folder before the database is opened.
-            Directory.CreateDirectory(Path.Combine(_dir, "RealPresence Desktop"));
-            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             Assert.True(DBManager.Instance.Initialize());
 
             _store = new UserPreferenceManager(DBManager.Instance.PreferenceDbAccessor);
@@ -46,13 +40,7 @@ namespace RealPresenceDesktop.Tests
             {
                 PreferenceNotificationMediatorManager.Instance.FinishUsingMediator(watcher);
             }
-            try
-            {
-                Directory.Delete(_dir, true);
-            }
-            catch (IOException)
-            {
-            }
+            _data.Dispose();
         }
 
         #region Helpers

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Controls;
 using RealPresenceDesktop.Model.CCE;
 using RealPresenceDesktop.Utilities;
-using RealPresenceDesktop.View.CCE;
 
 namespace RealPresenceDesktop.ServiceEngine
 {
@@ -64,14 +63,7 @@ namespace RealPresenceDesktop.ServiceEngine
             {
                 if (_rpwsCore == null)
                 {
-                    ByodWebViewPanel webViewPanel = ViewUtils.WebViewPanel as ByodWebViewPanel;
-                    if (webViewPanel == null)
-                    {
-                        LogManager.Error("[RPWS] No CCE web view to load the pairing page in.");
-                        return result;
-                    }
-
-                    _webBrowser = webViewPanel.rpwsWebBrowser;
+                    _webBrowser = ViewUtils.WebViewPanel.rpwsWebBrowser;
                     _rpwsCore = new RpwsInteractionCore(_webBrowser);
                     _rpwsCore.CCEResponseReceived += RpwsCore_CCEResponseReceived;
                     _webBrowser.ObjectForScripting = _rpwsCore;
@@ -103,97 +95,65 @@ namespace RealPresenceDesktop.ServiceEngine
 
         public int CancelPairing()
         {
-            if (_rpwsCore == null)
-            {
-                return -1;
-            }
-            _rpwsCore.CancelPairing();
-            return 1;
+            return Send(core => core.CancelPairing());
         }
 
         public int Unpair()
         {
-            if (_rpwsCore == null)
-            {
-                return -1;
-            }
-            _rpwsCore.Unpair();
-            return 1;
+            return Send(core => core.Unpair());
         }
 
         public int JoinMeeting(string meetingID, string meetingPin, string dialString)
         {
-            if (_rpwsCore == null)
-            {
-                return -1;
-            }
-            _rpwsCore.JoinMeeting(meetingID, meetingPin, dialString);
-            return 1;
+            return Send(core => core.JoinMeeting(meetingID, meetingPin, dialString));
         }
 
         public int MuteMicphone(bool isMude)
         {
-            if (_rpwsCore == null)
-            {
-                return -1;
-            }
-            _rpwsCore.MuteAudio(isMude);
-            return 1;
+            return Send(core => core.MuteAudio(isMude));
         }
 
         public int DoRecording(bool isRecording)
         {
-            if (_rpwsCore == null)
-            {
-                return -1;
-            }
-            _rpwsCore.DoRecording(isRecording);
-            return 1;
+            return Send(core => core.DoRecording(isRecording));
         }
 
         public int SetVolume(int volumeValue)
         {
-            if (_rpwsCore == null)
-            {
-                return -1;
-            }
-            _rpwsCore.SetVolume(volumeValue);
-            return 1;
+            return Send(core => core.SetVolume(volumeValue));
         }
 
         public int HangUp()
         {
-            if (_rpwsCore == null)
-            {
-                return -1;
-            }
-            _rpwsCore.HangUp();
-            return 1;
+            return Send(core => core.HangUp());
         }
 
         public int Leave()
         {
-            if (_rpwsCore == null)
-            {
-                return -1;
-            }
-            _rpwsCore.LeaveMeeting();
-            return 1;
+            return Send(core => core.LeaveMeeting());
         }
 
         public int CancelJoining()
         {
-            if (_rpwsCore == null)
-            {
-                return -1;
-            }
-            _rpwsCore.CancelJoining();
-            return 1;
+            return Send(core => core.CancelJoining());
         }
 
         public bool IsInP2PCall()
         {
             return _rpwsCore != null && _rpwsCore.IsInP2PCall();
+        }
+
+        /// <summary>
+        /// Hands a command to the core: -1 when no pairing was ever started, otherwise 1.
+        /// </summary>
+        private int Send(Action<RpwsInteractionCore> command)
+        {
+            if (_rpwsCore == null)
+            {
+                return -1;
+            }
+            command(_rpwsCore);
+            return 1;
         }
 
         private void RpwsCore_CCEResponseReceived(object sender, CCEResponseReceivedEventArgs e)

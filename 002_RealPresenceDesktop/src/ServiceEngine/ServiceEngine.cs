@@ -211,16 +211,9 @@ namespace RealPresenceDesktop.ServiceEngine
                 return null;
             }
 
-            Type requestType = request.GetType();
-            string requestTypeName = requestType.Name;
-            // The response type name is built from the request type name by dropping its last
-            // three characters and appending "Resp", so ExitMpReq maps to
-            // RealPresenceDesktop.XMLAPI.response.ExitMpResp, which is compiled into this
-            // assembly. A request class that does not end in a three-character suffix, or has no
-            // matching response class, makes Type.GetType return null and CreateInstance throw.
-            string responseTypeName = "RealPresenceDesktop.XMLAPI.response." + requestTypeName.Substring(0, requestTypeName.Length - 3) + "Resp";
-            Type responseType = Type.GetType(responseTypeName);
-            object response = Activator.CreateInstance(responseType);
+            // ExitMpReq is answered by RealPresenceDesktop.XMLAPI.response.ExitMpResp; a request
+            // without such a response class throws.
+            object response = XMLUtils.CreateResponseObjectFromRequest(request);
 
             // A nonzero result from sendReqSync is treated as failure and the caller gets null,
             // the same value returned when no stub exists.
@@ -239,13 +232,8 @@ namespace RealPresenceDesktop.ServiceEngine
                 return null;
             }
 
-            Type requestType = request.GetType();
-            string requestTypeName = requestType.Name;
-            // Same naming rule as for the media processor: the request name minus its last three
-            // characters plus "Resp" must name a type in this assembly.
-            string responseTypeName = "RealPresenceDesktop.XMLAPI.response." + requestTypeName.Substring(0, requestTypeName.Length - 3) + "Resp";
-            Type responseType = Type.GetType(responseTypeName);
-            object response = Activator.CreateInstance(responseType);
+            // Same naming rule as for the media processor.
+            object response = XMLUtils.CreateResponseObjectFromRequest(request);
 
             if (_callControlStub.sendReqSync(request, ref response) != 0)
             {

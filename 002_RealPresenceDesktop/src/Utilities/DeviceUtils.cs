@@ -249,29 +249,23 @@ namespace RealPresenceDesktop.Utilities
         }
 
         /// <summary>
-        /// The stream windows go to their slot; VideoWindowLocalDual is the main video area of a
-        /// connected call (the far end, with the local video inside it), which is the remote
-        /// slot. Any other id is passed by its value.
+        /// The stream windows go to their slot (the slots of MediaController.PlayStreamOn); any
+        /// other id is passed by its value.
         /// </summary>
         private static int GetWindowType(WindowId windowId)
         {
-            switch (windowId.ToString())
+            switch (windowId)
             {
-                case "local_people":
-                case "LOCALPEOPLE_ID":
+                case WindowId.LOCALPEOPLE_ID:
                     return LOCAL_WINDOW_TYPE;
-                case "remote_people":
-                case "REMOTEPEOPLE_ID":
-                case "VideoWindowLocalDual":
+                case WindowId.REMOTEPEOPLE_ID:
                     return REMOTE_WINDOW_TYPE;
-                case "remote_content":
-                case "LOCALCONTENT_ID":
+                case WindowId.LOCALCONTENT_ID:
                     return CONTENT_WINDOW_TYPE;
-                case "pip_video":
-                case "REMOTEPIPVIDEO_ID":
+                case WindowId.REMOTEPIPVIDEO_ID:
                     return PIP_WINDOW_TYPE;
                 default:
-                    return Convert.ToInt32(windowId);
+                    return (int)windowId;
             }
         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Text;
 using System.Threading;
 
 namespace RealPresenceDesktop.Utilities
@@ -18,7 +17,6 @@ namespace RealPresenceDesktop.Utilities
     /// </summary>
     public static class LocalTXTLogUtil
     {
-        private const string LOG_FOLDER_NAME = "log";
         private const string LOG_FILE_NAME = "LocalTXTLog.txt";
 
         private static readonly object _lock = new object();
@@ -94,12 +92,7 @@ namespace RealPresenceDesktop.Utilities
         {
             try
             {
-                string folder = Path.Combine(SpecialFolderExtention.UserAppDataFolder, LOG_FOLDER_NAME);
-                Directory.CreateDirectory(folder);
-                FileStream stream = new FileStream(Path.Combine(folder, LOG_FILE_NAME), FileMode.Append, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete);
-                StreamWriter writer = new StreamWriter(stream, new UTF8Encoding(false));
-                writer.AutoFlush = true;
-                return writer;
+                return LogManager.CreateLogFileWriter(LOG_FILE_NAME);
             }
             catch (Exception e)
             {

@@ -44,11 +44,19 @@ namespace RealPresenceDesktop.Utilities
         private static UdpClient _logServer;
         private static Thread _logServerThread;
 
+        private static string LogFolder
+        {
+            get
+            {
+                return Path.Combine(SpecialFolderExtention.UserAppDataFolder, LOG_FOLDER_NAME);
+            }
+        }
+
         private static string LogFilePath
         {
             get
             {
-                return Path.Combine(Path.Combine(SpecialFolderExtention.UserAppDataFolder, LOG_FOLDER_NAME), LOG_FILE_NAME);
+                return Path.Combine(LogFolder, LOG_FILE_NAME);
             }
         }
 
@@ -156,6 +164,21 @@ namespace RealPresenceDesktop.Utilities
             {
                 Write(LEVEL.ERROR, FormatMessage(format, args));
             }
+        }
+
+        /// <summary>
+        /// An appending writer on the named file in the log folder (created when missing), flushed
+        /// on every line and shared for reading, writing and deleting, so it never blocks other
+        /// readers or writers. Throws when the file cannot be opened.
+        /// </summary>
+        internal static StreamWriter CreateLogFileWriter(string fileName)
+        {
+            string folder = LogFolder;
+            Directory.CreateDirectory(folder);
+            FileStream stream = new FileStream(Path.Combine(folder, fileName), FileMode.Append, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete);
+            StreamWriter writer = new StreamWriter(stream, new UTF8Encoding(false));
+            writer.AutoFlush = true;
+            return writer;
         }
 
         /// <summary>
@@ -298,11 +321,7 @@ namespace RealPresenceDesktop.Utilities
             }
             try
             {
-                string path = LogFilePath;
-                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
-                FileStream stream = new FileStream(path, FileMode.Append, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete);
-                _writer = new StreamWriter(stream, new UTF8Encoding(false));
-                _writer.AutoFlush = true;
+                _writer = CreateLogFileWriter(LOG_FILE_NAME);
             }
             catch (Exception e)
             {

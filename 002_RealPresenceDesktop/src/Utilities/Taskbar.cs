@@ -16,7 +16,7 @@ namespace RealPresenceDesktop.Utilities
         /// </summary>
         public static void Refresh()
         {
-            IntPtr taskbar = PlatformInvokeUSER32.FindWindow(TASKBAR_CLASS_NAME, null);
+            IntPtr taskbar = NativeMethods.FindWindow(TASKBAR_CLASS_NAME, null);
             if (taskbar == IntPtr.Zero)
             {
                 LogManager.Debug("Taskbar::Refresh -- taskbar window not found");

@@ -37,8 +37,6 @@ namespace RealPresenceDesktop.Utilities
         // Routes of the web meeting page for each RpwsWebViewType, in the enum's order.
         private static readonly string[] _rpwsSidebarRoutes = { "stage", "sharecontent", "groupchats", "participants" };
 
-        private const int GWL_EXSTYLE = -20;
-        private const int WS_EX_TOOLWINDOW = 0x00000080;
         private const int WS_EX_APPWINDOW = 0x00040000;
 
         private const int SM_CYCAPTION = 4;
@@ -885,9 +883,9 @@ namespace RealPresenceDesktop.Utilities
         /// </summary>
         public static void HideWindowFromAltTabSelection(IntPtr hwnd)
         {
-            int exStyle = GetWindowLong(hwnd, GWL_EXSTYLE);
-            exStyle = (exStyle | WS_EX_TOOLWINDOW) & ~WS_EX_APPWINDOW;
-            SetWindowLong(hwnd, GWL_EXSTYLE, exStyle);
+            int exStyle = GetWindowLong(hwnd, (int)GetWindowLongConst.GWL_EXSTYLE);
+            exStyle = (exStyle | (int)WindowStyles.WS_EX_TOOLWINDOW) & ~WS_EX_APPWINDOW;
+            SetWindowLong(hwnd, (int)GetWindowLongConst.GWL_EXSTYLE, exStyle);
         }
 
         [DllImport("user32.dll", SetLastError = true)]

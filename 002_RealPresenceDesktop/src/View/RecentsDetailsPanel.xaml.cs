@@ -32,11 +32,6 @@ namespace RealPresenceDesktop.View
                 get { return Detail.StartTime; }
             }
 
-            public string DirectionText
-            {
-                get { return RecentsPanel.DirectionString(Detail.CallDirection); }
-            }
-
             public string DurationText
             {
                 get { return StringUtils.GetString("RPD_DISCONNECT_DURATION") + " " + TimeSpan.FromSeconds(Detail.Duration).ToString(); }

@@ -24,53 +24,12 @@ namespace RealPresenceDesktop.View
 
         public event EventHandler<CallHistoryGroupInfoArgs> DetailButtonClicked;
 
-        /// <summary>
-        /// A line of the list.
-        /// </summary>
-        public class RecentItem
-        {
-            public RecentItem(CallHistoryGroupInfo groupInfo)
-            {
-                GroupInfo = groupInfo;
-            }
-
-            public CallHistoryGroupInfo GroupInfo { get; private set; }
-
-            public string Name
-            {
-                get { return GroupInfo.DisplayName; }
-            }
-
-            public DateTime LastCallTime
-            {
-                get { return GroupInfo.LastCallTime; }
-            }
-
-            public string DirectionText
-            {
-                get { return DirectionString(GroupInfo.Direction); }
-            }
-        }
-
         public RecentsPanel()
         {
             InitializeComponent();
             CallHistoryManager.Instance.CallHistoryChanged += new EventHandler(CallHistoryManager_CallHistoryChanged);
             this.IsVisibleChanged += new DependencyPropertyChangedEventHandler(RecentsPanel_IsVisibleChanged);
             Refresh();
-        }
-
-        internal static string DirectionString(CallDirection direction)
-        {
-            switch (direction)
-            {
-                case CallDirection.IncomingCall:
-                    return StringUtils.GetString("RPD_RECENT_INCOMINGCALL");
-                case CallDirection.IncomingCallMissed:
-                    return StringUtils.GetString("RPD_RECENT_INCOMINGCALLMISSED");
-                default:
-                    return StringUtils.GetString("RPD_RECENT_OUTGOINGCALL");
-            }
         }
 
         private void CallHistoryManager_CallHistoryChanged(object sender, EventArgs e)
@@ -89,29 +48,29 @@ namespace RealPresenceDesktop.View
         private void Refresh()
         {
             CallHistoryGroupInfo[] groups = CallHistoryManager.Instance.GetGroupInfo();
-            List<RecentItem> items = new List<RecentItem>();
+            List<CallHistoryGroupInfo> items = new List<CallHistoryGroupInfo>();
             if (groups != null)
             {
-                items.AddRange(groups.OrderByDescending(g => g.LastCallTime).Select(g => new RecentItem(g)));
+                items.AddRange(groups.OrderByDescending(g => g.LastCallTime));
             }
             recentsListBox.ItemsSource = items;
         }
 
         private void CallButton_Click(object sender, RoutedEventArgs e)
         {
-            RecentItem item = ((FrameworkElement)sender).Tag as RecentItem;
-            if (item != null)
+            CallHistoryGroupInfo groupInfo = ((FrameworkElement)sender).Tag as CallHistoryGroupInfo;
+            if (groupInfo != null)
             {
-                CallBack(item.GroupInfo);
+                CallBack(groupInfo);
             }
         }
 
         private void DetailButton_Click(object sender, RoutedEventArgs e)
         {
-            RecentItem item = ((FrameworkElement)sender).Tag as RecentItem;
-            if (item != null && DetailButtonClicked != null)
+            CallHistoryGroupInfo groupInfo = ((FrameworkElement)sender).Tag as CallHistoryGroupInfo;
+            if (groupInfo != null && DetailButtonClicked != null)
             {
-                DetailButtonClicked(this, new CallHistoryGroupInfoArgs(item.GroupInfo));
+                DetailButtonClicked(this, new CallHistoryGroupInfoArgs(groupInfo));
             }
         }
 

@@ -633,22 +633,7 @@ namespace RealPresenceDesktop.View
             else
             {
                 _incomingCallMissedCount = _incomingCallMissedCount > 99 ? 99 : _incomingCallMissedCount;
-                if (_incomingCallMissedCount > 0)
-                {
-                    int iconWidth = 20;
-                    int iconHeight = 20;
-                    RenderTargetBitmap bmp = new RenderTargetBitmap(iconWidth, iconHeight, 96, 96, PixelFormats.Default);
-                    ContentControl cc = new ContentControl();
-                    cc.ContentTemplate = (DataTemplate)this.Resources["DynamicIcon"];
-                    cc.Content = _incomingCallMissedCount.ToString();
-                    cc.Arrange(new Rect(0, 0, iconWidth, iconHeight));
-                    bmp.Render(cc);
-                    TaskbarItemInfo.Overlay = bmp;
-                }
-                else
-                {
-                    TaskbarItemInfo.Overlay = null;
-                }
+                UpdateMissedCountTaskbarInfo();
             }
         }
 

@@ -120,27 +120,8 @@ namespace RealPresenceDesktop.ViewModel
         /// </summary>
         private bool TogglePreference(PreferenceKey key)
         {
-            PreferenceItem item = _preferenceManager.GetPreferenceItem(key);
-
-            bool current;
-            if (!Boolean.TryParse(_preferenceManager.GetPreferenceValue(key), out current))
-            {
-                current = false;
-            }
-            bool toggled = !current;
-
-            if (item != null)
-            {
-                item.ChangeValueAndNotify(toggled.ToString(), null);
-            }
-            else
-            {
-                IPreferenceStoreManager store = _preferenceManager as IPreferenceStoreManager;
-                if (store != null)
-                {
-                    store.AddPreferenceItem(new PreferenceItem(key, toggled.ToString()));
-                }
-            }
+            bool toggled = !ReadBool(_preferenceManager, key, false);
+            StorePreference(_preferenceManager, key, toggled.ToString());
             NotifyChanges();
             return toggled;
         }

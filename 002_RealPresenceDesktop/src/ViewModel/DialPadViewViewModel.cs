@@ -93,12 +93,7 @@ namespace RealPresenceDesktop.ViewModel
 
         private static bool ReadPPCIPSetting()
         {
-            bool enabled;
-            if (!bool.TryParse(ModuleContext.Instance.UserPreferenceRetriever.GetPreferenceValue(PreferenceKey.ENABLE_PPCIP), out enabled))
-            {
-                enabled = false;
-            }
-            return enabled;
+            return ReadBool(ModuleContext.Instance.UserPreferenceRetriever, PreferenceKey.ENABLE_PPCIP, false);
         }
 
         private void EnablePPCIP_PreferenceItemChanged(object sender, PreferenceValueChangedEventArgs e)

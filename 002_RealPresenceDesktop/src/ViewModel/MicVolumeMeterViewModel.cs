@@ -1,5 +1,4 @@
 using System;
-using System.Windows;
 using NAudio.Wave;
 using RealPresenceDesktop.Utilities;
 
@@ -92,14 +91,10 @@ namespace RealPresenceDesktop.ViewModel
             }
 
             MaxSampleEventArgs args = new MaxSampleEventArgs(min, max);
-            Application app = Application.Current;
-            if (app != null)
+            RunOnUIThread(() =>
             {
-                app.Dispatcher.BeginInvoke(new Action(() =>
-                {
-                    Level = Math.Max(Math.Abs(args.MinSample), Math.Abs(args.MaxSample)) * 100d;
-                }));
-            }
+                Level = Math.Max(Math.Abs(args.MinSample), Math.Abs(args.MaxSample)) * 100d;
+            });
         }
     }
 }

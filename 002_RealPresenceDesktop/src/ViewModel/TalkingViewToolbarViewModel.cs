@@ -81,11 +81,7 @@ namespace RealPresenceDesktop.ViewModel
 
         protected TalkingViewToolbarViewModel()
         {
-            bool videoMute;
-            if (Boolean.TryParse(ModuleContext.Instance.UserPreferenceRetriever.GetPreferenceValue(PreferenceKey.VIDEO_MUTE), out videoMute))
-            {
-                SetVideoMuteState(videoMute);
-            }
+            SetVideoMuteState(StoredVideoMute());
 
             _avRetriever = ModuleContext.Instance.AvailableAvInputOutputRetriever;
             _audioOutputMuted = _avRetriever.AudioOutputMuted;
@@ -199,11 +195,16 @@ namespace RealPresenceDesktop.ViewModel
 
         private void videoMuteCmd_PreferenceItemChanged(object sender, PreferenceValueChangedEventArgs e)
         {
-            bool videoMute;
-            if (Boolean.TryParse(ModuleContext.Instance.UserPreferenceRetriever.GetPreferenceValue(PreferenceKey.VIDEO_MUTE), out videoMute))
-            {
-                SetVideoMuteState(videoMute);
-            }
+            SetVideoMuteState(StoredVideoMute());
+        }
+
+        /// <summary>
+        /// The stored video-mute choice; the state shown now when none is stored or it is
+        /// unreadable.
+        /// </summary>
+        private bool StoredVideoMute()
+        {
+            return ReadBool(ModuleContext.Instance.UserPreferenceRetriever, PreferenceKey.VIDEO_MUTE, _isVideoMute);
         }
 
         private void avRetriever_AVMuteStatusChanged(object sender, AVMuteStatusChangedEventArgs e)
@@ -264,10 +265,7 @@ namespace RealPresenceDesktop.ViewModel
 
             if (session.callStatus == CallStatus.connected)
             {
-                bool storedVideoMute;
-                if (Boolean.TryParse(ModuleContext.Instance.UserPreferenceRetriever.GetPreferenceValue(PreferenceKey.VIDEO_MUTE), out storedVideoMute)
-                    && storedVideoMute != IsVideoMute
-                    && RPDCommandManager.Instance.VideoMute.CanExecute(null))
+                if (StoredVideoMute() != IsVideoMute && RPDCommandManager.Instance.VideoMute.CanExecute(null))
                 {
                     // The command takes the current state and stores its inverse.
                     RPDCommandManager.Instance.VideoMute.Execute(!IsVideoMute);

@@ -499,21 +499,5 @@ namespace RealPresenceDesktop.ViewModel
         }
 
         #endregion
-
-        /// <summary>
-        /// Engine events arrive on other threads; window work is queued to the UI thread.
-        /// </summary>
-        private static void RunOnUIThread(Action action)
-        {
-            Dispatcher dispatcher = ModuleContext.Instance.UIDispatcher;
-            if (dispatcher == null || dispatcher.CheckAccess())
-            {
-                action();
-            }
-            else
-            {
-                dispatcher.BeginInvoke(action);
-            }
-        }
     }
 }

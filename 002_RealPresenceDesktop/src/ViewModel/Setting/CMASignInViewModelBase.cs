@@ -141,32 +141,37 @@ namespace RealPresenceDesktop.ViewModel.Setting
         }
 
         /// <summary>
+        /// The message for an empty user name or password; null when both are filled.
+        /// </summary>
+        protected string CheckAccountFields()
+        {
+            if (String.IsNullOrEmpty((UserName ?? string.Empty).Trim()))
+            {
+                return StringUtils.GetString("RPD_SIGNIN_EMPTY_USERNAME");
+            }
+            if (String.IsNullOrEmpty(Password))
+            {
+                return StringUtils.GetString("RPD_SIGNIN_EMPTY_PASSWORD");
+            }
+            return null;
+        }
+
+        /// <summary>
         /// Changes a stored preference, adding it when it does not exist yet.
         /// </summary>
         protected void SetPreference(PreferenceKey key, string value)
         {
-            PreferenceItem item = _preferenceManager.GetPreferenceItem(key);
-            if (item != null)
-            {
-                item.ChangeValueAndNotify(value, null);
-                return;
-            }
-            IPreferenceStoreManager store = _preferenceManager as IPreferenceStoreManager;
-            if (store != null)
-            {
-                store.AddPreferenceItem(new PreferenceItem(key, value));
-            }
+            StorePreference(_preferenceManager, key, value);
         }
 
         protected string ReadPreference(PreferenceKey key)
         {
-            return _preferenceManager.GetPreferenceValue(key) ?? string.Empty;
+            return ReadString(_preferenceManager, key, string.Empty);
         }
 
         protected bool ReadBoolPreference(PreferenceKey key, bool defaultValue)
         {
-            bool value;
-            return Boolean.TryParse(_preferenceManager.GetPreferenceValue(key), out value) ? value : defaultValue;
+            return ReadBool(_preferenceManager, key, defaultValue);
         }
 
         /// <summary>

@@ -106,23 +106,7 @@ namespace RealPresenceDesktop.ViewModel.Setting
         private void getPreferenceValueFromDB()
         {
             VideoInputDevice stored = DevicePreference.Deserialize<VideoInputDevice>(_preferenceManager.GetPreferenceValue(PreferenceKey.VIDEO_INPUT));
-            VideoInputDevice selected = null;
-            if (stored != null && stored.name != DevicePreference.AUTO_SELECT)
-            {
-                foreach (VideoInputDevice device in _videoInputDevices)
-                {
-                    if (DevicePreference.SameName(device.name, stored.name))
-                    {
-                        selected = device;
-                        break;
-                    }
-                }
-            }
-            if (selected == null && _videoInputDevices.Count > 0)
-            {
-                selected = _videoInputDevices[0];
-            }
-            VideoInput = selected;
+            VideoInput = DevicePreference.Pick(_videoInputDevices, stored == null ? null : stored.name, d => d.name);
         }
 
         public ObservableCollection<VideoInputDevice> VideoInputDevices

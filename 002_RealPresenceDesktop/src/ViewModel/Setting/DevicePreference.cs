@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using RealPresenceDesktop.Utilities;
 
 namespace RealPresenceDesktop.ViewModel.Setting
@@ -47,6 +48,25 @@ namespace RealPresenceDesktop.ViewModel.Setting
         public static bool SameName(string left, string right)
         {
             return DecodeName(left).Equals(DecodeName(right));
+        }
+
+        /// <summary>
+        /// The listed device with the stored name, else the first one (also for "AUTO"); null
+        /// when the list is empty.
+        /// </summary>
+        public static T Pick<T>(IList<T> devices, string storedName, Func<T, string> nameOf) where T : class
+        {
+            if (!String.IsNullOrEmpty(storedName) && storedName != AUTO_SELECT)
+            {
+                foreach (T device in devices)
+                {
+                    if (SameName(nameOf(device), storedName))
+                    {
+                        return device;
+                    }
+                }
+            }
+            return devices.Count > 0 ? devices[0] : null;
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using RealPresenceDesktop.Model.CMAIntegration;
 using RealPresenceDesktop.Model.Preference;
 using RealPresenceDesktop.Model.ServerConnectionManage;
-using RealPresenceDesktop.Utilities;
 
 namespace RealPresenceDesktop.ViewModel.Setting
 {
@@ -38,15 +37,7 @@ namespace RealPresenceDesktop.ViewModel.Setting
 
         protected override string CheckRequiredFields()
         {
-            if (String.IsNullOrEmpty((UserName ?? string.Empty).Trim()))
-            {
-                return StringUtils.GetString("RPD_SIGNIN_EMPTY_USERNAME");
-            }
-            if (String.IsNullOrEmpty(Password))
-            {
-                return StringUtils.GetString("RPD_SIGNIN_EMPTY_PASSWORD");
-            }
-            return null;
+            return CheckAccountFields();
         }
 
         protected override void StoreAccount()

@@ -102,18 +102,7 @@ namespace RealPresenceDesktop.ViewModel.Setting
             {
                 return StringUtils.GetString("RPD_SIGNIN_EMPTY_SERVER");
             }
-            if (!EnableIntegratedLogin)
-            {
-                if (String.IsNullOrEmpty((UserName ?? string.Empty).Trim()))
-                {
-                    return StringUtils.GetString("RPD_SIGNIN_EMPTY_USERNAME");
-                }
-                if (String.IsNullOrEmpty(Password))
-                {
-                    return StringUtils.GetString("RPD_SIGNIN_EMPTY_PASSWORD");
-                }
-            }
-            return null;
+            return EnableIntegratedLogin ? null : CheckAccountFields();
         }
 
         protected override void StoreAccount()

@@ -49,13 +49,13 @@ namespace RealPresenceDesktop.ViewModel.SideBarInCall
             Fill(_audioOutputDevices, _avRetriever.AudioOutputs);
 
             VideoInputDevice storedVideo = DevicePreference.Deserialize<VideoInputDevice>(_preferenceManager.GetPreferenceValue(PreferenceKey.VIDEO_INPUT));
-            VideoInput = Pick(_videoInputDevices, storedVideo == null ? null : storedVideo.name, d => d.name);
+            VideoInput = DevicePreference.Pick(_videoInputDevices, storedVideo == null ? null : storedVideo.name, d => d.name);
 
             AudioInputDevice storedInput = DevicePreference.Deserialize<AudioInputDevice>(_preferenceManager.GetPreferenceValue(PreferenceKey.AUDIO_INPUT));
-            AudioInput = Pick(_audioInputDevices, storedInput == null ? null : storedInput.name, d => d.name);
+            AudioInput = DevicePreference.Pick(_audioInputDevices, storedInput == null ? null : storedInput.name, d => d.name);
 
             AudioOutputDevice storedOutput = DevicePreference.Deserialize<AudioOutputDevice>(_preferenceManager.GetPreferenceValue(PreferenceKey.AUDIO_OUTPUT));
-            AudioOutput = Pick(_audioOutputDevices, storedOutput == null ? null : storedOutput.name, d => d.name);
+            AudioOutput = DevicePreference.Pick(_audioOutputDevices, storedOutput == null ? null : storedOutput.name, d => d.name);
         }
 
         public void ChangeVideoInputDevice(object data)
@@ -99,19 +99,7 @@ namespace RealPresenceDesktop.ViewModel.SideBarInCall
                 LogManager.Error("SettingInCallViewModel::Store - cannot store the device for {0}", key);
                 return;
             }
-            PreferenceItem item = _preferenceManager.GetPreferenceItem(key);
-            if (item != null)
-            {
-                item.ChangeValueAndNotify(stored, null);
-            }
-            else
-            {
-                IPreferenceStoreManager store = _preferenceManager as IPreferenceStoreManager;
-                if (store != null)
-                {
-                    store.AddPreferenceItem(new PreferenceItem(key, stored));
-                }
-            }
+            StorePreference(_preferenceManager, key, stored);
         }
 
         private void OnIOSourceChanged(object sender, AvailableIOSourceChangedEventArgs e)
@@ -129,24 +117,6 @@ namespace RealPresenceDesktop.ViewModel.SideBarInCall
                     target.Add(item);
                 }
             }
-        }
-
-        /// <summary>
-        /// The listed device with the stored name, else the first one (also for "AUTO").
-        /// </summary>
-        private static T Pick<T>(ObservableCollection<T> devices, string storedName, Func<T, string> nameOf) where T : class
-        {
-            if (!String.IsNullOrEmpty(storedName) && storedName != DevicePreference.AUTO_SELECT)
-            {
-                foreach (T device in devices)
-                {
-                    if (DevicePreference.SameName(nameOf(device), storedName))
-                    {
-                        return device;
-                    }
-                }
-            }
-            return devices.Count > 0 ? devices[0] : null;
         }
 
         public ObservableCollection<VideoInputDevice> VideoInputDevices

@@ -126,9 +126,9 @@ namespace RealPresenceDesktop.Utilities
         }
 
         /// <summary>
-        /// Makes the acknowledgement of a received request: XxxReq is answered by a new
-        /// RealPresenceDesktop.XMLAPI.response.XxxResp, the same naming rule the service engine
-        /// uses for its own requests.
+        /// Makes the answer object of a request: XxxReq is answered by a new
+        /// RealPresenceDesktop.XMLAPI.response.XxxResp, both for the acknowledgement of a received
+        /// request and for the reply the service engine awaits to its own requests.
         /// </summary>
         public static object CreateResponseObjectFromRequest(object request)
         {
