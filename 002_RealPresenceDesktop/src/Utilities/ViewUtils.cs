@@ -530,7 +530,7 @@ namespace RealPresenceDesktop.Utilities
             return IsPreferenceTrue(PreferenceKey.ENABLE_H323) && IsPreferenceTrue(PreferenceKey.ENABLE_SIP);
         }
 
-        private static bool IsPreferenceTrue(PreferenceKey key)
+        internal static bool IsPreferenceTrue(PreferenceKey key)
         {
             bool value;
             return bool.TryParse(ModuleContext.Instance.UserPreferenceRetriever.GetPreferenceValue(key), out value) && value;

@@ -204,12 +204,7 @@ namespace RealPresenceDesktop.View
 
         private bool IsAutoAnswerPreferenceSet(PreferenceKey muteKey)
         {
-            ISettingRetriever settings = ModuleContext.Instance.UserPreferenceRetriever;
-            bool autoAnswer;
-            bool mute;
-            return _callCameIn
-                && bool.TryParse(settings.GetPreferenceValue(PreferenceKey.AUTOANSWER), out autoAnswer) && autoAnswer
-                && bool.TryParse(settings.GetPreferenceValue(muteKey), out mute) && mute;
+            return _callCameIn && ViewUtils.IsPreferenceTrue(PreferenceKey.AUTOANSWER) && ViewUtils.IsPreferenceTrue(muteKey);
         }
 
         // True when the current (or last) call came in rather than being placed.
@@ -413,9 +408,8 @@ namespace RealPresenceDesktop.View
                 case CallStatus.incomingCall:
                     _isIncomingCall = true;
                     _callCameIn = true;
-                    bool autoAnswer;
                     if (ModuleContext.Instance.CallManager.callSessions.Count == 1
-                        && bool.TryParse(ModuleContext.Instance.UserPreferenceRetriever.GetPreferenceValue(PreferenceKey.AUTOANSWER), out autoAnswer) && autoAnswer)
+                        && ViewUtils.IsPreferenceTrue(PreferenceKey.AUTOANSWER))
                     {
                         // Answered once every view has seen the call come in; the setting's video
                         // and microphone mute follow when it connects (IsAutoAnswer*Mute).
