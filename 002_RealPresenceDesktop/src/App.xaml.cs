@@ -2,7 +2,6 @@ using System;
 using System.Configuration;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using System.Text;
 using System.Threading;
 using System.Windows;
 using RealPresenceDesktop.MigrateTool;
@@ -120,7 +119,7 @@ namespace RealPresenceDesktop
             {
                 try
                 {
-                    CallCommand = Jose.JWT.Decode<RPWSCallCommandJWT>(argument.Substring(WEB_CLIENT_PREFIX.Length + 1), Encoding.Default.GetBytes(RPWSCallStrShareKey));
+                    CallCommand = RPWSCallCommandJWT.Decode(argument.Substring(WEB_CLIENT_PREFIX.Length + 1), RPWSCallStrShareKey);
                 }
                 catch (Exception ex)
                 {

@@ -627,13 +627,13 @@ namespace RealPresenceDesktop.View
 
         /// <summary>
         /// The far end's video and the self view of a call are shown in the video area once they
-        /// arrive. A web meeting call shows them from its own views (RPWSDisconnectingView).
+        /// arrive.
         /// </summary>
         private void responseToCallVideoArrival(string streamName)
         {
             bool arrived = (streamName == "pip_video") ? IsPipVideoArrived : IsRemoteVideoArrived;
             ICallSession session = ViewModel.CurrentCallSession;
-            if (!arrived || session == null || App.CallCommand != null)
+            if (!arrived || session == null)
             {
                 return;
             }

@@ -85,7 +85,12 @@ namespace RealPresenceDesktop.View
 
                 LogManager.Debug("autoMakeCallwithString::Begin rpws call");
                 string tunnelString = input.Substring("drataviawsc".Length + 1);
-                App.CallCommand = Jose.JWT.Decode<RPWSCallCommandJWT>(tunnelString, Encoding.Default.GetBytes(App.RPWSCallStrShareKey));
+                RPWSCallCommandJWT callCommand = RPWSCallCommandJWT.Decode(tunnelString, App.RPWSCallStrShareKey);
+                if (callCommand == null)
+                {
+                    return;
+                }
+                App.CallCommand = callCommand;
 
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                         {

@@ -8,7 +8,7 @@ namespace RealPresenceDesktop.ViewCommands
 {
     /// <summary>
     /// Ends the first call session: an incoming call is declined, a call being dialed or in
-    /// progress is hung up.
+    /// progress is hung up; a connected web meeting call shows its own leave view first.
     /// </summary>
     public class RPDCommandHangUp : ICommand
     {
@@ -39,6 +39,11 @@ namespace RealPresenceDesktop.ViewCommands
             {
                 LogManager.Debug("RPDCommandHangUp::Execute - decline incoming call {0}", session.callId);
                 session.declineCall();
+            }
+            else if (session.callStatus == CallStatus.connected && App.CallCommand != null)
+            {
+                // A web meeting is left from its own view, which tells the web client first.
+                ViewUtils.WPFWindow().rpwsDisconnectingView.ShowForHangUp();
             }
             else
             {

@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Runtime.Serialization;
 using System.IO;
 using System.Security.Cryptography;
+using RealPresenceDesktop.Utilities;
 
 namespace RealPresenceDesktop.View.RPWS
 {
@@ -90,6 +91,21 @@ namespace RealPresenceDesktop.View.RPWS
 
         [DataMember(IsRequired = false)]
         public MediaPreferences MediaPreferences { get; set; }
+
+        /// <summary>
+        /// The call command of a "drataviawsc:" launch, its signature checked with the key shared
+        /// with the web client. While that key is empty the launch is refused (a token signed with
+        /// an empty key would pass): null, and the refusal is logged.
+        /// </summary>
+        public static RPWSCallCommandJWT Decode(string token, string shareKey)
+        {
+            if (string.IsNullOrEmpty(shareKey))
+            {
+                LogManager.Error("RPWSCallCommandJWT::Decode, web client launch refused: RPWSCallStrShareKey is not set");
+                return null;
+            }
+            return Jose.JWT.Decode<RPWSCallCommandJWT>(token, Encoding.Default.GetBytes(shareKey));
+        }
 
         //return endpoint signature based on endpoint key
         public string GetEndpointSignature()

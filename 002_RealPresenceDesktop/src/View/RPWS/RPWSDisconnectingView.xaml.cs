@@ -45,6 +45,33 @@ namespace RealPresenceDesktop.View.RPWS
             ModuleContext.Instance.CallManager.callSessions[0].hangUp();
         }
 
+        /// <summary>
+        /// Shown instead of hanging up a connected web meeting call at once: the received content,
+        /// the call's video and the toolbar make way for it until Cancel brings them back. End
+        /// Meeting for All is offered only when the call command allows it.
+        /// </summary>
+        public void ShowForHangUp()
+        {
+            WPFWindow rootWindow = ViewUtils.WPFWindow();
+            btnUnpair.Visibility = App.CallCommand.EndMeeting ? Visibility.Visible : Visibility.Collapsed;
+            if (ViewUtils._isReceivingContent)
+            {
+                ViewUtils._RpwsWebViewPanel.Visibility = Visibility.Hidden;
+                if (ViewUtils._ecsPreviewWindow != null)
+                    ViewUtils._ecsPreviewWindow.HideAndStopAutoPin();
+            }
+            if (!App.CallCommand.IsAudioOnly && !App.IsContentOnlyRpwsCall())
+            {
+                string terminalId = ModuleContext.Instance.CallManager.callSessions[0].terminalId;
+                DeviceUtils.StopMPVideo(terminalId, "pip_video");
+                DeviceUtils.StopMPVideo(terminalId, "remote_people");
+                if (rootWindow.ViewModel.IsContentVideoArrived)
+                    rootWindow.responseToContentVideoArrival(false);
+            }
+            rootWindow.talkingtoolbar.ViewModel.UIVisibility = Visibility.Hidden;
+            this.Visibility = Visibility.Visible;
+        }
+
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
             WPFWindow rootWindow = ViewUtils.WPFWindow();
