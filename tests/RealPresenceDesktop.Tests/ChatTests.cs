@@ -78,7 +78,9 @@ namespace RealPresenceDesktop.Tests
             _chat.ResetGroupUnReadMsgCount(grace.LDAPUserName);
             Assert.Equal(0, Assert.Single(_chat.QueryAllChatHistoryGroups()).UnReadMsgCount);
             Assert.Equal(1, _resets);
-            Assert.Equal(3, _chat.QueryChatHistoryDetailInfoByJID("grace@corp.example/desk").Count);
+            // The conversation reads oldest first, as the chat view draws it.
+            Assert.Equal(new[] { "hello", "are you there?", "never mind" },
+                _chat.QueryChatHistoryDetailInfoByJID("grace@corp.example/desk").ConvertAll(m => m.Message));
         }
 
         [Fact]

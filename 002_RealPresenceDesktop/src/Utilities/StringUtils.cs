@@ -130,7 +130,7 @@ namespace RealPresenceDesktop.Utilities
             { "RPD_CONTACTDETAIL_CANCELBUTTONCONTENT", "Cancel" },
             { "RPD_CONTACTDETAIL_DELETECONTACTPROMPT", "Delete the contact \"{0}\"?" },
             { "RPD_CONTACTDETAIL_DELETEFREQUENTCONTACTPROMPT", "Remove \"{0}\" from the frequent contacts?" },
-            { "RPD_ADDCONTACT_ADDCONTACTPROMPT", "\"{0}\" was added to your contacts." },
+            { "RPD_ADDCONTACT_ADDCONTACTPROMPT", "\"{0}\" is already in your contacts. Add it anyway?" },
             { "RPD_EDITDEVICE_IPFORMATERROR", "The IP address format is not valid." },
             { "RPD_EDITDEVICE_IP0ERROR", "The IP address cannot start with 0." },
             { "RPD_EDITDEVICE_IP127ERROR", "The IP address cannot start with 127 (loopback)." },

@@ -22,6 +22,7 @@ namespace RealPresenceDesktop.View
 		public AddContactView()
 		{
 			InitializeComponent();
+			cancelButton.Content = StringUtils.GetString("RPD_CONTACTDETAIL_CANCELBUTTONCONTENT");
 			// Subscribes to a singleton manager's event; the handler stays attached for the
 			// lifetime of that manager.
 			ModuleContext.Instance.LDAPManager.LdapUserChanged += new EventHandler(OnLdapUserChanged);

@@ -41,6 +41,9 @@ namespace RealPresenceDesktop.View
         public ChatInputView()
         {
             InitializeComponent();
+            DeleteButton.Content = okButton.Content = StringUtils.GetString("RPD_CONTACT_DELETE");
+            callButton.Content = StringUtils.GetString("RPD_DIALPAD_CALL");
+            cancelButton.Content = StringUtils.GetString("RPD_CONTACTDETAIL_CANCELBUTTONCONTENT");
 
             _viewModel.MessageSended += new EventHandler<MessageSendedNotifyEventArgs>(_viewModel_MessageSended);
             _viewModel.MessageReceived += new EventHandler<MessageReceivedNotifyEventArgs>(_viewModel_MessageReceived);

@@ -367,9 +367,10 @@ namespace RealPresenceDesktop.View {
                 return;
             }
 
-            vmLdap.DoQuery(searchTextBox.Text);
+            // Shown before the query starts, so that a query ending at once hides it again.
             localContactsListBox.Visibility = Visibility.Hidden;
             ldapQueryProgressBar.Visibility = Visibility.Visible;
+            vmLdap.DoQuery(searchTextBox.Text);
         }
                
         private void searchTextBox_TextChanged(object sender, TextChangedEventArgs e) {

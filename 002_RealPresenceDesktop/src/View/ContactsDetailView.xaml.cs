@@ -52,6 +52,10 @@ namespace RealPresenceDesktop.View
         public ContactsDetailView()
         {
             InitializeComponent();
+            inviteButton.Content = StringUtils.GetString("RPD_CONTACT_ITEM_TOOLTIP");
+            editButton.Content = StringUtils.GetString("RPD_CONTACT_EDIT_PRE");
+            deleteButton.Content = okButton.Content = StringUtils.GetString("RPD_CONTACT_DELETE");
+            cancelButton.Content = StringUtils.GetString("RPD_CONTACTDETAIL_CANCELBUTTONCONTENT");
 
             // Bind with no contact so that DataContext holds a view model before any contact is
             // chosen. m_bIsCustom stays false in this case.

@@ -24,6 +24,8 @@ namespace RealPresenceDesktop.View
         public EditContactView()
         {
             this.InitializeComponent();
+            deleteContactOkButton.Content = StringUtils.GetString("RPD_CONTACT_DELETE");
+            deleteDeviceCancelButton.Content = deleteContactCancelButton.Content = StringUtils.GetString("RPD_CONTACTDETAIL_CANCELBUTTONCONTENT");
 
             ModuleContext.Instance.LDAPManager.LdapUserChanged += new EventHandler(OnLdapUserChanged);
         }

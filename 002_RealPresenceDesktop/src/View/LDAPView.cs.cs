@@ -714,20 +714,17 @@ namespace RealPresenceDesktop.View
             //首先清除原来的联系人列表
             vm.Contacts = null;
 
-            // If the directory is not bound, the search falls back to the local database, and the
-            // same progress and list switching is used.
+            // Shown before the query starts, so that a query ending at once hides it again. If the
+            // directory is not bound, the search falls back to the local database.
+            localContactsScrollViewer.Visibility = Visibility.Hidden;
+            ldapQueryProgressBar.Visibility = Visibility.Visible;
             if (!vm.CheckLdapBinded())
             {
                 vm.QueryInDB(searchTextBox.Text);
-                localContactsScrollViewer.Visibility = Visibility.Hidden;
-                ldapQueryProgressBar.Visibility = Visibility.Visible;
-
             }
             else
             {
                 vm.DoQuery(searchTextBox.Text);
-                localContactsScrollViewer.Visibility = Visibility.Hidden;
-                ldapQueryProgressBar.Visibility = Visibility.Visible;
             }
             LogManager.DebugMethodExit();
         }

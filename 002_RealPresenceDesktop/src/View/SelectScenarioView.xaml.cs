@@ -28,6 +28,8 @@ namespace RealPresenceDesktop.View
 
 		private void doInit()
 		{
+			btnCall.Content = StringUtils.GetString("RPD_SELECTSCENARIO_BTNCALL");
+			btnPair.Content = StringUtils.GetString("RPD_SELECTSCENARIO_BTNPAIR");
 		}
 
 		private void registerEvents()

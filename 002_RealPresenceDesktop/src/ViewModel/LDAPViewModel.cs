@@ -984,10 +984,11 @@ namespace RealPresenceDesktop.ViewModel
             queryViaUI.ResultChanged += query_ResultChanged;
             queryViaUI.QueryFinished -= query_QueryFinished;
             queryViaUI.QueryFinished += query_QueryFinished;
-            ldapManager.InvokeLDAPQuery(queryViaUI);
-
+            // Set before the query starts: a query that ends at once has run its finish handler
+            // by the time InvokeLDAPQuery returns.
             IsLdapQuerying = true;
             PromptionVisibility = Visibility.Hidden;
+            ldapManager.InvokeLDAPQuery(queryViaUI);
 
             LogManager.DebugMethodExit();
         }
@@ -1028,10 +1029,9 @@ namespace RealPresenceDesktop.ViewModel
             query.QueryByGroupResultChanged += new EventHandler<LDAPGroupSearchEventArgs>(query_QueryByGroupResultChanged);
             query.QueryByGroupQueryFinished -= new EventHandler<LDAPSearchEventArgs>(query_QueryByGroupQueryFinished);
             query.QueryByGroupQueryFinished += new EventHandler<LDAPSearchEventArgs>(query_QueryByGroupQueryFinished);
-            ldapManager.InvokeLDAPQuery(query);
-
             IsLdapQuerying = true;
             PromptionVisibility = Visibility.Hidden;
+            ldapManager.InvokeLDAPQuery(query);
 
             LogManager.DebugMethodExit();
         }

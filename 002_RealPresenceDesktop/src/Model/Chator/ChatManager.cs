@@ -213,6 +213,8 @@ namespace RealPresenceDesktop.Model.Chator
                 if (group != null)
                 {
                     details = HistoryTable.GetAllDetailInfosInGroup(group);
+                    // The table gives the newest first; the chat view draws the oldest first.
+                    details.Reverse();
                 }
             }
             catch (Exception ex)
