@@ -5,6 +5,8 @@ namespace RealPresenceDesktop.Model.SmartPairing{
 	using RealPresenceDesktop.Model.SmartPairing.PPCIP;
 	using RealPresenceDesktop.ServiceEngine;
 	using RealPresenceDesktop.XMLAPI.schema;
+	using RealPresenceDesktop.Model.Preference;
+	using RealPresenceDesktop.Utilities;
 
 	/// <summary>
 	/// Single shared coordinator over the RoomControl and PPCIP managers. It keeps one connection
@@ -435,6 +437,11 @@ namespace RealPresenceDesktop.Model.SmartPairing{
 
 		public void StartDiscoveringDevices()
 		{
+			// Rooms are looked for only while pairing and its auto-detect are on in the settings.
+			if (!ViewUtils.IsPreferenceTrue(PreferenceKey.ENABLE_PPCIP) || !ViewUtils.IsPreferenceTrue(PreferenceKey.ENABLE_PPCIP_AUTO_DETECT))
+			{
+				return;
+			}
 			RoomControl.StartDiscoveringDevices();
 			_isDiscoveringDevices = true;
 		}

@@ -167,11 +167,13 @@ namespace RealPresenceDesktop.View.PPCIP {
                     //Call to address...
                      hint = StringUtils.GetString("RPD_CONN_CONNECTING");
                      hintBar.ShowHint(hint, false, false);
+                     connectingBar.Visibility = Visibility.Visible;
                      break;
                 case RoomDeviceCallStatus.Incoming:
                      //Call to local...
                       hint = StringUtils.GetString("RPD_SMARTPAIRING_INCOMING_CALL");
                       hintBar.ShowHint(hint, false, false);
+                      connectingBar.Visibility = Visibility.Visible;
                       break;
                 case RoomDeviceCallStatus.Disconnecting:
                       break;
@@ -191,6 +193,7 @@ namespace RealPresenceDesktop.View.PPCIP {
                       // Disconnected and Connected hints fade out. Ringing and Incoming hints stay
                       // until something replaces them.
                       hintBar.fadeOut();
+                      connectingBar.Visibility = Visibility.Collapsed;
                      break;
                 case RoomDeviceCallStatus.Connecting:
                      //discard it
@@ -200,6 +203,7 @@ namespace RealPresenceDesktop.View.PPCIP {
                      hint = StringUtils.GetString("RPD_SMARTING_CONNECTED");
                      hintBar.ShowHint(hint, false, false);
                      hintBar.fadeOut();
+                     connectingBar.Visibility = Visibility.Collapsed;
                      break;
 
             }

@@ -79,6 +79,8 @@ namespace RealPresenceDesktop.ViewModel.PPCIP
                 _passwordSubmitted = true;
                 NeedShowIncorrectPasswordErr = false;
                 PPCIPPasswordErrLabelVisibility = Visibility.Hidden;
+                // The box hands the password over encrypted; the content pairing takes it plain.
+                smartPairingUIMgr.SmartPairingManager.Authenticate(AESCryptoUtil.Decrypt(e.Password), SmartPairingMode.PPCIP);
             }
             else
             {

@@ -69,7 +69,7 @@ namespace RealPresenceDesktop.ViewModel.PPCIP
         }
 
         /// <summary>
-        /// Ends or declines the room system's call.
+        /// Declines the room system's incoming call, or ends its call.
         /// </summary>
         public ICommand HangupCommand
         {
@@ -77,7 +77,13 @@ namespace RealPresenceDesktop.ViewModel.PPCIP
             {
                 if (_hangupCommand == null)
                 {
-                    _hangupCommand = new RelayCommand(param => smartPairingUIMgr.SmartPairingManager.RoomControl.sendHangupCommand());
+                    _hangupCommand = new RelayCommand(param =>
+                    {
+                        if (IsIncomingCall)
+                            smartPairingUIMgr.SmartPairingManager.RoomControl.sendRejectIncomingCallCommand();
+                        else
+                            smartPairingUIMgr.SmartPairingManager.RoomControl.sendHangupCommand();
+                    });
                 }
                 return _hangupCommand;
             }

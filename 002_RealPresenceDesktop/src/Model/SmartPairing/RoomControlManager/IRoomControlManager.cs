@@ -62,6 +62,8 @@ namespace RealPresenceDesktop.Model.SmartPairing.RoomControlManager
 
         void sendAnswerIncomingCallCommand();
 
+        void sendRejectIncomingCallCommand();
+
         void PlayContent(string contentHwnd, ContentType contentType);
 
         void StartDiscoveringDevices();
