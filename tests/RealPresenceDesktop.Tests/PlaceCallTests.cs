@@ -150,5 +150,21 @@ namespace RealPresenceDesktop.Tests
             Assert.Empty(ModelHarness.CallControl.Requests);
             Assert.Empty(ModuleContext.Instance.CallManager.callSessions);
         }
+
+        [Fact]
+        public void APlacedCallTakesTheGeneralPagesMutesForPlacedCalls()
+        {
+            ModelHarness.SetPreference(PreferenceKey.AUTO_AUDIO_MUTE_DIAL_IN, "True");
+            ModelHarness.SetPreference(PreferenceKey.AUTO_VIDEO_MUTE_DIAL_IN, "False");
+            Place(CallType.H323, "1002");
+            Assert.True(_assistant.DialInAudioMute);
+            Assert.False(_assistant.DialInVideoMute);
+
+            ModelHarness.SetPreference(PreferenceKey.AUTO_AUDIO_MUTE_DIAL_IN, "False");
+            ModelHarness.SetPreference(PreferenceKey.AUTO_VIDEO_MUTE_DIAL_IN, "True");
+            Place(CallType.SIP, "ada@corp.example");
+            Assert.False(_assistant.DialInAudioMute);
+            Assert.True(_assistant.DialInVideoMute);
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Runtime.Serialization;
 using RealPresenceDesktop.Model.CMAIntegration;
 using RealPresenceDesktop.Model.ErrorManager;
 using RealPresenceDesktop.Model.Preference;
@@ -474,6 +475,45 @@ namespace RealPresenceDesktop.Tests
             page.UserName = user;
 
             Assert.Equal(valid, page.CanSave());
+        }
+
+        #endregion
+
+        #region 5. General page
+
+        [Fact]
+        public void GeneralPageShowsTheDisplayNameItSaves()
+        {
+            Set(PreferenceKey.H323_DISPLAYNAME, "Room 12");
+            Set(PreferenceKey.VIRTUAL_BUSINESS_CARD_NAME, "Ada Lovelace");
+            GeneralPanelViewModel general = (GeneralPanelViewModel)FormatterServices.GetUninitializedObject(typeof(GeneralPanelViewModel));
+            ModelHarness.SetField(general, "_preferenceManager", _store);
+
+            LoadGeneralPage(general);
+            Assert.Equal("Room 12", general.H323DisplayName);
+
+            general.H323DisplayName = "Boardroom";
+            general.SaveAll();
+            general.H323DisplayName = "typed, then cancelled";
+            LoadGeneralPage(general);
+            Assert.Equal("Boardroom", general.H323DisplayName);
+            Assert.Equal("Boardroom", Reloaded(PreferenceKey.H323_DISPLAYNAME));
+            Assert.Equal("Ada Lovelace", Reloaded(PreferenceKey.VIRTUAL_BUSINESS_CARD_NAME));
+        }
+
+        /// <summary>
+        /// The page's load as Cancel runs it. Here it stops where it hands music mode to the media
+        /// controller, whose interface names WPF's Window; the display name is read before that.
+        /// </summary>
+        private static void LoadGeneralPage(GeneralPanelViewModel page)
+        {
+            try
+            {
+                page.CancelSetting();
+            }
+            catch (TypeLoadException)
+            {
+            }
         }
 
         #endregion

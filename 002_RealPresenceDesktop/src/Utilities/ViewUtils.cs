@@ -11,6 +11,7 @@ using RealPresenceDesktop.View.CCE;
 using RealPresenceDesktop.View.Licence;
 using RealPresenceDesktop.View.PreviewWindow;
 using RealPresenceDesktop.View.RPWS;
+using RealPresenceDesktop.ViewCommands;
 using RealPresenceDesktop.XMLAPI.schema;
 using WindowState = System.Windows.WindowState;
 
@@ -250,6 +251,7 @@ namespace RealPresenceDesktop.Utilities
             {
                 window.ViewModel.IsShowPIP = show;
             }
+            RPDCommandManager.Instance.ShowPIP.Execute(show);
         }
 
         #endregion

@@ -315,14 +315,15 @@ namespace RealPresenceDesktop.View
                     // The chat identifier and indicator are backed up on connect and recovered on
                     // close.
                     ModuleContext.Instance.ChatManager.BackUpJIDAndIndicatorOutofCall();
-                    // if auto mute was requested perform it now if call connects
-                    if (topView.IsAutoAnswerVideoMute)
+                    // if auto mute was requested perform it now if call connects (the auto-answer
+                    // mutes for an answered call, the mutes for placed calls for a placed one)
+                    if (topView.IsAutoAnswerVideoMute || topView.IsDialInVideoMute)
                         ViewModel.IsVideoMute = true;
 
-                    // Auto-answer audio mute goes straight to the media session of the first call
+                    // The audio mute goes straight to the media session of the first call
                     // session and skips SyncMicMuteByUIStatus, so the microphone state is not
                     // synced from the UI in that case.
-                    if (topView.IsAutoAnswerAudioMute)
+                    if (topView.IsAutoAnswerAudioMute || topView.IsDialInAudioMute)
                         ModuleContext.Instance.CallManager.callSessions[0].mediaSession.MuteCall(true);
                     else
                     {

@@ -202,6 +202,22 @@ namespace RealPresenceDesktop.View
             get { return IsAutoAnswerPreferenceSet(PreferenceKey.AUTO_ANSWER_AUDIO_MUTE); }
         }
 
+        /// <summary>
+        /// The call was placed here and the General page mutes the camera of placed calls.
+        /// </summary>
+        public bool IsDialInVideoMute
+        {
+            get { return !_callCameIn && ModuleContext.Instance.PlaceCallAssistant.DialInVideoMute; }
+        }
+
+        /// <summary>
+        /// The call was placed here and the General page mutes the microphone in placed calls.
+        /// </summary>
+        public bool IsDialInAudioMute
+        {
+            get { return !_callCameIn && ModuleContext.Instance.PlaceCallAssistant.DialInAudioMute; }
+        }
+
         private bool IsAutoAnswerPreferenceSet(PreferenceKey muteKey)
         {
             return _callCameIn && ViewUtils.IsPreferenceTrue(PreferenceKey.AUTOANSWER) && ViewUtils.IsPreferenceTrue(muteKey);

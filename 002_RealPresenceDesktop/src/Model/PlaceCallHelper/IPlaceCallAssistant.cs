@@ -12,6 +12,13 @@ namespace RealPresenceDesktop.Model.PlaceCallHelper
 
         bool InRecall { get; }
 
+        /// <summary>
+        /// Whether the call placed last is to be muted (microphone, camera) once it connects.
+        /// </summary>
+        bool DialInAudioMute { get; }
+
+        bool DialInVideoMute { get; }
+
         bool IsValidInfoToMakeCall(CallType callType, string address);
 
         bool IsCallTypeEnable(CallType type);

@@ -48,6 +48,14 @@ namespace RealPresenceDesktop.Model.PlaceCallHelper
                 return _inRecall;
             }
         }
+
+        /// <summary>
+        /// The General page's mutes for calls placed here (AUTO_AUDIO_MUTE_DIAL_IN,
+        /// AUTO_VIDEO_MUTE_DIAL_IN), read as each call is placed and applied when it connects.
+        /// </summary>
+        public Boolean DialInAudioMute { get; private set; }
+        public Boolean DialInVideoMute { get; private set; }
+
         private CallType _callType = CallType.H323;
         private String _address;
         private String _callerName;
@@ -346,6 +354,9 @@ namespace RealPresenceDesktop.Model.PlaceCallHelper
 
             _needRecall = needRecall;
             _inRecall = false;
+            Boolean mute;
+            DialInAudioMute = Boolean.TryParse(_settingRetriever.GetPreferenceValue(PreferenceKey.AUTO_AUDIO_MUTE_DIAL_IN), out mute) && mute;
+            DialInVideoMute = Boolean.TryParse(_settingRetriever.GetPreferenceValue(PreferenceKey.AUTO_VIDEO_MUTE_DIAL_IN), out mute) && mute;
 
             // Check if all the call information is right.
             if (!IsValidInfoToMakeCall(callType, address))

@@ -349,7 +349,7 @@ namespace RealPresenceDesktop.ViewModel.Setting
         /// </summary>
         private void getPreferenceValueFromDB()
         {
-            H323DisplayName = _preferenceManager.GetPreferenceValue(PreferenceKey.VIRTUAL_BUSINESS_CARD_NAME);
+            H323DisplayName = _preferenceManager.GetPreferenceValue(PreferenceKey.H323_DISPLAYNAME);
 
             string enableStatus = _preferenceManager.GetPreferenceValue(PreferenceKey.ENABLE_CMA);
             EnableCMA = Boolean.Parse(enableStatus);
