@@ -106,6 +106,8 @@ namespace RealPresenceDesktop
             _instanceMutex = new Mutex(true, "RealPresenceDesktop_" + Environment.UserName, out isFirstInstance);
             if (!isFirstInstance)
             {
+                // The running instance owns the mutex: OnExit releases only one this instance owns.
+                _instanceMutex = null;
                 HandOnToRunningInstance(argument);
                 Shutdown();
                 return;
@@ -202,7 +204,8 @@ namespace RealPresenceDesktop
             }
 
             NativeMethods.COPYDATASTRUCT data = new NativeMethods.COPYDATASTRUCT();
-            data.cbData = argument.Length;
+            // The ANSI bytes with their terminating NUL, which the receiver reads up to.
+            data.cbData = Encoding.Default.GetByteCount(argument) + 1;
             data.lpData = Marshal.StringToHGlobalAnsi(argument);
             IntPtr dataPointer = Marshal.AllocHGlobal(Marshal.SizeOf(data));
             try

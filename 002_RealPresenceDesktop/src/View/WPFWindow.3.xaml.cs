@@ -915,9 +915,8 @@ namespace RealPresenceDesktop.View
                 if (lParam != System.IntPtr.Zero)
                 {
                     NativeMethods.COPYDATASTRUCT mystr = (NativeMethods.COPYDATASTRUCT)Marshal.PtrToStructure(lParam, typeof(NativeMethods.COPYDATASTRUCT));
-                    // cbData bounds the string, because the sender's buffer is not assumed to end
-                    // in a null; Substring throws if the decoded text is shorter than cbData.
-                    string str = Marshal.PtrToStringAnsi(mystr.lpData).Substring(0, mystr.cbData);
+                    // The sender's block ends in a NUL (counted in cbData), so the text ends there.
+                    string str = Marshal.PtrToStringAnsi(mystr.lpData);
                     LogManager.Debug("WinProc -- WM_COPYDATA Input parameter: {0}", str);
                     // The window is brought forward only outside tablet mode, and only when it is
                     // hidden or inactive; BeginInvoke defers that until after the message returns.

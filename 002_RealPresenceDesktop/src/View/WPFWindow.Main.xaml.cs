@@ -152,6 +152,9 @@ namespace RealPresenceDesktop.View
             SmartPairingManager.SharedInstance().PPCIPDisconnectedInRoomControl += new EventHandler(SmartPairingManager_PPCIPDisconnectedInRoomControl);
             SmartPairingManager.SharedInstance().RoomDeviceDisconnected += new EventHandler(SmartPairingManager_RoomDeviceDisconnected);
 
+            // The caption and notification windows are owned by this window, which needs its
+            // handle for that: made here, it raises SourceInitialized now.
+            new WindowInteropHelper(this).EnsureHandle();
             createHiddenWidgets();
             this.contentWindow.SizeChanged += new SizeChangedEventHandler(contentWindow_SizeChanged);
             ShowTrayIcon(true);

@@ -363,7 +363,7 @@ namespace RealPresenceDesktop.View
             if(ModuleContext.Instance.NetworkMonitor.NetworkConnectionInfo == null)
             {
                 success = false;
-                MessageBox.Show(SplashWindow, StringUtils.GetString("RPD_ERRMSG_40016"), StringUtils.GetString("RPD_ERRMSG_40007"), MessageBoxButton.OK);
+                MessageBox.Show(this, StringUtils.GetString("RPD_ERRMSG_40016"), StringUtils.GetString("RPD_ERRMSG_40007"), MessageBoxButton.OK);
                 ExitWPFWindow();
             }
             else
@@ -422,7 +422,7 @@ namespace RealPresenceDesktop.View
                             catch (Exception ex)
                             {
                                 LogManager.Error("exception occured in MakeRPWSCall", ex);
-                                MessageBox.Show(SplashWindow, StringUtils.GetString("RPD_ERRMSG_40059"), StringUtils.GetString("RPD_ERRMSG_40007"), MessageBoxButton.OK);
+                                MessageBox.Show(this, StringUtils.GetString("RPD_ERRMSG_40059"), StringUtils.GetString("RPD_ERRMSG_40007"), MessageBoxButton.OK);
                                 ExitWPFWindow();
                                 success = false;
                             }

@@ -89,7 +89,9 @@ namespace RealPresenceDesktop.ViewModel
         void onServerConnectionStatusChanged(object sender, EventArgs e)
         {
             LogManager.DebugMethodEnter();
-            OnConnectionStatusChanged();
+            // The network monitor's signal timer raises its change on a pool thread; the rows
+            // update the window's status images, so they change on the UI thread.
+            RunOnUIThread(OnConnectionStatusChanged);
             LogManager.DebugMethodExit();
         }
 

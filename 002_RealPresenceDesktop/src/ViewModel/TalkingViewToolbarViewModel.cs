@@ -601,14 +601,23 @@ namespace RealPresenceDesktop.ViewModel
             }
         }
 
+        /// <summary>
+        /// Follows the speaker state; the setter only takes the write-back of the toolbar's
+        /// TwoWay binding.
+        /// </summary>
         public string SpeakerTooltip
         {
             get { return StringUtils.GetString(IsSpeakerMute ? "RPD_TOOLBAR_UNMUTESPEAKER" : "RPD_TOOLBAR_MUTESPEAKER"); }
+            set { }
         }
 
+        /// <summary>
+        /// Follows the full-screen state; the setter only takes the binding's write-back.
+        /// </summary>
         public string FullScreenTooltip
         {
             get { return StringUtils.GetString(IsFullScreen ? "RPD_TOOLBAR_EXITFULLSCREEN" : "RPD_TOOLBAR_FULLSCREEN"); }
+            set { }
         }
 
         #endregion

@@ -277,7 +277,8 @@ namespace RealPresenceDesktop.View.SideBarInCall
                         sendContent.IsEnabled = false;
                     }
 
-                    if (!App.CallCommand.SupportGroupChatAndRoster || !ViewUtils._RpwsWebViewPanel.isWeBrowserLoadCompleted)
+                    // The web view panel is made by MakeRPWSCall, after the first frame.
+                    if (!App.CallCommand.SupportGroupChatAndRoster || ViewUtils._RpwsWebViewPanel == null || !ViewUtils._RpwsWebViewPanel.isWeBrowserLoadCompleted)
                     {
                         GroupChatsButton.IsEnabled = false;
                         ParticipantsButton.IsEnabled = false;

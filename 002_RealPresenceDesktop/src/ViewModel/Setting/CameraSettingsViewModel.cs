@@ -81,8 +81,13 @@ namespace RealPresenceDesktop.ViewModel.Setting
         {
             if (e.SourceType == IOSourceType.VideoInputs || e.SourceType == IOSourceType.AllIOSources)
             {
-                UpdateVideoInputDevices();
-                getPreferenceValueFromDB();
+                // Also raised on the start-up worker that lists the devices: the bound list
+                // changes on the UI thread.
+                RunOnUIThread(() =>
+                {
+                    UpdateVideoInputDevices();
+                    getPreferenceValueFromDB();
+                });
             }
         }
 

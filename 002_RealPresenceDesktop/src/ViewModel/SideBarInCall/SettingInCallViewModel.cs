@@ -104,7 +104,8 @@ namespace RealPresenceDesktop.ViewModel.SideBarInCall
 
         private void OnIOSourceChanged(object sender, AvailableIOSourceChangedEventArgs e)
         {
-            ReloadSettings();
+            // The bound lists change on the UI thread (the start-up lists the devices on a worker).
+            RunOnUIThread(ReloadSettings);
         }
 
         private static void Fill<T>(ObservableCollection<T> target, T[] source)
