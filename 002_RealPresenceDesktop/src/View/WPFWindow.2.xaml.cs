@@ -326,7 +326,9 @@ namespace RealPresenceDesktop.View
                         {
                             ViewUtils.GetSidebar().chatInputView.ResetGroupUnReadMsgCount(ViewUtils.GetSidebar().chatInputView.ChatorName);
                         }
-                        ViewUtils.GetSidebar().MainPanel.chatInputView.ResetGroupUnReadMsgCount(ViewUtils.GetSidebar().MainPanel.chatInputView.ChatorName);
+                        // The main panel's chat view exists once its Chat tab has been opened.
+                        if (ViewUtils.GetSidebar().MainPanel.chatInputView != null)
+                            ViewUtils.GetSidebar().MainPanel.chatInputView.ResetGroupUnReadMsgCount(ViewUtils.GetSidebar().MainPanel.chatInputView.ChatorName);
                     }
                 }
                 // Restoring always leaves immersive mode.

@@ -71,14 +71,7 @@ namespace RealPresenceDesktop.Model.PipelineAction
             {
                 DispatcherFrame frame = new DispatcherFrame();
                 all.ContinueWith(done => frame.Continue = false);
-                try
-                {
-                    Dispatcher.PushFrame(frame);
-                }
-                catch (InvalidOperationException)
-                {
-                    // The dispatcher cannot run nested frames now; wait without it.
-                }
+                Dispatcher.PushFrame(frame);
             }
             all.Wait();
         }

@@ -319,10 +319,15 @@ namespace RealPresenceDesktop.ViewModel.Setting
             LogManager.Debug("AVPanelViewModel::OnIOSourceChanged start");
             if ( args.SourceType != IOSourceType.VideoInputs )
             {
-                _previousAudioInput = AudioInput;
-                _previousAudioOutput = AudioOutput;
-                LogManager.Debug("audiocheck: AVPanelViewModel::OnIOSourceChanged, _previousAudioInput: {0}", _previousAudioInput.name);
-                UpdateAvIODisplay();
+                // Raised on the start-up worker, maybe while this page is still being built on
+                // the UI thread: the display is rebuilt there, once the page is whole.
+                RunOnUIThread(() =>
+                {
+                    _previousAudioInput = AudioInput;
+                    _previousAudioOutput = AudioOutput;
+                    LogManager.Debug("audiocheck: AVPanelViewModel::OnIOSourceChanged, _previousAudioInput: {0}", _previousAudioInput.name);
+                    UpdateAvIODisplay();
+                });
             }
             LogManager.Debug("AVPanelViewModel::OnIOSourceChanged end");
         }
