@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using RealPresenceDesktop.Model.Call;
 using RealPresenceDesktop.Model.CallHistory;
+using RealPresenceDesktop.ServiceEngine;
 using RealPresenceDesktop.XMLAPI.request;
 using RealPresenceDesktop.XMLAPI.schema;
 using Xunit;
@@ -19,7 +20,17 @@ namespace RealPresenceDesktop.Tests
         public CallHistoryTests()
         {
             ModelHarness.Start();
+            ModelHarness.ReadyToCall();
             _history = (ICallHistoryManager)ModelHarness.Static("RealPresenceDesktop.Model.CallHistory.CallHistoryManager", "Instance");
+            // A recorder for each session that joins the call manager's list, as CallHistoryRecorder
+            // attaches it; that class reads App.CallCommand, and App has fields of WPF view types.
+            ModuleContext.Instance.CallManager.callSessions.CollectionChanged += (sender, e) =>
+            {
+                foreach (object session in e.NewItems ?? new object[0])
+                {
+                    ModelHarness.New("RealPresenceDesktop.Model.CallHistory.CallSessionRecorder", session);
+                }
+            };
         }
 
         public void Dispose()
@@ -28,37 +39,31 @@ namespace RealPresenceDesktop.Tests
         }
 
         /// <summary>
-        /// A call session as the call manager makes it, with the recorder CallHistoryRecorder
-        /// attaches when the session joins the call list (CallHistoryRecorder itself names the WPF
-        /// application class, which cannot load here).
+        /// The engine's IncomingCallReq, as the call manager receives it from the event dispatcher.
         /// </summary>
-        private static ICallSession Session(string callId, Action<ICallSession> beforeListed)
-        {
-            ICallSession session = (ICallSession)ModelHarness.New("RealPresenceDesktop.Model.Call.CallSession", callId, ModelHarness.CallEngine, ModelHarness.Events.Proxy, ModelHarness.MediaEngine);
-            beforeListed(session);
-            ModelHarness.New("RealPresenceDesktop.Model.CallHistory.CallSessionRecorder", session);
-            return session;
-        }
-
         private static ICallSession IncomingCall(string callId, string caller, string sipAddress, string e164)
         {
-            return Session(callId, session =>
+            IncomingCallReq request = new IncomingCallReq();
+            request.Call = new RealPresenceDesktop.XMLAPI.schema.Call { callId = callId };
+            request.TerminalInfo = new TerminalInfo
             {
-                IncomingCallReq request = new IncomingCallReq();
-                request.Call = new RealPresenceDesktop.XMLAPI.schema.Call { callId = callId };
-                request.TerminalInfo = new TerminalInfo
-                {
-                    terminalId = "terminal-" + callId,
-                    callType = CallType.SIP,
-                    callRate = 768,
-                    srcDisplayName = caller,
-                    sipAddress = sipAddress,
-                    e164Number = e164,
-                    h323Alias = string.Empty,
-                    ipAddress = "10.0.0.9",
-                };
-                ModelHarness.Invoke(session, "HandleIncomingCallReq", request);
-            });
+                terminalId = "terminal-" + callId,
+                callType = CallType.SIP,
+                callRate = 768,
+                srcDisplayName = caller,
+                sipAddress = sipAddress,
+                e164Number = e164,
+                h323Alias = string.Empty,
+                ipAddress = "10.0.0.9",
+            };
+            ModelHarness.Events.RaiseTo(ModuleContext.Instance.CallManager, "incomingCallEvent", null, new IncomingCallEventArgs(request));
+            return ModuleContext.Instance.CallManager.callSessions.Single(s => s.callId == callId);
+        }
+
+        private static ICallSession Placed(CallType callType, AddressType addressType, string address, string name)
+        {
+            Assert.Equal("OK", ModuleContext.Instance.CallManager.dialTerminal(callType, addressType, address, name, 512));
+            return ModuleContext.Instance.CallManager.callSessions.Single();
         }
 
         /// <summary>
@@ -86,6 +91,8 @@ namespace RealPresenceDesktop.Tests
                 // A further status after the call ended records nothing more.
                 Status(call, CallStatus.disconnected);
             }
+            // Each closed call left the call manager's list.
+            Assert.Empty(ModuleContext.Instance.CallManager.callSessions);
 
             CallHistoryGroupInfo group = Assert.Single(_history.GetGroupInfo());
             Assert.Equal("Ada Lovelace", group.DisplayName);
@@ -110,12 +117,10 @@ namespace RealPresenceDesktop.Tests
             ICallSession missed = IncomingCall("in-3", "Alan Turing", "sip:alan@corp.example", string.Empty);
             Status(missed, CallStatus.disconnected, CallStatus.closed);
 
-            ICallSession placed = Session("out-1", session => { });
-            Assert.Equal("OK", ModelHarness.Invoke(placed, "dialTerminal", CallType.H323, AddressType.E_164_NUMBER, "2001", "Room 1", 512));
+            ICallSession placed = Placed(CallType.H323, AddressType.E_164_NUMBER, "2001", "Room 1");
             Status(placed, CallStatus.ringing, CallStatus.connected, CallStatus.disconnected, CallStatus.closed);
 
-            ICallSession unanswered = Session("out-2", session => { });
-            Assert.Equal("OK", ModelHarness.Invoke(unanswered, "dialTerminal", CallType.SIP, AddressType.IP_ADDRESS, "10.0.0.7", "Room 2", 512));
+            ICallSession unanswered = Placed(CallType.SIP, AddressType.IP_ADDRESS, "10.0.0.7", "Room 2");
             Status(unanswered, CallStatus.ringing, CallStatus.disconnected, CallStatus.closed);
 
             CallHistoryGroupInfo[] groups = _history.GetGroupInfo();

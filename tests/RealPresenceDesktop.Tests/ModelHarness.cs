@@ -1,32 +1,30 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Runtime.Serialization;
-using RealPresenceDesktop.Model.Call;
 using RealPresenceDesktop.Model.CMAIntegration;
 using RealPresenceDesktop.Model.Preference;
 using RealPresenceDesktop.Model.ServerConnectionManage;
+using RealPresenceDesktop.Model.PipelineAction;
 using RealPresenceDesktop.Model.Startup;
-using RealPresenceDesktop.XMLAPI.request;
 using RealPresenceDesktop.ServiceEngine;
 using RealPresenceDesktop.ServiceEngine.CMAIntergrationEngine;
 
 namespace RealPresenceDesktop.Tests
 {
     /// <summary>
-    /// Joins the model managers into ModuleContext the way ModuleContext.Initialize does, for the
-    /// managers these tests use. Initialize itself cannot run under Mono: its first line loads
-    /// MediaController, whose interface names System.Windows.Window, and ServiceEngineFactory
-    /// starts the room-pairing engine (native PPCIPWin.dll). So the engines are built as the
-    /// factory builds them, over the unstarted ServiceEngine (no native engine runs; its
-    /// call-control stub talks to a LoopbackCallControl), and one InterfaceStandIn stands in for
-    /// the engine event dispatcher: the real one is a process-wide singleton the wire tests start
-    /// and feed engine notifications to, which would reach these managers too.
+    /// Starts the model as the program does: the managers in ModuleContext.Initialize's order,
+    /// over the engines ServiceEngineFactory builds, then the database and preference stages of
+    /// StartupManager's start-up pipeline. Initialize itself cannot run under Mono: its first line
+    /// loads MediaController, whose interface names System.Windows.Window. The managers it builds
+    /// for monitor inputs, statistics, updates, profiles, music mode and calendar are left out. One
+    /// InterfaceStandIn stands in for the engine event dispatcher: the real one is a process-wide
+    /// singleton the wire tests start and feed engine notifications to, which would reach these
+    /// managers too. No native engine runs; the call-control stub talks to a LoopbackCallControl.
     /// </summary>
     internal static class ModelHarness
     {
@@ -35,16 +33,10 @@ namespace RealPresenceDesktop.Tests
         internal static readonly Assembly Client = typeof(ModuleContext).Assembly;
 
         private static readonly object _lock = new object();
-        private static bool _joined;
+        private static object _factory;
         private static string _root;
 
         internal static InterfaceStandIn Events { get; private set; }
-
-        internal static object ServiceEngine { get; private set; }
-
-        internal static object CallEngine { get; private set; }
-
-        internal static object MediaEngine { get; private set; }
 
         internal static LoopbackCallControl CallControl { get; private set; }
 
@@ -54,33 +46,31 @@ namespace RealPresenceDesktop.Tests
         internal static string DataFolder { get; private set; }
 
         /// <summary>
-        /// Gives the test a database of its own (another test class may have moved the database
-        /// elsewhere since) and makes sure the managers are joined.
+        /// A data folder of the test's own (another test class may have moved the database
+        /// elsewhere since) and a model started in it.
         /// </summary>
         internal static void Start()
         {
+            NewDataFolder();
+            if (!Launch())
+            {
+                throw new InvalidOperationException("start-up failed in " + DataFolder);
+            }
+            // The contacts and chat tables are per user; start from the signed-out tables.
+            DBManager.Instance.EnsureContactsTableForSpecificUser(string.Empty);
+            DBManager.Instance.EnsureChatHistoryTableForSpecificUser(string.Empty);
+        }
+
+        internal static void NewDataFolder()
+        {
             lock (_lock)
             {
-                string dir = Path.Combine(Path.GetTempPath(), "rpd-model-" + Guid.NewGuid().ToString("N"));
-                _root = dir;
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
+                _root = Path.Combine(Path.GetTempPath(), "rpd-model-" + Guid.NewGuid().ToString("N"));
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _root);
                 Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
                 // The folder check that opens the start-up pipeline makes the data folder.
-                DataFolder = Path.Combine(dir, "RealPresence Desktop");
+                DataFolder = Path.Combine(_root, "RealPresence Desktop");
                 Directory.CreateDirectory(DataFolder);
-                if (!DBManager.Instance.Initialize())
-                {
-                    throw new InvalidOperationException("database did not start in " + dir);
-                }
-                // The contacts and chat tables are per user; start from the signed-out tables.
-                DBManager.Instance.EnsureContactsTableForSpecificUser(string.Empty);
-                DBManager.Instance.EnsureChatHistoryTableForSpecificUser(string.Empty);
-                if (!_joined)
-                {
-                    Join();
-                    _joined = true;
-                }
-                CallControl.Connect(ServiceEngine);
             }
         }
 
@@ -95,6 +85,7 @@ namespace RealPresenceDesktop.Tests
             ((SQLiteContactsTable)DBManager.Instance.ContactsTable).setLdapUserName(string.Empty);
             ((SQLiteChatHistoryTable)DBManager.Instance.ChatHistoryTable).setUserName(string.Empty);
             RealPresenceDesktop.Utilities.LogManager.Stop();
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             lock (_lock)
             {
                 if (_root != null && Directory.Exists(_root))
@@ -113,115 +104,65 @@ namespace RealPresenceDesktop.Tests
         }
 
         /// <summary>
-        /// The order of ModuleContext.Initialize, then the preference stages of the start-up
-        /// pipeline (preferences from the database, defaults, provision defaults, influx).
+        /// One start of the program in the current data folder: new managers in ModuleContext's
+        /// order, then the database and preference sequence (P2) of StartupManager's start-up
+        /// pipeline; returns that sequence's result.
         /// </summary>
-        private static void Join()
+        internal static bool Launch()
         {
-            Events = new InterfaceStandIn(typeof(ICMAProvisionEventDispatcher), type => type.Name.EndsWith("EventDispatcher"));
-            ServiceEngine = Static("RealPresenceDesktop.ServiceEngine.ServiceEngine", "Instance");
-            CallEngine = New("RealPresenceDesktop.ServiceEngine.CallEngine", ServiceEngine);
-            MediaEngine = New("RealPresenceDesktop.ServiceEngine.MediaEngine", ServiceEngine);
-            object provisionEngine = New("RealPresenceDesktop.ServiceEngine.CMAIntergrationEngine.CMAProvisionEngine", ServiceEngine);
-            object licenseEngine = New("RealPresenceDesktop.ServiceEngine.LicenseManageEngine", ServiceEngine);
-            object ldapEngine = New("RealPresenceDesktop.ServiceEngine.LDAPEngine", ServiceEngine);
-            object xmppEngine = Static("RealPresenceDesktop.ServiceEngine.XMPPEngine.XMPPClient", "getInstance");
-            CallControl = new LoopbackCallControl();
+            if (_factory == null)
+            {
+                // PPCIPEngine's constructor hands its callbacks to the native PPCIPWin.dll, which
+                // Mono cannot load: its one instance is made without it, so that the factory
+                // builds every other engine as in the program.
+                Type ppcip = Client.GetType("RealPresenceDesktop.ServiceEngine.PPCIPEngine", true);
+                ppcip.GetField("_instance", AnyMember).SetValue(null, FormatterServices.GetUninitializedObject(ppcip));
+                _factory = Static("RealPresenceDesktop.ServiceEngine.ServiceEngineFactory", "Instance");
+                Events = new InterfaceStandIn(typeof(ICMAProvisionEventDispatcher), type => type.Name.EndsWith("EventDispatcher"));
+                CallControl = new LoopbackCallControl();
+            }
+            CallControl.Connect(Static("RealPresenceDesktop.ServiceEngine.ServiceEngine", "Instance"));
 
             UserPreferenceManager userPreference = new UserPreferenceManager(DBManager.Instance.PreferenceDbAccessor);
             SetContext("_userPreferenceManager", userPreference);
             SetContext("_cmaSigninAssistant", new CMASigninAssistant(userPreference.PreferenceRetriever));
-            CMAProvisionManager provision = new CMAProvisionManager((ICMAProvisionEngine)provisionEngine, Events.As<ICMAProvisionEventDispatcher>(), userPreference.PreferenceRetriever);
+            CMAProvisionManager provision = new CMAProvisionManager((ICMAProvisionEngine)Invoke(_factory, "GetCMAProvisionEngine"), Events.As<ICMAProvisionEventDispatcher>(), userPreference.PreferenceRetriever);
             SetContext("_cmaConnectionManager", provision);
-            object license = New("RealPresenceDesktop.Model.LicenseManage.LicenseManager", licenseEngine, Events.Proxy);
+            object license = New("RealPresenceDesktop.Model.LicenseManage.LicenseManager", Invoke(_factory, "GetLicenseManageEngine"), Events.Proxy);
             SetContext("_licenseManager", license);
             PreferenceInflux influx = new PreferenceInflux(provision.ProvisionDataRetriever, userPreference.PreferenceRetriever, provision.CMAServerConnectionStatus, (RealPresenceDesktop.Model.LicenseManage.ILicenseManager)license);
             SetContext("_preferenceInflux", influx);
+            object mediaEngine = Invoke(_factory, "GetMediaEngine");
+            SetContext("_callManager", New("RealPresenceDesktop.Model.Call.CallManager", Events.Proxy, Events.Proxy, Invoke(_factory, "GetCallEngine"), mediaEngine));
+            SetContext("_callServerConnectionMonitor", new CallServerConnectionMonitor(Path.Combine(DataFolder, "ProvisionData.xml"), influx.PreferenceInfluxRetriever));
+            SetContext("_avInputOutputManager", New("RealPresenceDesktop.Model.MediaControl.AVInputOutputManager", mediaEngine, Events.Proxy, userPreference.PreferenceRetriever, userPreference.PreferenceStoreManager));
+            SetContext("_placeCallAssistant", New("RealPresenceDesktop.Model.PlaceCallHelper.PlaceCallAssistant", influx.PreferenceInfluxRetriever));
             SetContext("_networkMonitor", New("RealPresenceDesktop.Model.Network.NetworkMonitor", Events.Proxy));
-            SetContext("_XMPPManager", New("RealPresenceDesktop.Model.XMPP.XMPPManager", xmppEngine, Events.Proxy));
-            SetContext("_LDAPManager", New("RealPresenceDesktop.Model.LDAP.LDAPManager", ldapEngine, Events.Proxy, Events.Proxy));
+            SetContext("_XMPPManager", New("RealPresenceDesktop.Model.XMPP.XMPPManager", Invoke(_factory, "GetXMPPEngine"), Events.Proxy));
+            SetContext("_LDAPManager", New("RealPresenceDesktop.Model.LDAP.LDAPManager", Invoke(_factory, "GetLDAPEngine"), Events.Proxy, Events.Proxy));
             SetContext("_ChatManager", New("RealPresenceDesktop.Model.Chator.ChatManager"));
             SetContext("_errManager", New("RealPresenceDesktop.Model.ErrorManager.ErrorManager"));
+            SetContext("_cceManager", New("RealPresenceDesktop.Model.CCE.CCEManager", Invoke(_factory, "GetCCEEngine"), Events.Proxy));
 
-            // The preference stages of StartupManager's start-up pipeline, in its order.
-            if (!ModuleContext.Instance.InitPreferenceFromDB())
-            {
-                throw new InvalidOperationException("preferences did not load");
-            }
-            RealPresenceDesktop.Model.Startup.StartupManager startup = RealPresenceDesktop.Model.Startup.StartupManager.Instance();
-            if (!(bool)Invoke(startup, "ValidateUserPreference"))
-            {
-                throw new InvalidOperationException("preferences did not validate");
-            }
-            provision.InitialDefaultProvisionData();
-            influx.Init();
+            IPipelineStage launch = (IPipelineStage)Invoke(StartupManager.Instance(), "CreateStartupPipeline");
+            IPipelineStage parallel = ((List<IPipelineStage>)Get(launch, "_subStages"))[1];
+            return ((List<IPipelineStage>)Get(parallel, "_subStages"))[1].Do();
         }
 
         /// <summary>
-        /// A new call manager, call server monitor and place-call assistant in ModuleContext, as
-        /// Initialize builds them, after the post-start-up pipeline succeeded, on a network (the
-        /// manually entered NAT address), over the loopback call-control engine.
-        /// CallManager's constructor cannot run: its field initializer reaches SmartPairingManager
-        /// and so ServiceEngineFactory, which needs WPF and the native pairing engine. So its
-        /// fields are set as the constructor sets them, with no room system paired (the handlers it
-        /// adds for incoming calls and terminal notices are left out). Its handler of
-        /// session status changes reaches the same factory, so it is taken off each session while
-        /// the engine dials (the call manager's audio device, headset and face lighting updates).
+        /// The call manager as a placed call finds it: post-start-up succeeded, on a network (the
+        /// manually entered NAT address), the loopback call-control engine reset.
         /// </summary>
-        internal static void JoinCallManager()
+        internal static void ReadyToCall()
         {
-            Type type = Client.GetType("RealPresenceDesktop.Model.Call.CallManager", true);
-            object callManager = FormatterServices.GetUninitializedObject(type);
-            SetField(callManager, "_callSessions", new ObservableCollection<ICallSession>());
-            SetField(callManager, "_callEventDispatcher", Events.Proxy);
-            SetField(callManager, "_callEngine", CallEngine);
-            SetField(callManager, "_mediaEventDispatcher", Events.Proxy);
-            SetField(callManager, "_mediaEngine", MediaEngine);
-            SetField(callManager, "_maxSessionNumber", 1);
-            SetField(callManager, "_callSessionCollectionChangeLock", new object());
-            Type pairing = Client.GetType("RealPresenceDesktop.Model.SmartPairing.ISmartPairingManager", true);
-            SetField(callManager, "smartPairingMgr", new InterfaceStandIn(pairing, t => t == pairing).Proxy);
-            ((ICallManager)callManager).Callbar = true;
-            SetContext("_callManager", callManager);
-
-            ISettingRetriever influx = ModuleContext.Instance.PreferenceInfluxRetriever;
-            string provisionFile = Path.Combine(DataFolder, "ProvisionData.xml");
-            SetContext("_callServerConnectionMonitor", new CallServerConnectionMonitor(provisionFile, influx));
-            SetContext("_placeCallAssistant", New("RealPresenceDesktop.Model.PlaceCallHelper.PlaceCallAssistant", influx));
-
             ModuleContext.Instance.PostStartupStatus = StartupStatus.Success;
             SetPreference(PreferenceKey.USE_NAT_CONFIG, "True");
             SetPreference(PreferenceKey.AUTO_DETECT_NAT_ADDRESS, "False");
             SetPreference(PreferenceKey.NAT_WAN_ADDRESS, "203.0.113.5");
-
             CallControl.Reset();
-            CallControl.OnRequest = request =>
-            {
-                if (request is DialTerminalReq)
-                {
-                    foreach (ICallSession session in ((ICallManager)callManager).callSessions)
-                    {
-                        FieldInfo handlersField = session.GetType().GetField("callStatusChanged", AnyMember);
-                        Delegate handlers = (Delegate)handlersField.GetValue(session);
-                        foreach (Delegate handler in handlers == null ? new Delegate[0] : handlers.GetInvocationList())
-                        {
-                            if (handler.Target == callManager)
-                            {
-                                handlers = Delegate.Remove(handlers, handler);
-                            }
-                        }
-                        handlersField.SetValue(session, handlers);
-                    }
-                }
-            };
         }
 
-        internal static void SetField(object target, string field, object value)
-        {
-            target.GetType().GetField(field, AnyMember).SetValue(target, value);
-        }
-
-        internal static void SetContext(string field, object value)
+        private static void SetContext(string field, object value)
         {
             typeof(ModuleContext).GetField(field, AnyMember).SetValue(ModuleContext.Instance, value);
         }

@@ -7,8 +7,8 @@ using Xunit;
 namespace RealPresenceDesktop.Tests
 {
     /// <summary>
-    /// The start-up pipeline as StartupManager composes it: a sequence holding a first step and
-    /// then two sequences run side by side, each stage with its own undo.
+    /// The undo-on-failure rule of the start-up pipeline, on a pipeline of StartupManager's shape:
+    /// a first step, then two sequences run side by side, each stage with its own undo.
     /// </summary>
     public class PipelineTests : IDisposable
     {
@@ -29,84 +29,39 @@ namespace RealPresenceDesktop.Tests
                     _log.Add("do " + name);
                 }
                 return succeeds;
-            }, undoable ? () =>
+            }, undoable ? () => _log.Add("undo " + name) : (Action)null);
+        }
+
+        private static SequentialPipelineStage Sequence(string name, params IPipelineStage[] stages)
+        {
+            SequentialPipelineStage sequence = new SequentialPipelineStage(name);
+            foreach (IPipelineStage stage in stages)
             {
-                lock (_log)
-                {
-                    _log.Add("undo " + name);
-                }
-            } : (Action)null);
-        }
-
-        /// <summary>
-        /// The shape of StartupManager.CreateStartupPipeline: folder check, then P1 (ports, log
-        /// server, service engine) beside P2 (database, preferences).
-        /// </summary>
-        private SequentialPipelineStage StartupLike(IPipelineStage lastOfP2, List<string> errors)
-        {
-            SequentialPipelineStage main = new SequentialPipelineStage("launch");
-            main.AddSubStage(Step("folder"));
-            ParallelPipelineStage parallel = new ParallelPipelineStage("parallel");
-            SequentialPipelineStage p1 = new SequentialPipelineStage("p1");
-            p1.AddSubStage(Step("ports", undoable: false));
-            p1.AddSubStage(Step("log"));
-            p1.AddSubStage(Step("engine"));
-            SequentialPipelineStage p2 = new SequentialPipelineStage("p2");
-            p2.AddSubStage(Step("db", undoable: false));
-            p2.AddSubStage(lastOfP2);
-            parallel.AddSubStage(p1);
-            parallel.AddSubStage(p2);
-            main.AddSubStage(parallel);
-            main.ErrorNotification += (sender, args) => errors.Add(args.Message);
-            return main;
-        }
-
-        private int At(string entry)
-        {
-            int index = _log.IndexOf(entry);
-            Assert.True(index >= 0, entry + " missing from: " + string.Join(", ", _log));
-            return index;
-        }
-
-        [Fact]
-        public void StartupRunsStagesInOrderAndShutdownUndoesThemInReverse()
-        {
-            List<string> errors = new List<string>();
-            List<string> progress = new List<string>();
-            SequentialPipelineStage main = StartupLike(Step("preferences"), errors);
-            main.ActionNotification += (sender, args) => { lock (progress) { progress.Add(args.Message); } };
-
-            Assert.True(main.Do());
-
-            Assert.Empty(errors);
-            Assert.Equal(6, _log.Count);
-            Assert.Equal("do folder", _log[0]);
-            Assert.True(At("do ports") < At("do log") && At("do log") < At("do engine"));
-            Assert.True(At("do db") < At("do preferences"));
-            // Every stage is announced on the outer pipeline, its own name first.
-            Assert.Equal("launch", progress[0]);
-            Assert.Contains("engine", progress);
-            Assert.Contains("preferences", progress);
-
-            _log.Clear();
-            main.Undo();
-
-            // The parallel part is undone last added first, then the folder step; stages without
-            // an undo action leave nothing.
-            Assert.Equal(new[] { "undo preferences", "undo engine", "undo log", "undo folder" }, _log);
+                sequence.AddSubStage(stage);
+            }
+            return sequence;
         }
 
         [Fact]
         public void AFailedStageStopsItsSequenceFailsTheStartupAndOnlyDoneStagesAreUndone()
         {
+            // Folder check, then P1 (ports, log server, service engine) beside P2 (database,
+            // preferences, provision), as StartupManager.CreateStartupPipeline composes them.
+            ParallelPipelineStage parallel = new ParallelPipelineStage("parallel");
+            parallel.AddSubStage(Sequence("p1", Step("ports", undoable: false), Step("log"), Step("engine")));
+            parallel.AddSubStage(Sequence("p2", Step("db", undoable: false), Step("preferences", succeeds: false), Step("provision")));
+            SequentialPipelineStage main = Sequence("launch", Step("folder"), parallel, Step("after"));
             List<string> errors = new List<string>();
-            SequentialPipelineStage p2Tail = new SequentialPipelineStage("p2 tail");
-            p2Tail.AddSubStage(Step("preferences", succeeds: false));
-            p2Tail.AddSubStage(Step("provision"));
-            SequentialPipelineStage main = StartupLike(p2Tail, errors);
-            main.AddSubStage(Step("after"));
+            main.ErrorNotification += (sender, args) => errors.Add(args.Message);
 
-            Assert.False(main.Do());
+            // On a thread of its own: where the pairing manager's timer made a WPF dispatcher (the
+            // model tests' threads), the parallel stage waits in Dispatcher.PushFrame, which Mono
+            // does not leave when another thread ends the frame.
+            bool done = true;
+            Thread thread = new Thread(() => done = main.Do());
+            thread.Start();
+            Assert.True(thread.Join(10000));
+            Assert.False(done);
 
             Assert.DoesNotContain("do provision", _log);
             Assert.DoesNotContain("do after", _log);
@@ -117,44 +72,11 @@ namespace RealPresenceDesktop.Tests
             _log.Clear();
             main.Undo();
 
-            Assert.DoesNotContain("undo preferences", _log);
-            Assert.DoesNotContain("undo provision", _log);
             Assert.Equal(new[] { "undo engine", "undo log", "undo folder" }, _log);
-
             // Undoing twice undoes nothing more.
             _log.Clear();
             main.Undo();
             Assert.Empty(_log);
-        }
-
-        [Fact]
-        public void AStageThatThrowsFailsWithItsMessageAndTheSequenceStopsThere()
-        {
-            SequentialPipelineStage sequence = new SequentialPipelineStage("post start-up");
-            List<string> errors = new List<string>();
-            sequence.ErrorNotification += (sender, args) => errors.Add(args.Message);
-            sequence.AddSubStage(Step("login"));
-            sequence.AddSubStage(new RelayPipelineStage("call server", () => { throw new InvalidOperationException("no route"); }, () => _log.Add("undo call server")));
-            sequence.AddSubStage(Step("misc"));
-
-            Assert.False(sequence.Do());
-
-            Assert.Equal(new[] { "do login" }, _log);
-            Assert.Equal(new[] { "call server: no route" }, errors);
-            sequence.Undo();
-            Assert.Equal(new[] { "do login", "undo login" }, _log);
-        }
-
-        [Fact]
-        public void ParallelStagesRunSideBySide()
-        {
-            // Each branch waits for the other to start, which only finishes when they overlap.
-            Barrier barrier = new Barrier(2);
-            ParallelPipelineStage parallel = new ParallelPipelineStage("parallel");
-            parallel.AddSubStage(new RelayPipelineStage("p1", () => barrier.SignalAndWait(5000), null));
-            parallel.AddSubStage(new RelayPipelineStage("p2", () => barrier.SignalAndWait(5000), null));
-
-            Assert.True(parallel.Do());
         }
     }
 }

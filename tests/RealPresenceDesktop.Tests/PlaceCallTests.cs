@@ -4,6 +4,7 @@ using RealPresenceDesktop.Model.Call;
 using RealPresenceDesktop.Model.PlaceCallHelper;
 using RealPresenceDesktop.Model.Preference;
 using RealPresenceDesktop.Model.Startup;
+using RealPresenceDesktop.ServiceEngine;
 using RealPresenceDesktop.XMLAPI;
 using RealPresenceDesktop.XMLAPI.request;
 using RealPresenceDesktop.XMLAPI.response;
@@ -23,7 +24,7 @@ namespace RealPresenceDesktop.Tests
         public PlaceCallTests()
         {
             ModelHarness.Start();
-            ModelHarness.JoinCallManager();
+            ModelHarness.ReadyToCall();
             ModelHarness.Provision(PreferenceKey.ENABLE_H323, "True");
             ModelHarness.Provision(PreferenceKey.ENABLE_SIP, "True");
             ModelHarness.SetPreference(PreferenceKey.DEFAULT_CALL_RATE, "CALLRATE768");
@@ -132,6 +133,17 @@ namespace RealPresenceDesktop.Tests
             Assert.Equal(dials[1].callId, call.callId);
             Assert.False(_assistant.NeedRecall);
             Assert.True(_assistant.InRecall);
+
+            // A dial the engine takes, then closes before the call is reached, is recalled too.
+            ModuleContext.Instance.CallManager.callSessions.Clear();
+            ModelHarness.CallControl.Reset();
+            Assert.Equal(DialTerminalResult.OK.ToString(), _assistant.PlaceCall(CallType.H323, room, "Room 1", true));
+            string callId = ModelHarness.CallControl.RequestsOf<DialTerminalReq>().Single().callId;
+            TerminalStatusChangedReq closed = new TerminalStatusChangedReq { Call = new RealPresenceDesktop.XMLAPI.schema.Call { callId = callId }, terminalStatus = TerminalStatus.TSClosed };
+            ModelHarness.Events.RaiseTo(ModuleContext.Instance.CallManager, "terminalStatusChanged", null, new TerminalStatusChangedEventArgs(closed));
+            Assert.Equal(callId, Assert.Single(ModelHarness.CallControl.RequestsOf<CallOverReq>()).callId);
+            Assert.Equal(CallType.SIP, ModelHarness.CallControl.RequestsOf<DialTerminalReq>()[1].callType);
+            Assert.NotEqual(callId, Assert.Single(ModuleContext.Instance.CallManager.callSessions).callId);
         }
 
         [Fact]

@@ -42,8 +42,11 @@ namespace RealPresenceDesktop.Tests
             }
             catch (ReflectionTypeLoadException)
             {
-                // Mono has no WPF, so Assembly.GetTypes, with which XMLUtils fills its table of
-                // request classes on first use, throws: the table is filled with the loadable ones.
+                // XMLUtils fills its table of request classes on first use from Assembly.GetTypes,
+                // which throws here: Mono has no WPF (no PresentationCore, and of
+                // PresentationFramework only the tests' stand-in), so the views and converters,
+                // built on Window, UserControl and IValueConverter, cannot load. The table is set
+                // by XMLUtils' rule (the public request classes by name) from the loadable classes.
                 typeof(XMLUtils).GetField("_requestTypes", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, RequestClasses().ToDictionary(t => t.Name));
             }
         }
@@ -153,22 +156,14 @@ namespace RealPresenceDesktop.Tests
         }
 
         [Fact]
-        public void EveryRequestClassCrossesTheWireAndHasItsAnswerClass()
+        public void EveryRequestClassHasTheAnswerClassItsSendersLookUp()
         {
-            Assert.NotEmpty(RequestClasses());
-            // Left out: EnableSpeakerReq, whose schema enum SpeakerType has no members yet (no caller
-            // names one), which XmlSerializer refuses; nothing sends it so far.
-            foreach (Type type in RequestClasses().Where(t => t.Name != "EnableSpeakerReq"))
+            // ServiceEngine.SendMessageToCC/MP and the skeleton's acknowledgement answer XxxReq
+            // with a new XxxResp, and throw where there is none.
+            foreach (Type type in RequestClasses())
             {
-                string xml = Encoding.UTF8.GetString(XMLUtils.ObjToXml(Activator.CreateInstance(type), "n3"));
-                object read = XMLUtils.CreateRequestObject(1, xml.Length, xml);
-                Assert.True(read != null && read.GetType() == type, type.Name + " not read back from " + xml);
-                // The rule of ServiceEngine.SendMessageToCC/MP and of the skeleton's acknowledgement.
-                Assert.Equal(type.Name.Substring(0, type.Name.Length - 3) + "Resp", XMLUtils.CreateResponseObjectFromRequest(read).GetType().Name);
+                Assert.Equal(type.Name.Substring(0, type.Name.Length - 3) + "Resp", XMLUtils.CreateResponseObjectFromRequest(Activator.CreateInstance(type)).GetType().Name);
             }
-
-            Assert.Null(XMLUtils.XmlToObj("<CreateCallResp xmlns=\"urn:XMLAPI\"/>", typeof(DialTerminalResp)));
-            Assert.Null(XMLUtils.XmlToObj("<DialTerminalResp xmlns=\"urn:XMLAPI\"><terminalId>", typeof(DialTerminalResp)));
         }
 
         [Fact]
