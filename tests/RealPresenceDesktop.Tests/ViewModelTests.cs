@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Reflection;
 using System.Runtime.Serialization;
 using RealPresenceDesktop.Model.CMAIntegration;
 using RealPresenceDesktop.Model.ErrorManager;
@@ -447,8 +448,10 @@ namespace RealPresenceDesktop.Tests
         {
             Set(PreferenceKey.H323_DISPLAYNAME, "Room 12");
             Set(PreferenceKey.VIRTUAL_BUSINESS_CARD_NAME, "Ada Lovelace");
+            // Its constructor loads the page too, and stops as LoadGeneralPage says: made without
+            // it, with the store the constructor would keep.
             GeneralPanelViewModel general = (GeneralPanelViewModel)FormatterServices.GetUninitializedObject(typeof(GeneralPanelViewModel));
-            ModelHarness.SetField(general, "_preferenceManager", _store);
+            typeof(GeneralPanelViewModel).GetField("_preferenceManager", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(general, _store);
 
             LoadGeneralPage(general);
             Assert.Equal("Room 12", general.H323DisplayName);

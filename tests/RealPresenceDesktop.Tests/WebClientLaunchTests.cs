@@ -15,12 +15,14 @@ namespace RealPresenceDesktop.Tests
     /// </summary>
     public class WebClientLaunchTests : IDisposable
     {
-        private readonly ClientDataFolder _data = new ClientDataFolder();
+        public WebClientLaunchTests()
+        {
+            ModelHarness.NewDataFolder();
+        }
 
         public void Dispose()
         {
-            LogManager.Stop();
-            _data.Dispose();
+            ModelHarness.Finish();
         }
 
         [Fact]
@@ -35,7 +37,7 @@ namespace RealPresenceDesktop.Tests
             Dictionary<string, object> payload = new Dictionary<string, object> { { "LobbyCode", "1234" } };
             LogManager.Stop();
             Assert.Null(RPWSCallCommandJWT.Decode(Jose.JWT.Encode(payload, new byte[0], Jose.JwsAlgorithm.HS256), shippedKey));
-            Assert.Contains("RPWSCallStrShareKey is not set", File.ReadAllText(Path.Combine(_data.AppDataFolder, "log", "RealPresenceDesktop.log")));
+            Assert.Contains("RPWSCallStrShareKey is not set", File.ReadAllText(Path.Combine(ModelHarness.DataFolder, "log", "RealPresenceDesktop.log")));
 
             string signed = Jose.JWT.Encode(payload, Encoding.Default.GetBytes("web-service-key"), Jose.JwsAlgorithm.HS256);
             Assert.Equal("1234", RPWSCallCommandJWT.Decode(signed, "web-service-key").LobbyCode);
