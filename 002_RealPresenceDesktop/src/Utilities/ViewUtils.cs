@@ -464,8 +464,8 @@ namespace RealPresenceDesktop.Utilities
         }
 
         /// <summary>
-        /// Shows the licence panel for the licence module's answer; before the answer it is shown
-        /// as soon as the answer comes.
+        /// Shows the licence panel for the licence module's answer; before the answer the sidebar
+        /// and navigation bar are hidden and the panel is shown as soon as the answer comes.
         /// </summary>
         public static void LaunchLicenceView()
         {
@@ -473,6 +473,9 @@ namespace RealPresenceDesktop.Utilities
             {
                 LogManager.Debug("ViewUtils::LaunchLicenceView licence status not known yet, the view follows the licence module's answer.");
                 _licenceViewPending = true;
+                // Nothing behind the licence view is usable while the answer is awaited.
+                ShowSidebar(false);
+                ShowNavBar(false, false);
                 return;
             }
 

@@ -91,6 +91,8 @@ namespace RealPresenceDesktop.View
                     return;
                 }
                 App.CallCommand = callCommand;
+                // The toolbar takes the call command's layout and mute on entry.
+                createTalkingToolbar();
 
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                         {

@@ -146,9 +146,16 @@ namespace RealPresenceDesktop.ViewModel
                 media.SendContentChanged += mediaSession_SendContentChanged;
                 media.CommandStatusChanged += mediaSession_CommandStatusChanged;
 
-                SetMicMuteState(media.IsMute);
+                // A call not yet connected keeps the microphone choice made on the toolbar;
+                // ResetMicMute applies it once the call connects.
+                if (_watchedSession.callStatus == CallStatus.connected)
+                {
+                    SetMicMuteState(media.IsMute);
+                }
                 SetLocalViewHideState(media.IsLocalViewHide);
-                IsSendContent = media.IsSendingContent;
+                // A new session's sending flag is provisional until the engine reports a content
+                // status.
+                IsSendContent = media.CurrentContentStatus != ContentStatus.CONTENT_STATUS_UNDEFINED && media.IsSendingContent;
             }
             else
             {
