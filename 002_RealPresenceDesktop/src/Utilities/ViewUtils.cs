@@ -106,6 +106,14 @@ namespace RealPresenceDesktop.Utilities
         // Set when the licence view was asked for before the licence module answered.
         private static bool _licenceViewPending = false;
 
+        /// <summary>
+        /// True while a licence view waits for the licence module's answer.
+        /// </summary>
+        public static bool LicenceViewPending
+        {
+            get { return _licenceViewPending; }
+        }
+
         #region Main window
 
         /// <summary>

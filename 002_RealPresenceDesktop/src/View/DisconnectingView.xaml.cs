@@ -262,8 +262,10 @@ namespace RealPresenceDesktop.View
                         }
                     }
                 }
-                // The main panel is not pushed over the scenario selection or licence panels.
-                if (!(ViewUtils.WPFWindow().CentralPanel is SelectScenarioView) && !(ViewUtils.WPFWindow().CentralPanel is Licence.LicencePanel))
+                // The main panel is not pushed over the scenario selection or licence panels, nor
+                // shown while the licence view waits for the licence module's answer.
+                if (!(ViewUtils.WPFWindow().CentralPanel is SelectScenarioView) && !(ViewUtils.WPFWindow().CentralPanel is Licence.LicencePanel)
+                    && !ViewUtils.LicenceViewPending)
                 {
                     LogManager.Debug("DisconnectingView::fadeOut will show main panel!!");
                     if (currentCallStatus == CallStatus.idle && !ViewUtils.isFromKickedOff)
@@ -291,7 +293,7 @@ namespace RealPresenceDesktop.View
                 else
                 {
                     UIElement uie = ViewUtils.WPFWindow().CentralPanel;
-                    if (ViewUtils.WPFWindow() != null && ViewUtils.WPFWindow().CentralPanel is View.Licence.LicencePanel)
+                    if (ViewUtils.WPFWindow() != null && (ViewUtils.WPFWindow().CentralPanel is View.Licence.LicencePanel || ViewUtils.LicenceViewPending))
                     {
                         ViewUtils.ShowNavBar(false, true);
                     }
