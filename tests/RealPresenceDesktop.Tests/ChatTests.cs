@@ -112,5 +112,24 @@ namespace RealPresenceDesktop.Tests
             Assert.Equal("alan[at]corpindomain@xmpp.corp.example", left.JID);
             Assert.Empty(_chat.QueryChatHistoryDetailInfoByJID("edsger@corp.example"));
         }
+
+        [Fact]
+        public void OnlyAConnectedCallPutsBackTheConversationOnScreenWhenItCloses()
+        {
+            _chat.IsInChatInputView = true;
+            _chat.ChatorJID = "grace@corp.example";
+            // A missed call closes without having connected.
+            _chat.RecoverJIDAndIndicatorOutofCall();
+            Assert.True(_chat.IsInChatInputView);
+            Assert.Equal("grace@corp.example", _chat.ChatorJID);
+
+            // A connected call backs up on connect and puts back on close.
+            _chat.BackUpJIDAndIndicatorOutofCall();
+            _chat.IsInChatInputView = false;
+            _chat.ChatorJID = "ada@corp.example";
+            _chat.RecoverJIDAndIndicatorOutofCall();
+            Assert.True(_chat.IsInChatInputView);
+            Assert.Equal("grace@corp.example", _chat.ChatorJID);
+        }
     }
 }

@@ -430,6 +430,11 @@ namespace RealPresenceDesktop.Utilities
 
             UIElement panel = window.NeedsToRestoredCentralPanel;
             window.NeedsToRestoredCentralPanel = null;
+            // A closed licence panel has left the window; it goes back where LaunchLicenceView put it.
+            if (panel is LicencePanel && ((LicencePanel)panel).Parent == null)
+            {
+                window.rootCanvas.Children.Add(panel);
+            }
             MethodInfo showPanel = panel.GetType().GetMethod("ShowPanel", Type.EmptyTypes);
             if (showPanel != null)
             {

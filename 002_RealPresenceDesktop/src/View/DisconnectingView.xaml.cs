@@ -221,7 +221,7 @@ namespace RealPresenceDesktop.View
 						}
 						else if(ViewUtils.WPFWindow().siderBar.MainPanel.activeBtn == ViewUtils.WPFWindow().siderBar.MainPanel._cceBtn)
 						{
-							if(ViewUtils.WPFWindow().CentralPanel == null)
+							if(ViewUtils.WPFWindow().CentralPanel == null && ViewUtils.WPFWindow().cceBackground != null)
 							{
 								LogManager.Debug("DisconnectingView::fadeOut Will show cce background");
 								ViewUtils.WPFWindow().cceBackground.ViewModel.IsCCEBackgroundVisible = true;

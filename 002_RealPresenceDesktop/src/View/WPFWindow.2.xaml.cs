@@ -661,6 +661,9 @@ namespace RealPresenceDesktop.View
             {
                 if (this.CentralPanel == this.entranceView)
                     this.CentralPanel = null;
+                // Signed in already: on to the choice between calling and pairing.
+                selectScenarioView.ShowPanel();
+                ViewUtils.ShowNavBar(true, false);
             }
         }
 
@@ -696,6 +699,9 @@ namespace RealPresenceDesktop.View
             {
                 if (this.CentralPanel == this.entranceView)
                     this.CentralPanel = null;
+                // Signed in already: on to the choice between calling and pairing.
+                selectScenarioView.ShowPanel();
+                ViewUtils.ShowNavBar(true, false);
             }
         }
         #endregion

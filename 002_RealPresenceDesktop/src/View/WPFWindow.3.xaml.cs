@@ -178,7 +178,8 @@ namespace RealPresenceDesktop.View
                     {
                         this.ppcipBackground.ViewModel.IsPPCIPBackgroundVisible = true;
                     }
-                    else if (siderBar.MainPanel.activeBtn == siderBar.MainPanel._cceBtn)
+                    // The cloud pairing tab has no background while cloud pairing is unavailable.
+                    else if (siderBar.MainPanel.activeBtn == siderBar.MainPanel._cceBtn && this.cceBackground != null)
                     {
                         this.cceBackground.ViewModel.IsCCEBackgroundVisible = true;
                     }

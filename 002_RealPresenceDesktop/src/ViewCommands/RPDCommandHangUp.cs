@@ -7,8 +7,8 @@ using RealPresenceDesktop.Utilities;
 namespace RealPresenceDesktop.ViewCommands
 {
     /// <summary>
-    /// Ends the first call session: an incoming call is declined, a call being dialed or in
-    /// progress is hung up; a connected web meeting call shows its own leave view first.
+    /// Ends a call: a call ringing in is declined, else the first call session, being dialed or
+    /// in progress, is hung up; a connected web meeting call shows its own leave view first.
     /// </summary>
     public class RPDCommandHangUp : ICommand
     {
@@ -34,7 +34,16 @@ namespace RealPresenceDesktop.ViewCommands
                 return;
             }
 
+            // A call ringing in is the one declined, also while another call is in progress.
             ICallSession session = callSessions[0];
+            foreach (ICallSession incoming in callSessions)
+            {
+                if (incoming.callStatus == CallStatus.incomingCall)
+                {
+                    session = incoming;
+                    break;
+                }
+            }
             if (session.callStatus == CallStatus.incomingCall)
             {
                 LogManager.Debug("RPDCommandHangUp::Execute - decline incoming call {0}", session.callId);

@@ -84,6 +84,8 @@ namespace RealPresenceDesktop.ViewModel
             {
                 resetViewModel();
             }
+            // Buttons bound to the call commands ask again whether they can run.
+            System.Windows.Input.CommandManager.InvalidateRequerySuggested();
         }
 
         protected virtual void resetViewModel()

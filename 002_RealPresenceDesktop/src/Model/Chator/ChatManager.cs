@@ -22,6 +22,7 @@ namespace RealPresenceDesktop.Model.Chator
 
         private bool _backupIsInChatInputView = false;
         private string _backupChatorJID = string.Empty;
+        private bool _backedUp = false;
 
         public ChatManager()
         {
@@ -371,10 +372,20 @@ namespace RealPresenceDesktop.Model.Chator
         {
             _backupIsInChatInputView = _isInChatInputView;
             _backupChatorJID = _chatorJID;
+            _backedUp = true;
         }
 
+        /// <summary>
+        /// Puts back what the last connected call backed up; a call that never connected backed
+        /// up nothing and changes nothing.
+        /// </summary>
         public void RecoverJIDAndIndicatorOutofCall()
         {
+            if (!_backedUp)
+            {
+                return;
+            }
+            _backedUp = false;
             _isInChatInputView = _backupIsInChatInputView;
             _chatorJID = _backupChatorJID;
         }
