@@ -215,6 +215,11 @@ namespace RealPresenceDesktop.Utilities
                 }
             }
             window.ViewModel.IsFullScreen = window.Immersed;
+            // The call toolbar's full-screen button follows every toggle, not only its own click.
+            if (window.talkingtoolbar != null)
+            {
+                window.talkingtoolbar.ViewModel.notifyPropertyChanged("IsFullScreen");
+            }
             window.AdjustVideoPosition();
         }
 
