@@ -32,7 +32,7 @@ namespace RealPresenceDesktop.ViewCommands
         /// <summary>
         /// The first session still in incomingCall, or null.
         /// </summary>
-        private static ICallSession FindIncomingCall()
+        internal static ICallSession FindIncomingCall()
         {
             ObservableCollection<ICallSession> callSessions = ModuleContext.Instance.CallManager.callSessions;
             foreach (ICallSession session in callSessions)

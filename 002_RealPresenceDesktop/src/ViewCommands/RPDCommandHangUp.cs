@@ -35,15 +35,7 @@ namespace RealPresenceDesktop.ViewCommands
             }
 
             // A call ringing in is the one declined, also while another call is in progress.
-            ICallSession session = callSessions[0];
-            foreach (ICallSession incoming in callSessions)
-            {
-                if (incoming.callStatus == CallStatus.incomingCall)
-                {
-                    session = incoming;
-                    break;
-                }
-            }
+            ICallSession session = RPDCommandAcceptIncomingCall.FindIncomingCall() ?? callSessions[0];
             if (session.callStatus == CallStatus.incomingCall)
             {
                 LogManager.Debug("RPDCommandHangUp::Execute - decline incoming call {0}", session.callId);
