@@ -165,9 +165,11 @@ namespace RealPresenceDesktop.MigrateTool
                 }
 
                 List<KeyValuePair<String, String>> keyValuePair = GetSettingPair();
-                // The write lock is held around the whole transaction. It is released only on
-                // success, because an exception skips the release below.
+                // The write lock is held around the whole transaction. It is released in the
+                // finally block below, whether or not an exception is thrown.
                 SQLiteDBProvider.Lock.AcquireWriteLock();
+                try
+                {
                 using (SQLiteConnection conn = SQLiteDBProvider.CreateConnection())
                 {
                     conn.Open();
@@ -191,7 +193,11 @@ namespace RealPresenceDesktop.MigrateTool
                     transaction.Commit();
                     conn.Close();
                 }
-                SQLiteDBProvider.Lock.ReleaseWriteLock();
+                }
+                finally
+                {
+                    SQLiteDBProvider.Lock.ReleaseWriteLock();
+                }
             }
             catch (Exception e)
             {
@@ -211,6 +217,8 @@ namespace RealPresenceDesktop.MigrateTool
             try
             {
                 SQLiteDBProvider.Lock.AcquireWriteLock();
+                try
+                {
                 using (SQLiteConnection conn = SQLiteDBProvider.CreateConnection())
                 {
                     conn.Open();
@@ -220,7 +228,11 @@ namespace RealPresenceDesktop.MigrateTool
                     cmd.Dispose();
                     conn.Close();
                 }
-                SQLiteDBProvider.Lock.ReleaseWriteLock();
+                }
+                finally
+                {
+                    SQLiteDBProvider.Lock.ReleaseWriteLock();
+                }
             }
             catch (Exception e)
             {
