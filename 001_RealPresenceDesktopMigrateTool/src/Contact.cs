@@ -70,7 +70,7 @@ namespace RealPresenceDesktop.MigrateTool
                             {
                                 tempStrs = new String[2];
                                 tempStrs[0] = temp[0] == null ? "" : temp[0];
-                                tempStrs[1] = temp[1] == null ? "" : temp[1];
+                                tempStrs[1] = temp.Length < 2 || temp[1] == null ? "" : temp[1];
                             }
                         }
                         if(tempStrs != null)
@@ -81,7 +81,7 @@ namespace RealPresenceDesktop.MigrateTool
                             {
                                 newContact.ldapFirstNameField = tempStrs[0];
                             }
-                            if(tempStrs[1] != null)
+                            if(tempStrs.Length > 1 && tempStrs[1] != null)
                             {
                                 newContact.ldapLastNameField = tempStrs[1];
                             }

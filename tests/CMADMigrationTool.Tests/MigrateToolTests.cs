@@ -73,6 +73,27 @@ namespace CMADMigrationTool.Tests
         }
 
         [Fact]
+        public void OneWordAndRepeatedNamesAreEachImportedWithTheirOwnDevice()
+        {
+            MakeOldClientData();
+            File.WriteAllText(Path.Combine(OldClient, "abc.alice@example.com", "LocalDirectory.xml"),
+                "<Directory><LocalUser>" +
+                "<localUser><displayName>John Smith</displayName><sipURL>sip:john1@example.com</sipURL></localUser>" +
+                "<localUser><displayName>John Smith</displayName><sipURL>sip:john2@example.com</sipURL></localUser>" +
+                "<localUser><displayName>Smith,</displayName><sipURL>sip:smith@example.com</sipURL></localUser>" +
+                "<localUser><displayName>Jane </displayName><sipURL>sip:jane@example.com</sipURL></localUser>" +
+                "</LocalUser></Directory>");
+            SetNeedMerge(1);
+
+            RunTool("false");
+
+            Assert.Equal(new[] { "Jane|(null)|sip:jane@example.com", "John|Smith|sip:john1@example.com", "John|Smith|sip:john2@example.com", "Smith||sip:smith@example.com" },
+                Rows("SELECT c.LDAP_FirstName || '|' || c.LDAP_LastName || '|' || d.SIPURI FROM \"ContactsTable_alice@example.com\" c " +
+                     "JOIN \"DevicesTable_alice@example.com\" d ON d.ContactID = c.ID ORDER BY d.SIPURI"));
+            Assert.Equal(4L, Scalar("SELECT count(DISTINCT ContactID) FROM \"DevicesTable_alice@example.com\""));
+        }
+
+        [Fact]
         public void TrueMigratesThenUninstallsTheOldClient()
         {
             MakeOldClientData();
