@@ -247,9 +247,9 @@ namespace RealPresenceDesktop.MigrateTool
                     // No duplicate check is made, so running the migration again adds every
                     // contact again.
                     InsertOneContact(conn, c, true);
-                    // The ID is looked up by name after the insert. With duplicate names, devices
-                    // attach to the first matching row rather than the new one.
-                    contactID = GetContactID(conn, c, true);
+                    // The ID of the row just inserted is taken from the connection, so devices
+                    // attach to the new row even with duplicate names.
+                    contactID = (int)conn.LastInsertRowId;
                     InsertDevices(conn, contactID, c.ldapDeviceField);
                 }
                 trans.Commit();
