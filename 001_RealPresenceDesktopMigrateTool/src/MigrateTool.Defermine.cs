@@ -545,31 +545,36 @@ namespace RealPresenceDesktop.MigrateTool
         {
             int currentThreadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
             // Waits while another thread holds the write entry for this path, or while any read
-            // entry exists that is not this thread's read of this path. The wait loop reads the
-            // dictionaries outside any lock.
-            while (_dbWriteThreadIdDict.ContainsKey(_connString) && _dbWriteThreadIdDict[_connString] != currentThreadId
-                || (_dbReadThreadIdDict.Count >0 && !(_dbReadThreadIdDict.Count == 1 && _dbReadThreadIdDict[_connString] == currentThreadId)))
+            // entry exists that is not this thread's read of this path. The check and the claim
+            // are made together while holding both lockers.
+            while (true)
             {
+                lock (writeLocker)
+                {
+                    lock (readLocker)
+                    {
+                        if (!(_dbWriteThreadIdDict.ContainsKey(_connString) && _dbWriteThreadIdDict[_connString] != currentThreadId
+                            || (_dbReadThreadIdDict.Count >0 && !(_dbReadThreadIdDict.Count == 1 && _dbReadThreadIdDict[_connString] == currentThreadId))))
+                        {
+                            if (!_dbWriteThreadIdDict.ContainsKey(_connString))
+                            {
+                                _dbWriteThreadIdDict.Add(_connString, currentThreadId);
+                                _writeEnterCountDict.Add(currentThreadId, 1);
+                                AppHelper.TraceInfo(string.Format("ThreadID: {0} get write key", System.Threading.Thread.CurrentThread.ManagedThreadId.ToString()));
+                            }
+                            else
+                            {
+                                _writeEnterCountDict[currentThreadId] += 1;
+                                AppHelper.TraceInfo(string.Format("ThreadID: {0} get write key, Count : {1}", System.Threading.Thread.CurrentThread.ManagedThreadId.ToString(),
+                                    _writeEnterCountDict[currentThreadId]));
+                            }
+                            return;
+                        }
+                    }
+                }
+
                 // Why use 10, since 0 will cause the thread unfair
                 System.Threading.Thread.Sleep(WAIT_TIME);
-            }
-
-            // Taking the lock after the wait loop means another thread can claim the entry in
-            // between. The Add calls would then throw on a duplicate key.
-            lock (writeLocker)
-            {
-                if (!_dbWriteThreadIdDict.ContainsKey(_connString))
-                {
-                    _dbWriteThreadIdDict.Add(_connString, currentThreadId);
-                    _writeEnterCountDict.Add(currentThreadId, 1);
-                    AppHelper.TraceInfo(string.Format("ThreadID: {0} get write key", System.Threading.Thread.CurrentThread.ManagedThreadId.ToString()));
-                }
-                else
-                {
-                    _writeEnterCountDict[currentThreadId] += 1;
-                    AppHelper.TraceInfo(string.Format("ThreadID: {0} get write key, Count : {1}", System.Threading.Thread.CurrentThread.ManagedThreadId.ToString(),
-                        _writeEnterCountDict[currentThreadId]));
-                }
             }
         }
 
@@ -579,31 +584,35 @@ namespace RealPresenceDesktop.MigrateTool
             int currentThreadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
 
             // A writer on any path blocks readers, unless it is a single writer on this path owned
-            // by the current thread.
-            if (_dbWriteThreadIdDict.Count > 0)
+            // by the current thread. A read entry on this path owned by another thread also waits.
+            while (true)
             {
-                while (_dbWriteThreadIdDict.Count > 0 && !(_dbWriteThreadIdDict.Count == 1 && _dbWriteThreadIdDict[_connString] == currentThreadId))
+                lock (writeLocker)
                 {
-                    // Why use 10, since 0 will cause the thread unfair
-                    System.Threading.Thread.Sleep(WAIT_TIME);
+                    lock (readLocker)
+                    {
+                        if (!(_dbWriteThreadIdDict.Count > 0 && !(_dbWriteThreadIdDict.Count == 1 && _dbWriteThreadIdDict[_connString] == currentThreadId))
+                            && !(_dbReadThreadIdDict.ContainsKey(_connString) && _dbReadThreadIdDict[_connString] != currentThreadId))
+                        {
+                            if (!_dbReadThreadIdDict.ContainsKey(_connString))
+                            {
+                                _readEnterCountDict.Add(currentThreadId, 1);
+                                _dbReadThreadIdDict.Add(_connString, currentThreadId);
+                                AppHelper.TraceInfo(string.Format("ThreadID: {0} get read key", System.Threading.Thread.CurrentThread.ManagedThreadId.ToString()));
+                            }
+                            else
+                            {
+                                _readEnterCountDict[currentThreadId] += 1;
+                                AppHelper.TraceInfo(string.Format("ThreadID: {0} get read key, Count : {1}", System.Threading.Thread.CurrentThread.ManagedThreadId.ToString(),
+                                    _readEnterCountDict[currentThreadId]));
+                            }
+                            return;
+                        }
+                    }
                 }
-            }
 
-            lock (readLocker)
-            {
-
-                if (!_dbReadThreadIdDict.ContainsKey(_connString))
-                {
-                    _readEnterCountDict.Add(currentThreadId, 1);
-                    _dbReadThreadIdDict.Add(_connString, currentThreadId);
-                    AppHelper.TraceInfo(string.Format("ThreadID: {0} get read key", System.Threading.Thread.CurrentThread.ManagedThreadId.ToString()));
-                }
-                else
-                {
-                    _readEnterCountDict[currentThreadId] += 1;
-                    AppHelper.TraceInfo(string.Format("ThreadID: {0} get read key, Count : {1}", System.Threading.Thread.CurrentThread.ManagedThreadId.ToString(),
-                        _readEnterCountDict[currentThreadId]));
-                }
+                // Why use 10, since 0 will cause the thread unfair
+                System.Threading.Thread.Sleep(WAIT_TIME);
             }
         }
 
