@@ -70,11 +70,10 @@ namespace RealPresenceDesktop.MigrateTool
             string appdataPath = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);            
             string cmadAppdataFolder = Path.Combine(appdataPath, cmadAppDataFolderName);
             AppHelper.TraceInfo(string.Format("cmad config path: {0}", cmadAppdataFolder));
-            if (Directory.Exists(cmadAppdataFolder))
+            if (Directory.Exists(cmadAppdataFolder) && File.Exists(cmadAppdataFolder+"\\"+AppHelper.CMADConfigFileName))
             {
                 AppHelper.TraceInfo("found cmad config file");
-                // Throws if the folder exists but the config file inside it does not; the
-                // Directory.Exists check guards only the folder.
+                // The checks above guard both the folder and the config file inside it.
                 using (StreamReader reader = new StreamReader(cmadAppdataFolder+"\\"+AppHelper.CMADConfigFileName))
                 {
                     string line = reader.ReadLine();
