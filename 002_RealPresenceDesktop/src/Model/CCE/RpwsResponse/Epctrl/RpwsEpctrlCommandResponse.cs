@@ -46,9 +46,9 @@ namespace RealPresenceDesktop.Model.CCE.RpwsResponse.Epctrl
         {
             bool ret = false;
 
-            if (value.responses.Count > 0)
+            if (value.responses != null && value.responses.Count > 0)
             {
-                if (value.responses[0].commonResponse.httpStatus == 200)
+                if (value.responses[0].commonResponse != null && value.responses[0].commonResponse.httpStatus == 200)
                 {
                     ret = true;
                 }
@@ -65,9 +65,9 @@ namespace RealPresenceDesktop.Model.CCE.RpwsResponse.Epctrl
         {
             bool ret = false;
 
-            if (value.responses.Count > 0)
+            if (value.responses != null && value.responses.Count > 0)
             {
-                if (value.responses[0].commonResponse.httpStatus == 409)
+                if (value.responses[0].commonResponse != null && value.responses[0].commonResponse.httpStatus == 409)
                 {
                     ret = true;
                 }
@@ -86,9 +86,9 @@ namespace RealPresenceDesktop.Model.CCE.RpwsResponse.Epctrl
 
             if (!IsOK())
             {
-                if (value.responses.Count > 0)
+                if (value.responses != null && value.responses.Count > 0)
                 {
-                    ret = value.responses[0].commonResponse.errorDescription;
+                    ret = value.responses[0].commonResponse != null ? value.responses[0].commonResponse.errorDescription : null;
                 }
                 else
                 {
