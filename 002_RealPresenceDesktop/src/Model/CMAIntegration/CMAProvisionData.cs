@@ -130,8 +130,8 @@ namespace RealPresenceDesktop.Model.CMAIntegration
             AddOrModifyItem(PreferenceKey.CALL_STATS_INTERVAL, result.inCallStatsPostInterval);
 
             AddOrModifyItem(PreferenceKey.ENABLE_CDR, result.CDRSetting.enableCDR.ToString().ToLower());// lower case to match enum callDetailRecordEnabling, currently is disabled/enabled
-            // CdrServer is lowered with no null check, so a missing value throws here.
-            AddOrModifyItem(PreferenceKey.CDR_SERVER, result.CDRSetting.CdrServer.ToLower());// lower case to match enum cdrServer, useCMA/external
+            // A missing CdrServer is stored as null; otherwise it is lowered.
+            AddOrModifyItem(PreferenceKey.CDR_SERVER, (null != result.CDRSetting.CdrServer) ? result.CDRSetting.CdrServer.ToLower() : null);// lower case to match enum cdrServer, useCMA/external
             AddOrModifyItem(PreferenceKey.CDR_SERVER_ADDRESS, result.CDRSetting.CdrServerAddress);
             AddOrModifyItem(PreferenceKey.CDR_TRANSPORT, result.CDRSetting.transport);
             AddOrModifyItem(PreferenceKey.USE_ADLOGIN_CREDENTIALS, result.CDRSetting.useADLoginCredentials.ToString().ToLower());// lower case to match enum externalServerUseLogin, currently is False/True
@@ -149,8 +149,8 @@ namespace RealPresenceDesktop.Model.CMAIntegration
             AddOrModifyItem(PreferenceKey.CALENDAR_DISPLAY_PRIVATE_MEETING, result.CalendarSetting.displayPrivateMeeting.ToString().ToLower());// lower case to match enum displayPrivateMeeting, currently is False/True
             AddOrModifyItem(PreferenceKey.CALENDAR_MEETING_REMINDER_TIME, result.CalendarSetting.meetingReminderTime.ToString());
             AddOrModifyItem(PreferenceKey.CALENDAR_CHECK_FOR_NEW_MESSAGE, result.CalendarSetting.checkMsgInterval.ToString());
-            // emailAddress.ToString() throws if the address is null.
-            AddOrModifyItem(PreferenceKey.CALENDAR_EMAIL_ADDRESS, result.CalendarSetting.emailAddress.ToString());
+            // A missing emailAddress is stored as null.
+            AddOrModifyItem(PreferenceKey.CALENDAR_EMAIL_ADDRESS, (null != result.CalendarSetting.emailAddress) ? result.CalendarSetting.emailAddress.ToString() : null);
             AddOrModifyItem(PreferenceKey.CCE_ENABLE_CCE, result.CCESetting.enableCCE.ToString());
             AddOrModifyItem(PreferenceKey.CCE_BYOD_URL, result.CCESetting.cceServiceUrl);
 
