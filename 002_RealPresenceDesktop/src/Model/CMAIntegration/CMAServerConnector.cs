@@ -83,12 +83,12 @@ namespace RealPresenceDesktop.Model.CMAIntegration
             bool result = AsyncConnect(info);
             if (result)
             {
-                // Waits up to 30 seconds. The return value is always true, whether or not the wait
-                // ended connected.
+                // Waits up to 30 seconds. The return value tells whether the wait ended connected.
                 _connectionStatus.WaitForConnect(30);
+                result = _connectionStatus.Status == ServerConnectionStatus.Connected;
             }
 
-            return true;
+            return result;
         }
 
         public IServerConnectionStatusIndicator ConnectionStatus
