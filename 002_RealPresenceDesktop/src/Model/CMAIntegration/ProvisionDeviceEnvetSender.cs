@@ -226,8 +226,7 @@ namespace RealPresenceDesktop.Model.CMAIntegration
 
                 _gkServerConnection.ConnectionStatusChanged += OnGkServerConnectionStatusChanged;
                 _sipServerConnection.ConnectionStatusChanged += OnSipServerConnectionStatusChanged;
-                // Removing first keeps a single XMPP subscription even if one survived a previous
-                // Stop, which never detaches it.
+                // Removing first keeps a single XMPP subscription even if one is already attached.
                 _xmppManager.XMPPConnectStatusChanged -= OnXmppManager_XMPPConnectStatusChanged;
                 _xmppManager.XMPPConnectStatusChanged += OnXmppManager_XMPPConnectStatusChanged;
                 _ldapManager.LDAPBindStatusChanged += OnLdapBindStatusChanged;
@@ -247,6 +246,7 @@ namespace RealPresenceDesktop.Model.CMAIntegration
                 _isSending = false;
                 _gkServerConnection.ConnectionStatusChanged -= OnGkServerConnectionStatusChanged;
                 _sipServerConnection.ConnectionStatusChanged -= OnSipServerConnectionStatusChanged;
+                _xmppManager.XMPPConnectStatusChanged -= OnXmppManager_XMPPConnectStatusChanged;
                 _ldapManager.LDAPBindStatusChanged -= OnLdapBindStatusChanged;
             }
         }
