@@ -330,7 +330,7 @@ namespace RealPresenceDesktop.Model.LDAP
             else
             {
                 CallType currentCallType = ViewUtils.GetCallType();
-                if (CallType.SIP == currentCallType)
+                if (CallType.SIP == currentCallType && Devices != null)
                 {
                     return IsAllSIPUriConsistent;
                 }
@@ -666,7 +666,7 @@ namespace RealPresenceDesktop.Model.LDAP
         {
             this.Status = newContact.Status;
 
-            if (newContact.Devices != null)
+            if (newContact.Devices != null && this.Devices != null)
             {
                 foreach (DeviceInfo device in this.Devices)
                 {
