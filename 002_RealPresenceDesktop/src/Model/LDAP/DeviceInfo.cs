@@ -39,18 +39,18 @@ namespace RealPresenceDesktop.Model.LDAP
         }
 
         /// <summary>
-        /// Values are copied exactly as given, and null is not turned into "(null)". Call history,
-        /// type, status and contact keep their default values.
+        /// Values are copied as given, except that a null text field other than the model becomes
+        /// "(null)". Call history, type, status and contact keep their default values.
         /// </summary>
         public DeviceInfo(LdapDevice device)
         {
-            this.ResourceName = device.resourceName;
-            this.CommonUniqueID = device.commonUniqueId;
-            this.IPAddress = device.ipAddr;
-            this.E164Ext = device.e164Ext;
-            this.H323Alias = device.h323Alias;
-            this.H323URL = device.h323URL;
-            this.SIPURI = device.sipURL;
+            this.ResourceName = device.resourceName ?? "(null)";
+            this.CommonUniqueID = device.commonUniqueId ?? "(null)";
+            this.IPAddress = device.ipAddr ?? "(null)";
+            this.E164Ext = device.e164Ext ?? "(null)";
+            this.H323Alias = device.h323Alias ?? "(null)";
+            this.H323URL = device.h323URL ?? "(null)";
+            this.SIPURI = device.sipURL ?? "(null)";
             this.DeviceModel = device.deviceModel;
         }
 
