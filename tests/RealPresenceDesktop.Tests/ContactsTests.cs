@@ -1,5 +1,6 @@
 using System;
 using RealPresenceDesktop.Model.LDAP;
+using RealPresenceDesktop.Model.Preference;
 using RealPresenceDesktop.ServiceEngine.CMAIntergrationEngine;
 using RealPresenceDesktop.XMLAPI.schema;
 using Xunit;
@@ -103,6 +104,14 @@ namespace RealPresenceDesktop.Tests
             Assert.False(_ldap.UpdateLocalContact(grace));
             Assert.Empty(_ldap.QueryLocalContacts());
             Assert.Equal(changesBeforeDelete + 1, _localContactsChanged);
+
+            // With integrated login the server may name no directory user: the list is the
+            // Windows account's.
+            ModelHarness.SetPreference(PreferenceKey.CMA_INTEGRATED_LOGIN, "true");
+            Provision(ProvisionStatus.ProvisionStatus_Resolved, null);
+            Assert.True(_ldap.SetLocalContact(grace));
+            Provision(ProvisionStatus.ProvisionStatus_Resolved, "corp\\" + Environment.UserName);
+            Assert.Equal("Commodore", Assert.Single(_ldap.QueryLocalContacts()).LDAPTitle);
         }
 
         [Fact]

@@ -390,7 +390,7 @@ namespace RealPresenceDesktop.Model.LDAP
                 config.serverAddressDirectory = e.Result.LDAPSetting.serverAddress;//type:String
                 // A user name without a domain part gets "local\\", e.g. "alice" becomes
                 // "local\\alice", while "corp\\alice" stays as is.
-                if (e.Result.LDAPSetting.userName.IndexOf('\\') == -1 && e.Result.LDAPSetting.userName.IndexOf('/') == -1)
+                if (e.Result.LDAPSetting.userName != null && e.Result.LDAPSetting.userName.IndexOf('\\') == -1 && e.Result.LDAPSetting.userName.IndexOf('/') == -1)
                 {
                     config.userName = "local\\" + e.Result.LDAPSetting.userName;//type: String
                 }
