@@ -405,6 +405,7 @@ namespace RealPresenceDesktop.Model.RoomControlManager
                     /* need send connect event */
                     if ((statusChangedArgs.IntValue == 0) && (e.m_type == RoomControlDefines.ROOM_COMMAND_PASSWORD))
                     {
+                        _isRoomControlConnected = true;
                         if (RoomDeviceStatusChanged != null)
                         {
                             RoomDeviceStatusChangedEventArgs connectEventArgs = new RoomDeviceStatusChangedEventArgs();
