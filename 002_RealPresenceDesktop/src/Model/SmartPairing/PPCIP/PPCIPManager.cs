@@ -348,6 +348,7 @@ namespace RealPresenceDesktop.Model.SmartPairing.PPCIP
         {
             // Retries with the stored username and address and only the password replaced, so
             // Connect must have run first.
+            pairTimeoutTimer.Stop();
             pairTimeoutTimer.Start();
             CurrentConnectItem.PPCIPPassword = password;
             _engine.ConnectPPCIPEndpoint(CurrentConnectItem.Username, CurrentConnectItem.PPCIPPassword, CurrentConnectItem.IP);
