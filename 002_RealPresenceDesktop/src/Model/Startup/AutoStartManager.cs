@@ -70,7 +70,7 @@ namespace RealPresenceDesktop.Model.Startup
 
             // Comparison ignores case because Windows paths are case-insensitive; the entry must
             // match the exact format written by setAutoStartup, including the " /startRPD" suffix.
-            String newRunValue = String.Format("{0} /startRPD", Application.ExecutablePath.ToString());
+            String newRunValue = String.Format("\"{0}\" /startRPD", Application.ExecutablePath.ToString());
 
             if (!runvalueStr.Equals(newRunValue, System.StringComparison.OrdinalIgnoreCase))
                 return true;
@@ -95,7 +95,7 @@ namespace RealPresenceDesktop.Model.Startup
                     //  we need to change the run value to the current file path of the client.
                     if (IsNeedtoUpdateRunValue())
                     {
-                        String runValue = String.Format("{0} /startRPD", Application.ExecutablePath.ToString());
+                        String runValue = String.Format("\"{0}\" /startRPD", Application.ExecutablePath.ToString());
                         // SetValue with a string stores it as a REG_SZ value.
                         pReg.SetValue(path, runValue);
                     }
