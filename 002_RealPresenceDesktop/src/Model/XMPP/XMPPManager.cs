@@ -223,9 +223,8 @@ namespace RealPresenceDesktop.Model.XMPP
 
                 // The jid here carries a resource part ("bare/resource"); the part before the
                 // first slash is the key the buddy-loaded event was cached under, so a presence
-                // supersedes the pending load entry. A jid with no slash makes IndexOf return -1
-                // and Substring throw inside the dispatcher callback.
-                string key = jid.Substring(0, jid.IndexOf("/"));
+                // supersedes the pending load entry. A jid with no slash is used whole as the key.
+                string key = jid.IndexOf("/") >= 0 ? jid.Substring(0, jid.IndexOf("/")) : jid;
                 string loadCacheEvent = string.Format("XMPPBuddyLoadedEvent_{0}", key);
                 if (ldapObserveEventCache.Contains(loadCacheEvent))
                 {
@@ -580,7 +579,8 @@ namespace RealPresenceDesktop.Model.XMPP
             {
                 // Only a JID containing "indomain" and either "[at]" or "@" is used. The text
                 // before "indomain" is the user ID with "[at]" turned into "@". The domain is the
-                // text between the 8-character "indomain" marker and the first "@". The resource
+                // text between the 8-character "indomain" marker and the first "@", or empty when
+                // no "@" follows the marker. The resource
                 // is everything after the first "/".
                 if (JID.Contains("indomain") && JID.Contains("[at]") ||
                     JID.Contains("indomain") && JID.Contains("@"))
@@ -591,7 +591,7 @@ namespace RealPresenceDesktop.Model.XMPP
                     SignInPanel signInView = (SignInPanel)ViewUtils.WPFWindow().FindName("signInView");
                     SignInPanelViewModel signInViewModel = signInView.DataContext as SignInPanelViewModel;
                     string password = signInViewModel.Password;
-                    string domain = JID.Substring(JID.IndexOf("indomain")+8, JID.IndexOf("@")-JID.IndexOf("indomain")-8);
+                    string domain = JID.IndexOf("@") >= JID.IndexOf("indomain") + 8 ? JID.Substring(JID.IndexOf("indomain")+8, JID.IndexOf("@")-JID.IndexOf("indomain")-8) : string.Empty;
                     string resource = JID.Substring(JID.IndexOf("/") + 1, JID.Length - JID.IndexOf("/") - 1);
                     if (signInViewModel.EnableIntegratedLogin)
                     {
