@@ -340,6 +340,7 @@ namespace RealPresenceDesktop
                         CurrentConnectItem.RoomControlPassword = password;
                         sendPasswordCommand(CurrentConnectItem.RoomControlPassword);
                         // Each password attempt gets a fresh pairing wait.
+                        pairTimeoutTimer.Stop();
                         pairTimeoutTimer.Start();
                     }
 
