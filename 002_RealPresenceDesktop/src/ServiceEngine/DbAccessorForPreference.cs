@@ -198,12 +198,14 @@ namespace RealPresenceDesktop.ServiceEngine
         /// </summary>
         private void UpdateOrSaveSetting(SQLiteCommand queryCmd, SQLiteCommand updateCmd, SQLiteCommand insertCms, KeyValuePair<string, string> setting)
         {
+            queryCmd.Parameters.Clear();
             queryCmd.Parameters.Add(new SQLiteParameter("@Key", setting.Key));
 
             using (SQLiteDataReader reader = queryCmd.ExecuteReader())
             {
                 if (reader.HasRows)
                 {
+                    updateCmd.Parameters.Clear();
                     updateCmd.Parameters.Add(new SQLiteParameter("@Value", setting.Value));
                     updateCmd.Parameters.Add(new SQLiteParameter("@Key", setting.Key));
 
@@ -211,6 +213,7 @@ namespace RealPresenceDesktop.ServiceEngine
                 }
                 else
                 {
+                    insertCms.Parameters.Clear();
                     insertCms.Parameters.Add(new SQLiteParameter("@Value", setting.Value));
                     insertCms.Parameters.Add(new SQLiteParameter("@Key", setting.Key));
 
