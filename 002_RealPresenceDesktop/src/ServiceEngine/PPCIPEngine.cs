@@ -108,7 +108,11 @@ namespace RealPresenceDesktop.ServiceEngine
         /// </summary>
         public void ConnectPPCIPEndpoint(string userName, string password, string endpointIp)
         {
-            PPCIPConnected(userName, password, endpointIp);
+            _isOculus = IsOculus(endpointIp);
+            if (_isOculus)
+                OCULUS_PPCIPConnect(userName, password, endpointIp);
+            else
+                PPCIPConnected(userName, password, endpointIp);
         }
 
         /// <summary>
@@ -116,7 +120,10 @@ namespace RealPresenceDesktop.ServiceEngine
         /// </summary>
         public void ShareContentToEndpoint(string contentHwnd, ContentType type)
         {
-            PPCIPPlayContent(contentHwnd, type);
+            if (_isOculus)
+                OCULUS_PPCIPPlayContent(contentHwnd, (int)type);
+            else
+                PPCIPPlayContent(contentHwnd, type);
         }
 
         /// <summary>
@@ -124,7 +131,10 @@ namespace RealPresenceDesktop.ServiceEngine
         /// </summary>
         public void StopShareContent()
         {
-            PPCIPStopPlayContent();
+            if (_isOculus)
+                OCULUS_PPCIPStopPlayContent();
+            else
+                PPCIPStopPlayContent();
         }
 
         /// <summary>
@@ -132,7 +142,10 @@ namespace RealPresenceDesktop.ServiceEngine
         /// </summary>
         public void DisconnectPPCIPEndpoint()
         {
-            PPCIPDisconnected();
+            if (_isOculus)
+                OCULUS_PPCIPDisconnect();
+            else
+                PPCIPDisconnected();
         }
 
         /// <summary>
