@@ -127,6 +127,7 @@ namespace RealPresenceDesktop.ServiceEngine
             // window and does not add a second handler.
             joiningTimeOutTimer.Elapsed -= new ElapsedEventHandler(JoiningTimeOutTimer_Elapsed);
             joiningTimeOutTimer.Elapsed += new ElapsedEventHandler(JoiningTimeOutTimer_Elapsed);
+            joiningTimeOutTimer.Stop();
             joiningTimeOutTimer.Start();
             LogManager.Debug("[RPWS] Join timer start!");
 
@@ -1017,8 +1018,10 @@ namespace RealPresenceDesktop.ServiceEngine
                     if (requestType == RPWS_REQUEST_TYPE.RPWS_AUTH_LOGIN &&
                         (requestObj.GetType() == typeof(LoginRequestData)))
                     {
-                        string password = ((LoginRequestData)requestObj).password;
-                        string paramStr2 = request.Replace(password, "******");
+                        LoginRequestData maskedLogin = new LoginRequestData();
+                        maskedLogin.username = ((LoginRequestData)requestObj).username;
+                        maskedLogin.password = "******";
+                        string paramStr2 = String.Format(methodFormat, RpwsUtils.ConvertToJson(maskedLogin));
                         LogManager.Debug(String.Format("[RPWS] : {0}", paramStr2));
                     }
                     else if (requestType == RPWS_REQUEST_TYPE.RPWS_EPCTRL_CLICK_TO_JOIN_REQUEST ||
