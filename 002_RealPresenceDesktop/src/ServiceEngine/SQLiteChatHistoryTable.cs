@@ -219,7 +219,7 @@ namespace RealPresenceDesktop.ServiceEngine
                         group.LastMsgTime = new DateTime(queryReader.GetInt64(queryReader.GetOrdinal("LastMsgTime")));
                         group.MsgCount = queryReader.GetInt32(queryReader.GetOrdinal("MsgCount"));
                         group.UnReadMsgCount = queryReader.GetInt32(queryReader.GetOrdinal("UnReadMsgCount"));
-                        group.LastRcvMsgResourceName = queryReader.GetString(queryReader.GetOrdinal("LastRcvMsgResourceName"));
+                        group.LastRcvMsgResourceName = queryReader.IsDBNull(queryReader.GetOrdinal("LastRcvMsgResourceName")) ? null : queryReader.GetString(queryReader.GetOrdinal("LastRcvMsgResourceName"));
 
                         groups.Add(group);
                     }
@@ -357,7 +357,7 @@ namespace RealPresenceDesktop.ServiceEngine
                         group.LastMsgTime = new DateTime(queryReader.GetInt64(queryReader.GetOrdinal("LastMsgTime")));
                         group.MsgCount = queryReader.GetInt32(queryReader.GetOrdinal("MsgCount"));
                         group.UnReadMsgCount = queryReader.GetInt32(queryReader.GetOrdinal("UnReadMsgCount"));
-                        group.LastRcvMsgResourceName = queryReader.GetString(queryReader.GetOrdinal("LastRcvMsgResourceName"));
+                        group.LastRcvMsgResourceName = queryReader.IsDBNull(queryReader.GetOrdinal("LastRcvMsgResourceName")) ? null : queryReader.GetString(queryReader.GetOrdinal("LastRcvMsgResourceName"));
                         // Stops after the first row. The method returns null when nothing matches.
                         break;
                     }
@@ -417,7 +417,7 @@ namespace RealPresenceDesktop.ServiceEngine
                         group.LastMsgTime = new DateTime(queryReader.GetInt64(queryReader.GetOrdinal("LastMsgTime")));
                         group.MsgCount = queryReader.GetInt32(queryReader.GetOrdinal("MsgCount"));
                         group.UnReadMsgCount = queryReader.GetInt32(queryReader.GetOrdinal("UnReadMsgCount"));
-                        group.LastRcvMsgResourceName = queryReader.GetString(queryReader.GetOrdinal("LastRcvMsgResourceName"));
+                        group.LastRcvMsgResourceName = queryReader.IsDBNull(queryReader.GetOrdinal("LastRcvMsgResourceName")) ? null : queryReader.GetString(queryReader.GetOrdinal("LastRcvMsgResourceName"));
                         // Stops after the first row. The method returns null when nothing matches.
                         break;
                     }
