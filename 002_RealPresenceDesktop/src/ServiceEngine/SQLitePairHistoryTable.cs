@@ -150,17 +150,17 @@ namespace RealPresenceDesktop.ServiceEngine
                     command.CommandText = m_strQueryPairInfoCommand;
 
                     SQLiteDataReader reader = command.ExecuteReader();
-                    // Reads with GetString, so a NULL in LocationName, EpIP, EpType or EpName,
-                    // which the schema allows, makes this throw.
+                    // LocationName, EpIP, EpType and EpName may be NULL, as the schema allows,
+                    // and are read back as null strings.
                     while (reader.Read())
                     {
                         // create all value for pair info
                         string strLocationID = reader.GetString(reader.GetOrdinal(PairHistoryTableColumnName.LOCATION_ID));
-                        string strLocationName = reader.GetString(reader.GetOrdinal(PairHistoryTableColumnName.LOCATION_NAME));
+                        string strLocationName = reader[PairHistoryTableColumnName.LOCATION_NAME] as string;
                         string strEpID = reader.GetString(reader.GetOrdinal(PairHistoryTableColumnName.EP_ID));
-                        string strEpIP = reader.GetString(reader.GetOrdinal(PairHistoryTableColumnName.EP_IP));
-                        string strEpType = reader.GetString(reader.GetOrdinal(PairHistoryTableColumnName.EP_TYPE));
-                        string strEpName = reader.GetString(reader.GetOrdinal(PairHistoryTableColumnName.EP_NAME));
+                        string strEpIP = reader[PairHistoryTableColumnName.EP_IP] as string;
+                        string strEpType = reader[PairHistoryTableColumnName.EP_TYPE] as string;
+                        string strEpName = reader[PairHistoryTableColumnName.EP_NAME] as string;
                         // The time is stored as DateTime ticks; for example 630822816000000000
                         // reads back as 1 January 2000 00:00. A NULL here also throws.
                         DateTime LastPairTime = new DateTime(reader.GetInt64(reader.GetOrdinal(PairHistoryTableColumnName.LAST_PAIR_TIME)));
@@ -190,20 +190,19 @@ namespace RealPresenceDesktop.ServiceEngine
         {
             try
             {
-                // The lookup and the insert or update that follows happen in separate steps, so
-                // another writer can add the same pair in between.
+                SQLiteDBProvider.Lock.AcquireWriteLock();
+                // The lookup and the insert or update that follows run under the same write
+                // lock, so no other writer can add the same pair in between.
                 int PairID = GetPairIDWithPairInfo(info);
                 // -1 means no row matches this location and endpoint, so a new row is inserted
                 // instead.
                 if(-1 == PairID)
                 {
-                    // The insert runs without acquiring the write lock, yet the finally block
-                    // still releases it on this path.
+                    // The insert runs under the write lock taken before the lookup.
                     AddPairInfo(info);
                 }
                 else
                 {
-                    SQLiteDBProvider.Lock.AcquireWriteLock();
                     using (SQLiteConnection conn = SQLiteDBProvider.CreateConnection())
                     {
                         conn.Open();
@@ -251,11 +250,10 @@ namespace RealPresenceDesktop.ServiceEngine
             {
                 // Rows are matched on location ID and endpoint ID only, and a pair not found is
                 // silently ignored.
+                SQLiteDBProvider.Lock.AcquireWriteLock();
                 int PairID = GetPairIDWithPairInfo(info);
                 if(-1 != PairID)
                 {
-                    SQLiteDBProvider.Lock.AcquireWriteLock();
-
                     using (SQLiteConnection conn = SQLiteDBProvider.CreateConnection())
                     {
                         conn.Open();
@@ -269,8 +267,7 @@ namespace RealPresenceDesktop.ServiceEngine
             }
             finally
             {
-                // The write lock is released even on the not-found path, where it was never
-                // acquired.
+                // The write lock taken before the lookup is released on every path.
                 SQLiteDBProvider.Lock.ReleaseWriteLock();
             }
         }
