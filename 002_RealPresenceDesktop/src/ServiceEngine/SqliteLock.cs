@@ -16,7 +16,7 @@ namespace RealPresenceDesktop.ServiceEngine
         const short WAIT_TIME = 10;
 
         static readonly object writeLocker = new object();
-        static readonly object readLocker = new object();
+        static readonly object readLocker = writeLocker;
 
         static Dictionary<string, int> _dbWriteThreadIdDict = new Dictionary<string, int>();
         static Dictionary<int, int> _writeEnterCountDict = new Dictionary<int, int>();
@@ -38,14 +38,16 @@ namespace RealPresenceDesktop.ServiceEngine
             int curThreadId = Thread.CurrentThread.ManagedThreadId;
             // Waits while another thread writes this path, or while any reader is present other
             // than this thread alone, so a thread holding the only read lock can upgrade to write.
-            while (_dbWriteThreadIdDict.ContainsKey(_connString) && _dbWriteThreadIdDict[_connString] != curThreadId || _dbReadThreadIdDict.Count > 0 && (_dbReadThreadIdDict.Count != 1 || _dbReadThreadIdDict[_connString] != curThreadId))
+            Monitor.Enter(writeLocker);
+            while (_dbWriteThreadIdDict.ContainsKey(_connString) && _dbWriteThreadIdDict[_connString] != curThreadId || _dbReadThreadIdDict.Count > 0 && (_dbReadThreadIdDict.Count != 1 || !_dbReadThreadIdDict.ContainsKey(_connString) || _dbReadThreadIdDict[_connString] != curThreadId))
             {
+                Monitor.Exit(writeLocker);
                 Thread.Sleep(WAIT_TIME);
+                Monitor.Enter(writeLocker);
             }
 
-            // The wait above runs outside this lock, so the check and the insert below are
-            // separate steps.
-            lock (writeLocker)
+            // The lock is held from the last check through the insert below.
+            try
             {
                 if (!_dbWriteThreadIdDict.ContainsKey(_connString))
                 {
@@ -61,23 +63,29 @@ namespace RealPresenceDesktop.ServiceEngine
                     LogManager.Info("ThreadID: {0} get write key, Count : {1}", Thread.CurrentThread.ManagedThreadId.ToString(), _writeEnterCountDict[curThreadId]);
                 }
             }
+            finally
+            {
+                Monitor.Exit(writeLocker);
+            }
         }
 
         public void AcquireReadLock()
         {
             int curThreadId = Thread.CurrentThread.ManagedThreadId;
             // Waits while any writer exists other than this thread alone, so the writing thread
-            // may also read.
-            while (_dbWriteThreadIdDict.Count > 0 && (_dbWriteThreadIdDict.Count != 1 || _dbWriteThreadIdDict[_connString] != curThreadId))
+            // may also read, and while another thread holds the read lock for this path.
+            Monitor.Enter(readLocker);
+            while (_dbWriteThreadIdDict.Count > 0 && (_dbWriteThreadIdDict.Count != 1 || !_dbWriteThreadIdDict.ContainsKey(_connString) || _dbWriteThreadIdDict[_connString] != curThreadId) || _dbReadThreadIdDict.ContainsKey(_connString) && _dbReadThreadIdDict[_connString] != curThreadId)
             {
+                Monitor.Exit(readLocker);
                 Thread.Sleep(WAIT_TIME);
+                Monitor.Enter(readLocker);
             }
 
-            lock (readLocker)
+            try
             {
-                // Only one thread id is stored per path; a second thread that gets here while a
-                // reader is registered takes the else branch and indexes its own count by its
-                // thread id.
+                // Only one thread id is stored per path; only that thread reaches the else branch,
+                // which indexes its own count by its thread id.
                 if (!_dbReadThreadIdDict.ContainsKey(_connString))
                 {
                     _readEnterCountDict.Add(curThreadId, 1);
@@ -89,6 +97,10 @@ namespace RealPresenceDesktop.ServiceEngine
                     _readEnterCountDict[curThreadId] = _readEnterCountDict[curThreadId] + 1;
                     LogManager.Info("ThreadID: {0} get read key, Count : {1}", Thread.CurrentThread.ManagedThreadId.ToString(), _readEnterCountDict[curThreadId]);
                 }
+            }
+            finally
+            {
+                Monitor.Exit(readLocker);
             }
         }
 
