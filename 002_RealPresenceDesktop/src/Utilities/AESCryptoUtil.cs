@@ -31,9 +31,8 @@ namespace RealPresenceDesktop.Utilities
             string output = "";
             try
             {
-                // Encoding.Default means the system ANSI code page, while Decrypt reads the result
-                // back as UTF-8, so text outside ASCII can come back altered.
-                output = Convert.ToBase64String(Encrypt(Encoding.Default.GetBytes(input)));
+                // Text is encoded as UTF-8, matching the encoding Decrypt reads the result back with.
+                output = Convert.ToBase64String(Encrypt(Encoding.UTF8.GetBytes(input)));
             }
             catch (Exception e)
             {
