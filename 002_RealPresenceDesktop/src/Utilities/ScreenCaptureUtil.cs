@@ -3,6 +3,7 @@ using System.Windows.Media;
 using System.Windows.Interop;
 using System.Windows;
 using System.Drawing;
+using System.Runtime.InteropServices;
 
 using RealPresenceDesktop.View;
 
@@ -17,6 +18,9 @@ namespace RealPresenceDesktop.Utilities
     public class ScreenCaptureUtil
     {
         protected static IntPtr m_HBitmap;
+
+        [DllImport("gdi32.dll", EntryPoint = "DeleteObject")]
+        private static extern bool DeleteGdiObject(IntPtr hObject);
 
         public System.Drawing.Bitmap Capture(enmScreenCaptureMode screenCaptureMode, IntPtr hWnd, out Rectangle wndRect)
         {
@@ -52,7 +56,9 @@ namespace RealPresenceDesktop.Utilities
 
                     // FromHbitmap produces a managed copy; m_HBitmap is a static field that each
                     // call overwrites.
-                    return System.Drawing.Image.FromHbitmap(m_HBitmap);
+                    System.Drawing.Bitmap screenBmp = System.Drawing.Image.FromHbitmap(m_HBitmap);
+                    DeleteGdiObject(m_HBitmap);
+                    return screenBmp;
                 }
             }
             else
@@ -85,7 +91,9 @@ namespace RealPresenceDesktop.Utilities
                     PlatformInvokeGDI32.DeleteDC(hDC);
                     PlatformInvokeUSER32.ReleaseDC(hwnd, hDest);
 
-                    return System.Drawing.Image.FromHbitmap(m_HBitmap);
+                    System.Drawing.Bitmap wndBmp = System.Drawing.Image.FromHbitmap(m_HBitmap);
+                    DeleteGdiObject(m_HBitmap);
+                    return wndBmp;
                 }
            }
 
