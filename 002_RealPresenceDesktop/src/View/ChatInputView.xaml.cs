@@ -296,6 +296,7 @@ namespace RealPresenceDesktop.View
                     if (!httpLink.StartsWith("http") &&
                         !httpLink.StartsWith("https") &&
                         !httpLink.StartsWith("ftp") &&
+                        !httpLink.StartsWith("file") &&
                         !httpLink.StartsWith("telnet") &&
                         !httpLink.StartsWith("notes") &&
                         !httpLink.StartsWith("ms-help") &&
@@ -304,7 +305,15 @@ namespace RealPresenceDesktop.View
                         httpLink = string.Format("{0}{1}", @"http://", httpLink);
                     }
 
-                    Hyperlink hyperlink = new Hyperlink(run) { NavigateUri = new Uri(httpLink) };
+                    Uri navigateUri;
+                    if (!Uri.TryCreate(httpLink, UriKind.Absolute, out navigateUri))
+                    {
+                        textBlock.Inlines.Add(run);
+                        begin = m.Index + m.Length;
+                        continue;
+                    }
+
+                    Hyperlink hyperlink = new Hyperlink(run) { NavigateUri = navigateUri };
 
                     if (isReceive)
                     {
