@@ -33,10 +33,10 @@ namespace RealPresenceDesktop.View
         /// <param name="callback">回调</param>
         public static void CheckPassword(string name, string password, Action<bool?> callback, int timeoutValue)
         {
-            var str = "http://" + MeetingManagementPanel.cloudServer + "/api/auth/verifyUserAccount?email=" + name + "&pass=" + password;
+            var str = "http://" + MeetingManagementPanel.cloudServer + "/api/auth/verifyUserAccount?email=" + Uri.EscapeDataString(name) + "&pass=" + Uri.EscapeDataString(password);
 
             Uri url = new Uri(str);
-            var req = ((HttpWebRequest)WebRequest.Create(url.ToString()));
+            var req = ((HttpWebRequest)WebRequest.Create(url));
             req.Timeout = timeoutValue;
             req.BeginGetResponse((result) =>
             {
