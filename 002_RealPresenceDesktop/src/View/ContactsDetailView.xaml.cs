@@ -264,8 +264,8 @@ namespace RealPresenceDesktop.View
             IXMPPManager xmppMgr = ModuleContextNS.Instance.XMPPManager;
             // The JID is lowercased here, so these keys only match cache entries that were built
             // from the lowercased JID.
-            string presenceKey = "XMPPRosterPresenceEvent_" + contact.LDAPXmppJid.ToLower();
-            string buddyKey    = "XMPPBuddyLoadedEvent_" + contact.LDAPXmppJid.ToLower();
+            string presenceKey = contact.LDAPXmppJid == null ? null : "XMPPRosterPresenceEvent_" + contact.LDAPXmppJid.ToLower();
+            string buddyKey    = contact.LDAPXmppJid == null ? null : "XMPPBuddyLoadedEvent_" + contact.LDAPXmppJid.ToLower();
 
             // Presence keys are matched by prefix, so one contact can have several entries. They
             // are collected first and removed afterwards, because removing from Keys while
@@ -273,7 +273,7 @@ namespace RealPresenceDesktop.View
             List<String> availableKeys = new List<String>();
             foreach (String k in xmppMgr.LdapObserveEventCache.Keys)
             {
-                if (k.StartsWith(presenceKey))
+                if (presenceKey != null && k.StartsWith(presenceKey))
                 {
                     availableKeys.Add(k);
                 }
@@ -285,16 +285,16 @@ namespace RealPresenceDesktop.View
             }
 
             // The buddy-loaded key is matched exactly, and only one entry is removed.
-            if (xmppMgr.LdapObserveEventCache.Contains(buddyKey))
+            if (buddyKey != null && xmppMgr.LdapObserveEventCache.Contains(buddyKey))
             {
                 xmppMgr.LdapObserveEventCache.Remove(buddyKey);
             }
 
             // do delete action
             vm.DeGenerationContact();
-            // Frequent contacts keep their XMPP buddy. Only other contacts are removed from the
-            // roster.
-            if (!contact.IsFrequent)
+            // Frequent contacts keep their XMPP buddy, and a contact without a chat ID has none.
+            // Only other contacts are removed from the roster.
+            if (!contact.IsFrequent && contact.LDAPXmppJid != null)
                 vm.RemoveBuddy(contact);
             vm.DeleteGridVisibility = Visibility.Hidden;
 
