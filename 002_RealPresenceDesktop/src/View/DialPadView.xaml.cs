@@ -300,7 +300,8 @@ namespace RealPresenceDesktop.View
         }
 
         /// <summary>
-        /// When the PPCIP preference is turned off, the view switches to the CCE tab. The value is
+        /// When the PPCIP preference is turned off, the view switches to the CCE tab, or to the
+        /// dial pad if CCE is not enabled. The value is
         /// read from the preference item, not from the event args.
         /// </summary>
         void enablePPCIPItem_PreferenceItemChanged(object sender, Model.Preference.PreferenceValueChangedEventArgs e)
@@ -308,7 +309,7 @@ namespace RealPresenceDesktop.View
             // bool.Parse throws if the preference value is not "True" or "False", ignoring case.
             if (!bool.Parse(enablePPCIPItem.Value))
             {
-                button_Clicked(_cceBtn, new RoutedEventArgs());
+                button_Clicked(ModuleContext.Instance.CCEManager.IsCCEEnable() ? _cceBtn : _dialBtn, new RoutedEventArgs());
             }
         }
         /// <summary>
