@@ -129,10 +129,12 @@ namespace RealPresenceDesktop.View
                 catch (Exception ex)
                 {
                     LogManager.Debug("catch exception when save export xml file. ex message : " + ex.Message);
+                    CustomMessageBoxHelper.Show(ex.Message, StringUtils.GetString("RPD_MENU_EXPORT"), MessageBoxButton.OK);
+                    this.Result = MessageBoxResult.None;
+                    return;
                 }
 
-                // Result is OK whenever a path was chosen, even if the save threw and only a log
-                // entry was made.
+                // Result is OK only when a path was chosen and the save completed.
                 this.Result = MessageBoxResult.OK;
             }
             else
