@@ -100,7 +100,7 @@ namespace RealPresenceDesktop.View
                 var retriver = appContext.UserPreferenceRetriever;
                 string name = retriver.GetPreferenceValue(PreferenceKey.CLOUD_ACCOUNT_NAME);
                 string password = retriver.GetPreferenceValue(PreferenceKey.CLOUD_ACCOUNT_PASSWORD);
-                string meetingUrl = String.Format(mainPageUrlFmt, name, password);
+                string meetingUrl = String.Format(mainPageUrlFmt, Uri.EscapeDataString(name ?? ""), Uri.EscapeDataString(password ?? ""));
 
                 if (!String.IsNullOrEmpty(name) && !String.IsNullOrEmpty(password))
                 {
