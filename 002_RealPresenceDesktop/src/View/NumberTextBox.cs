@@ -62,6 +62,7 @@ namespace RealPresenceDesktop.View
         /// </summary>
         protected override void OnTextChanged(TextChangedEventArgs e)
         {
+            base.OnTextChanged(e);
             TextChange[] changes = new TextChange[e.Changes.Count];
             e.Changes.CopyTo(changes, 0);
             int offset = changes[0].Offset;
