@@ -409,12 +409,18 @@ namespace RealPresenceDesktop.View.PPCIP {
         }
 
         /// <summary>
-        /// This only logs values during a drag. The volume is sent once, on drag completion, so the
-        /// device is not flooded with commands.
+        /// During a thumb drag this only logs values. The volume is sent once, on drag completion, so the
+        /// device is not flooded with commands. Track clicks and key presses send the volume at once.
         /// </summary>
         private void volumeBar_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             Console.WriteLine("value changed to {0}", e.NewValue );
+            if (this.ViewModel != null
+                && !(System.Windows.Input.Mouse.Captured is System.Windows.Controls.Primitives.Thumb)
+                && (volumeBar.IsMouseCaptureWithin || volumeBar.IsKeyboardFocusWithin))
+            {
+                this.ViewModel.SendSetVolumeCommand((int)volumeBar.Value);
+            }
         }
 
         private void volumeBar_DragCompleted(object sender, System.Windows.Controls.Primitives.DragCompletedEventArgs e)
