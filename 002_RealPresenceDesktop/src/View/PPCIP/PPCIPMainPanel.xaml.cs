@@ -79,7 +79,7 @@ namespace RealPresenceDesktop.View.PPCIP
             // OR if already connected, but the ConnectionStatus turned to NotPaired because the smarter pairing remote controller is idle.
             // OR if smarter pairing password is wrong, go back, PW flag has to be cleared.
             if ((smartPairingUIMgr.SmartPairingManager.CurrentSmartPairingMode == SmartPairingMode.PPCIP && (smartPairingUIMgr.SmartPairingManager.ConnectionStatus != RoomDeviceConnectionStatus.Disconnected)) ||
-                ppcipPanel.ViewModel.NeedPassword)
+                (ppcipPanel.ViewModel.NeedPassword && smartPairingUIMgr.SmartPairingManager.CurrentSmartPairingMode != SmartPairingMode.RoomControl))
             {
                 // Both branches also run when a password is still pending, so a half-finished
                 // pairing is torn down even though the status may read Disconnected.
