@@ -47,8 +47,10 @@ namespace RealPresenceDesktop.View
             _relativeWindow.Deactivated += _relativeWindow_Deactivated;
             _relativeWindow.Activated += _relativeWindow_Activated;
             _relativeWindow.StateChanged += _relativeWindow_StateChanged;
-            _relativeControl.IsVisibleChanged += _relativeControl_IsVisibleChanged;
-            _relativeControl.SizeChanged += _relativeWin_SizeChanged;
+            if (_relativeControl != null) {
+                _relativeControl.IsVisibleChanged += _relativeControl_IsVisibleChanged;
+                _relativeControl.SizeChanged += _relativeWin_SizeChanged;
+            }
         }
 
         private void UnregisterAutoPinEvents() {
@@ -57,8 +59,10 @@ namespace RealPresenceDesktop.View
             _relativeWindow.Deactivated -= _relativeWindow_Deactivated;
             _relativeWindow.Activated -= _relativeWindow_Activated;
             _relativeWindow.StateChanged -= _relativeWindow_StateChanged;
-            _relativeControl.IsVisibleChanged -= _relativeControl_IsVisibleChanged;
-            _relativeControl.SizeChanged -= _relativeWin_SizeChanged;
+            if (_relativeControl != null) {
+                _relativeControl.IsVisibleChanged -= _relativeControl_IsVisibleChanged;
+                _relativeControl.SizeChanged -= _relativeWin_SizeChanged;
+            }
         }
 
         private void _relativeWindow_StateChanged(object sender, EventArgs e) {
@@ -162,8 +166,11 @@ namespace RealPresenceDesktop.View
             RegisterAutoPinEvents();
             // Auto-pinning is re-attached, but the window only appears if the parent is visible
             // and not minimized.
-            if (_relativeWindow.Visibility == Visibility.Visible && _relativeWindow.WindowState != WindowState.Minimized)
+            if (_relativeWindow.Visibility == Visibility.Visible && _relativeWindow.WindowState != WindowState.Minimized) {
                 this.Show();
+                GetOriginRelativePoint();
+                this.Pin(_relativePoint);
+            }
         }
     }
 }
