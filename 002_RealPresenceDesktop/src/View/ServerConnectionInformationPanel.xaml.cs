@@ -102,6 +102,7 @@ namespace RealPresenceDesktop.View {
             }
             // Recorded before the deferred callback runs, so a second click on the same button
             // while the tip is open hides it, and a click on a different button only moves it.
+            Button previousTipButton = this.prevTipButton;
             this.prevTipButton = tipButton;
             // Deferred to Background priority so the tip panel has been measured with its new
             // text; ActualWidth and ActualHeight are read inside and would still hold the previous
@@ -117,7 +118,7 @@ namespace RealPresenceDesktop.View {
                 if (tipPanel.Visibility == Visibility.Hidden) {
                     tipPanel.Visibility = Visibility.Visible;
                 }
-                else if (this.prevTipButton == tipButton) {
+                else if (previousTipButton == tipButton) {
                     tipPanel.Visibility = Visibility.Hidden;
                 }
                 return null;
