@@ -29,6 +29,10 @@ namespace RealPresenceDesktop.View
         {
             InitializeComponent();
         }
+
+        [DllImport("gdi32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool DeleteObject(IntPtr hObject);
         
         void Window_Loaded(object sender, RoutedEventArgs e)
         {
@@ -133,13 +137,15 @@ namespace RealPresenceDesktop.View
             }
             
 
+		    IntPtr captureWindowHBitmap = captureWindowBitmap.GetHbitmap();
 		    BitmapSource captureWindowSource =
-			    Imaging.CreateBitmapSourceFromHBitmap(captureWindowBitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty,
+			    Imaging.CreateBitmapSourceFromHBitmap(captureWindowHBitmap, IntPtr.Zero, Int32Rect.Empty,
 								    BitmapSizeOptions.FromEmptyOptions());
 
 		    // The GDI+ bitmap can be disposed at this point because CreateBitmapSourceFromHBitmap
 		    // has already built a WPF source from the HBITMAP.
 		    captureWindowBitmap.Dispose();
+		    DeleteObject(captureWindowHBitmap);
 
 		    whiteBoard.Background = new ImageBrush(captureWindowSource);
 	    }
@@ -162,11 +168,13 @@ namespace RealPresenceDesktop.View
 		    Width = desktopRect.Width;
 		    Height = desktopRect.Height;
 
+		    IntPtr captureScreenHBitmap = captureScreenBitmap.GetHbitmap();
 		    BitmapSource captureScreenSource =
-				    Imaging.CreateBitmapSourceFromHBitmap(captureScreenBitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty,
+				    Imaging.CreateBitmapSourceFromHBitmap(captureScreenHBitmap, IntPtr.Zero, Int32Rect.Empty,
 									    BitmapSizeOptions.FromEmptyOptions());
 
 		    captureScreenBitmap.Dispose();
+		    DeleteObject(captureScreenHBitmap);
 
 		    whiteBoard.Background = new ImageBrush(captureScreenSource);
 	    }
@@ -401,7 +409,7 @@ namespace RealPresenceDesktop.View
             // GetAdorners returns a copy in an array, so removing entries while looping over it is
             // allowed. It returns null when the element has no adorners.
             Adorner[] adorners = AdornerLayer.GetAdornerLayer(whiteBoard).GetAdorners(whiteBoard);
-            for (int i = 0; i < adorners.Length; i++)
+            for (int i = 0; adorners != null && i < adorners.Length; i++)
             {
                 Adorner adorner = adorners[i];
                 AdornerLayer.GetAdornerLayer(whiteBoard).Remove(adorner);
