@@ -64,6 +64,10 @@ namespace RealPresenceDesktop.View.SideBarInCall
                         String filterLogStr = requestStr.Replace(password, "******");
                         LogManager.Debug(String.Format("[RPWS] : {0}", filterLogStr));
                     }
+                    else if (requestType == RPWS_REQUEST_TYPE.RPWS_AUTH_LOGIN && requestObj is RPWSLoginRequestData)
+                    {
+                        LogManager.Debug(String.Format("[RPWS] : {0}", String.Format(requestFormat, "******")));
+                    }
                     else if (requestType == RPWS_REQUEST_TYPE.RPWS_EPCTRL_CLICK_TO_JOIN_REQUEST
                         || requestType == RPWS_REQUEST_TYPE.RPWS_MEETING_COLLAB_JOIN)
                     {
