@@ -622,8 +622,8 @@ namespace RealPresenceDesktop.View
             if (ViewModel.IsVideoMute)
             {
                 // The preference change runs on a new thread only when video is muted. Each run
-                // adds one more PreferenceItemChanged handler, so handlers build up over repeated
-                // mutes.
+                // keeps a single PreferenceItemChanged handler attached, so repeated mutes do not
+                // add more.
                 Thread StartThread = new Thread(changePreferenceItem);
                 StartThread.Start();
             }
@@ -641,6 +641,7 @@ namespace RealPresenceDesktop.View
             string value = ViewModel.IsVideoMute ? "true" : "false"; 
             // The handler is attached before ChangeValueAndNotify so that this change's
             // notification reaches the VideoMute command.
+            preferenceItem.PreferenceItemChanged -= new EventHandler<PreferenceValueChangedEventArgs>(preferenceItem_PreferenceItemChanged);
             preferenceItem.PreferenceItemChanged += new EventHandler<PreferenceValueChangedEventArgs>(preferenceItem_PreferenceItemChanged);
             preferenceItem.ChangeValueAndNotify(value, null);
             LogManager.Debug("mute video executed.");
