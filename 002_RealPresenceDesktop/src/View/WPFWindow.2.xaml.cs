@@ -115,8 +115,9 @@ namespace RealPresenceDesktop.View
         }
 
         /// <summary>
-        /// Matching is case-insensitive and uses containment in either direction. A bare JID
-        /// therefore matches a JID that carries a resource, and the reverse also holds.
+        /// Matching is case-insensitive. Local contacts match on the bare JID, and cached events
+        /// use containment in either direction. A bare JID therefore matches a JID that carries
+        /// a resource, and the reverse also holds.
         /// </summary>
         private bool CheckAutoReturnedAddBuddyRequest(XMPPAddBuddyRequestEventArgs args)
         {
@@ -125,7 +126,7 @@ namespace RealPresenceDesktop.View
             ContactInfo[] contactList = ModuleContext.Instance.LDAPManager.QueryLocalContacts();
             for (int i = 0; i < contactList.Length; i++)
             {
-                if (updatedJid.ToLower().Contains(contactList[i].LDAPXmppJid.ToLower()) || contactList[i].LDAPXmppJid.ToLower().Contains(updatedJid.ToLower()))
+                if (contactList[i].LDAPXmppJid.Length > 0 && updatedJid.Split('/')[0] == contactList[i].LDAPXmppJid.ToLower().Split('/')[0])
                 {
                     isAutoReturned = true;
                     break;
