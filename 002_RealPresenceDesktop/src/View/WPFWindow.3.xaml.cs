@@ -678,10 +678,10 @@ namespace RealPresenceDesktop.View
                                 {
                                     // Top, bottom and bottom-corner drags: width follows height at
                                     // 16:9. Client height is the rect height less the rounded top
-                                    // and bottom borders, plus 65 when the nav bar shows; then the
+                                    // and bottom borders, less 65 when the nav bar shows; then the
                                     // side and sidebar widths are added.
                                     rc.Right = (int)((rc.Bottom - (rc.Top + (int)(borderThickness.Top + 0.5) + (int)(borderThickness.Bottom + 0.5))
-                                                                   + (Visibility.Visible == this.navBar.Visibility ? 65 : 0))
+                                                                   - (Visibility.Visible == this.navBar.Visibility ? 65 : 0))
                                             * 16d / 9d
                                             + (int)(borderThickness.Left + 0.5) + (int)(borderThickness.Right + 0.5) + sidebarWidth  // window's border thickness
                                             + rc.Left);//Take into account that the bottom of the window is higher than the top left corner 
