@@ -52,16 +52,20 @@ namespace RealPresenceDesktop.ViewCommands
                 else
                 {
                     Thread thread = new Thread(new ParameterizedThreadStart(changePreferenceItem));
-                    // The flag is read without the lock, so a request can start a thread that then
-                    // waits on the lock behind the running write.
-                    if (_threadRunning == false)
+                    // The flag and the queue are guarded by the queue lock, so a request either
+                    // starts a write or is queued for the running one to pick up.
+                    lock (_pendingThreads)
                     {
-                        thread.Start(parameter);
-                    }
-                    else
-                    {
-                        _pendingThreads.Add(thread);
-                        _pendingParams.Add(parameter);
+                        if (_threadRunning == false)
+                        {
+                            _threadRunning = true;
+                            thread.Start(parameter);
+                        }
+                        else
+                        {
+                            _pendingThreads.Add(thread);
+                            _pendingParams.Add(parameter);
+                        }
                     }
 
                     LogManager.Debug("RPDCommandVideoMute::Execute - VideoMute({0})", (!videoMute).ToString());
@@ -88,16 +92,21 @@ namespace RealPresenceDesktop.ViewCommands
                 LogManager.Debug("mute video executed.");
                 videoMutePreferenceItem.PreferenceItemChanged -= new EventHandler<PreferenceValueChangedEventArgs>(preferenceItem_PreferenceItemChanged);
 
-                if (_pendingThreads.Count > 0)
+                lock (_pendingThreads)
                 {
-                    // Only the newest queued request runs; older ones are dropped, because only
-                    // the final state matters.
-                    _pendingThreads[_pendingThreads.Count - 1].Start(_pendingParams[_pendingParams.Count - 1]);
-                    _pendingThreads.Clear();
-                    _pendingParams.Clear();
+                    if (_pendingThreads.Count > 0)
+                    {
+                        // Only the newest queued request runs; older ones are dropped, because only
+                        // the final state matters.
+                        _pendingThreads[_pendingThreads.Count - 1].Start(_pendingParams[_pendingParams.Count - 1]);
+                        _pendingThreads.Clear();
+                        _pendingParams.Clear();
+                    }
+                    else
+                    {
+                        _threadRunning = false;
+                    }
                 }
-
-                _threadRunning = false;
             }
         }
 
