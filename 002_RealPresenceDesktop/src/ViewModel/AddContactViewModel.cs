@@ -25,14 +25,15 @@ namespace RealPresenceDesktop.ViewModel
         {
             contact = ci;
             device = new DeviceInfo();
+            if (contact == null)
+                contact = new ContactInfo();
 
-            // These checks run before the null-contact fallback below, so a null argument, or a
-            // null first or last name, throws here.
-            if (LDAPLastName.Equals("(null)"))
+            // A null first or last name is treated the same as "(null)".
+            if (LDAPLastName == null || LDAPLastName.Equals("(null)"))
             {
                 LDAPUserName = LDAPFirstName;
             }
-            else if (LDAPFirstName.Equals("(null)"))
+            else if (LDAPFirstName == null || LDAPFirstName.Equals("(null)"))
             {
                 LDAPUserName = LDAPLastName;
             }
@@ -43,7 +44,7 @@ namespace RealPresenceDesktop.ViewModel
 
             // Content starts visible only when at least one name part is non-empty and not
             // "(null)".
-            if (((ci.LDAPLastName != null) && !(string.IsNullOrEmpty(ci.LDAPLastName)) && !(ci.LDAPLastName.Equals("(null)"))) || ((ci.LDAPFirstName != null) && !(string.IsNullOrEmpty(ci.LDAPFirstName)) && !(ci.LDAPFirstName.Equals("(null)"))))
+            if (((contact.LDAPLastName != null) && !(string.IsNullOrEmpty(contact.LDAPLastName)) && !(contact.LDAPLastName.Equals("(null)"))) || ((contact.LDAPFirstName != null) && !(string.IsNullOrEmpty(contact.LDAPFirstName)) && !(contact.LDAPFirstName.Equals("(null)"))))
                 {
                     contentChanged = Visibility.Visible;       
                 }
@@ -53,10 +54,6 @@ namespace RealPresenceDesktop.ViewModel
                 }
 
             deviceChanged = Visibility.Collapsed;
-               // The fallback comes after the name handling above, so it does not protect those
-               // lines.
-               if( contact == null)
-                   contact = new ContactInfo();
                 // A separate observable copy for binding; contact.Devices is an array and cannot
                 // notify on change.
                 devices = new ObservableCollection<DeviceInfo>();
@@ -195,13 +192,12 @@ namespace RealPresenceDesktop.ViewModel
                 {
                     contact.LDAPLastName = value;
                     OnPropertyChanged("LDAPLastName");
-                    // Rebuilds the display name the same way the constructor does; a null first
-                    // name throws here.
-                    if (LDAPLastName.Equals("(null)"))
+                    // Rebuilds the display name the same way the constructor does.
+                    if (LDAPLastName == null || LDAPLastName.Equals("(null)"))
                     {
                         LDAPUserName = LDAPFirstName;
                     }
-                    else if (LDAPFirstName.Equals("(null)"))
+                    else if (LDAPFirstName == null || LDAPFirstName.Equals("(null)"))
                     {
                         LDAPUserName = LDAPLastName;
                     }
@@ -227,11 +223,11 @@ namespace RealPresenceDesktop.ViewModel
                 {
                     contact.LDAPFirstName = value;
                     OnPropertyChanged("LDAPFirstName");
-                    if (LDAPLastName.Equals("(null)"))
+                    if (LDAPLastName == null || LDAPLastName.Equals("(null)"))
                     {
                         LDAPUserName = LDAPFirstName;
                     }
-                    else if (LDAPFirstName.Equals("(null)"))
+                    else if (LDAPFirstName == null || LDAPFirstName.Equals("(null)"))
                     {
                         LDAPUserName = LDAPLastName;
                     }
