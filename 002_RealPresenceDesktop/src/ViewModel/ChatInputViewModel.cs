@@ -284,7 +284,10 @@ namespace RealPresenceDesktop.ViewModel
             {
                 if (e.ErrorCode != DirectoryServiceErrorCode.directoryServiceErrorCodeSuccess)
                 {
-                    query.QueryFinished -= QueryByJIDInUpdateChatorInfo_QueryFinished;
+                    if (query != null)
+                    {
+                        query.QueryFinished -= QueryByJIDInUpdateChatorInfo_QueryFinished;
+                    }
                     ModuleContext.Instance.LDAPManager.RemoveCurrentLDAPQuery();
                     if (UpdateChatorInfoFinished != null)
                     {
