@@ -425,6 +425,7 @@ namespace RealPresenceDesktop.ViewModel
             toCallDevice = currDevice;
             // The handler detaches itself on its first invocation, so each call here arms exactly
             // one bind notification.
+            ldapManager.LDAPBindStatusChanged -= new EventHandler<RealPresenceDesktop.Model.LDAP.LDAPBindStatusChangeEventArgs>(ldapManager_LDAPBindStatusChanged);
             ldapManager.LDAPBindStatusChanged += new EventHandler<RealPresenceDesktop.Model.LDAP.LDAPBindStatusChangeEventArgs>(ldapManager_LDAPBindStatusChanged);
             this.CheckLdapBinded();
 
