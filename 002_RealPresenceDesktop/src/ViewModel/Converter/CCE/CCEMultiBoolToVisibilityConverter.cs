@@ -46,6 +46,7 @@ namespace RealPresenceDesktop.ViewModel.Converter.CCE
                         return result;
                     }
                 }
+                result = Visibility.Visible;
             }
             else
             {
