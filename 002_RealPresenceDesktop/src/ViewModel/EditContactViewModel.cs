@@ -795,9 +795,8 @@ namespace RealPresenceDesktop.ViewModel
         {
             LogManager.Debug("EditContactViewModel::AddNewDevice enter");
             // The type is appended to whatever was typed. For example, "Room1" with "Desktop"
-            // becomes "Room1_Desktop", so this is not idempotent across repeated calls.
-            device.ResourceName = string.Format("{0}_{1}", ResourceName, ResourceTypeString);
-            device.DeviceModel = device.ResourceName;
+            // becomes "Room1_Desktop"; the device keeps the typed name until the check passes.
+            string newName = string.Format("{0}_{1}", ResourceName, ResourceTypeString);
 
             // Check the device name
             if (contact.Devices != null && contact.Devices.Length > 0)
@@ -805,7 +804,7 @@ namespace RealPresenceDesktop.ViewModel
                 foreach (DeviceInfo dif in contact.Devices)
                 {
                     // Assumes every existing device has a non-null ResourceName.
-                    if (device.ResourceName.ToLower().Trim().Equals(dif.ResourceName.ToLower().Trim()))
+                    if (newName.ToLower().Trim().Equals(dif.ResourceName.ToLower().Trim()))
                     {
                         LogManager.Debug("EditContactViewModel::AddNewDevice device name duplicate.");
                         LogManager.Debug("EditContactViewModel::AddNewDevice exit");
@@ -822,6 +821,8 @@ namespace RealPresenceDesktop.ViewModel
                     deviceList.Add(dif);
                 }
             }
+            device.ResourceName = newName;
+            device.DeviceModel = device.ResourceName;
             deviceList.Add(device);
             // A new array replaces the old one rather than being modified in place.
             contact.Devices = deviceList.ToArray<DeviceInfo>();
