@@ -514,10 +514,10 @@ namespace RealPresenceDesktop.ViewModel
         {
             string jid = e.JID.ToLower();
             // The jid is expected to contain "/". With "user@host/pc", resourceName is "pc" and
-            // bareJid is "user@host". If there is no "/", IndexOf returns -1: resourceName becomes
-            // the whole jid, and the bareJid Substring throws.
-            string resourceName = jid.Substring(jid.IndexOf("/") + 1, jid.Length - jid.IndexOf("/") - 1);
-            string bareJid = jid.Substring(0, jid.IndexOf("/"));
+            // bareJid is "user@host". If there is no "/", resourceName is "" and bareJid is the
+            // whole jid.
+            string resourceName = jid.Contains("/") ? jid.Substring(jid.IndexOf("/") + 1, jid.Length - jid.IndexOf("/") - 1) : "";
+            string bareJid = jid.Contains("/") ? jid.Substring(0, jid.IndexOf("/")) : jid;
             string nickName = e.NickName;
             BuddyStatus status = e.Status;
             if (contactStatusTable.Contains(jid))
