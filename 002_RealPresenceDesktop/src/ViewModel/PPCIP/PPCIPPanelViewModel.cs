@@ -142,7 +142,7 @@ namespace RealPresenceDesktop.ViewModel.PPCIP
             }
         }
 
-        private bool _ppcipSettingEnable = SettingsViewModel.getInstance().PPCIPSettingsVM.EnableAutoDetect;        
+        private bool _ppcipSettingEnable = SettingsViewModel.getInstance().PPCIPSettingsVM.EnablePPCIP;        
         public bool PPCIPSettingEnable
         {
             get { return _ppcipSettingEnable; }
