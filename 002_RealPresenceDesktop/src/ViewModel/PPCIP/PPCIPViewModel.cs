@@ -1009,9 +1009,9 @@ namespace RealPresenceDesktop.ViewModel.PPCIP
                         _firstTryPPCIPPassword = true;
                         if (_lastTryConnectAddress.Length > 0)
                         {
-                            // Runs in the synchronous path on the dispatcher; a found name updates
-                            // the history through a later dispatcher call.
-                            getSystemName(_lastTryConnectAddress);
+                            // Runs on its own thread; a found name updates the history through a
+                            // later dispatcher call.
+                            fetchDeviceName(_lastTryConnectAddress);
                         }
                     }
                 }
@@ -1174,6 +1174,10 @@ namespace RealPresenceDesktop.ViewModel.PPCIP
         private void updateDBWithDeviceNameAndAddress(string deviceName, string address)
         {
             var item = PPCIPHistoryUtil.UpdateHistoryItemDeviceNameByAddress(deviceName, address);// update data in DB by address
+            if (item == null)
+            {
+                return;
+            }
             PPCIPHistroyItem found = null;
             foreach (PPCIPHistroyItem x in this.PPCIPHistories)
             {
