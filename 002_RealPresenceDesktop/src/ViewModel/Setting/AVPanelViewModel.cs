@@ -158,10 +158,12 @@ namespace RealPresenceDesktop.ViewModel.Setting
             SaveChanges(PreferenceKey.AUDIO_INPUT, PreDealWithDeviceName(AudioInput));
             SaveChanges(PreferenceKey.AUDIO_OUTPUT, PreDealWithDeviceName(AudioOutput));
             SaveChanges(PreferenceKey.CONTENT_IN_SECOND_MONITOR, ShowContentOtherScreen.ToString());
-            SaveChanges(PreferenceKey.ENABLE_HEADSET_ACOUSTIC_BUBBLE, EnableHeadsetAcousticBubble.ToString());
+            if (!_isMusicMode)
+                SaveChanges(PreferenceKey.ENABLE_HEADSET_ACOUSTIC_BUBBLE, EnableHeadsetAcousticBubble.ToString());
             SaveChanges(PreferenceKey.ENABLE_YOUAREMUTED, EnableYouAreMuted.ToString());
             SaveChanges(PreferenceKey.ENABLE_YOUAREMUTED_FACEDETECT, EnableYouAreMuted_FaceDetect.ToString());
-            SaveChanges(PreferenceKey.ENABLE_NOISE_BLOCKER, EnableNoiseBlocker.ToString());
+            if (!_isMusicMode)
+                SaveChanges(PreferenceKey.ENABLE_NOISE_BLOCKER, EnableNoiseBlocker.ToString());
             CheckEnableIndicatorFiles();
         }
 
@@ -181,6 +183,7 @@ namespace RealPresenceDesktop.ViewModel.Setting
                 EnableHeadsetAcousticBubble = Boolean.Parse(_preferenceManager.GetPreferenceValue(PreferenceKey.ENABLE_HEADSET_ACOUSTIC_BUBBLE));
             }
             EnableYouAreMuted = Boolean.Parse(_preferenceManager.GetPreferenceValue(PreferenceKey.ENABLE_YOUAREMUTED));
+            EnableYouAreMuted_FaceDetect = Boolean.Parse(_preferenceManager.GetPreferenceValue(PreferenceKey.ENABLE_YOUAREMUTED_FACEDETECT));
             LogManager.Debug("AVPanelViewModel::CancelSetting end");
         }
 
