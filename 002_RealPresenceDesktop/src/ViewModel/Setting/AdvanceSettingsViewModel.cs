@@ -50,8 +50,8 @@ namespace RealPresenceDesktop.ViewModel.Setting
             PreferenceItem preItem = _preferenceManager.GetPreferenceItem(PreferenceKey.ENABLE_CLOSE_CAPTION);
             if (preItem != null)
             {
-                // Any change to the stored close-caption item, from any source, triggers a
-                // write-back of this panel's current EnableCloseCaption value.
+                // Any change to the stored close-caption item, from any source, reloads
+                // this panel's EnableCloseCaption value from the stored preference.
                 preItem.PreferenceItemChanged += OnEnableCC_PreferenceItemChanged;
             }
 
@@ -78,7 +78,7 @@ namespace RealPresenceDesktop.ViewModel.Setting
 
         void OnEnableCC_PreferenceItemChanged(object sender, PreferenceValueChangedEventArgs e)
         {
-            saveChanges(PreferenceKey.ENABLE_CLOSE_CAPTION, EnableCloseCaption.ToString());
+            EnableCloseCaption = bool.Parse(_preferenceManager.GetPreferenceValue(PreferenceKey.ENABLE_CLOSE_CAPTION));
         }
 
         /// <summary>
