@@ -56,9 +56,9 @@ namespace RealPresenceDesktop.ViewModel.Setting
 
 		private void OnEnableCC_PreferenceItemChanged(object sender, PreferenceValueChangedEventArgs e)
 		{
-			// Any change to the stored item writes the current in-memory value back, so a reload
-			// from another source is overwritten by this panel's state.
-			saveChanges(PreferenceKey.ENABLE_CLOSE_CAPTION, EnableCloseCaption.ToString());
+			// Any change to the stored item reloads it, so this panel follows changes made
+			// from another source.
+			getPreferenceValueFromDB();
 		}
 
 		/// <summary>
