@@ -258,8 +258,9 @@ namespace RealPresenceDesktop.ViewModel
         public void UpdateChatorInfo()
         {
             ILDAPManager ldapManager = ModuleContext.Instance.LDAPManager;
-            // A handler is added on every call; it removes itself after the first bind status
-            // change, but repeated calls before that can stack up copies.
+            // The handler removes itself after the first bind status change; removing it before
+            // adding keeps repeated calls before that from stacking up copies.
+            ldapManager.LDAPBindStatusChanged -= new EventHandler<LDAPBindStatusChangeEventArgs>(ldapManager_LDAPBindStatusChanged);
             ldapManager.LDAPBindStatusChanged += new EventHandler<LDAPBindStatusChangeEventArgs>(ldapManager_LDAPBindStatusChanged);
             //when open createmsg by clicking call button, we need to bind ldap before query
             if (CheckLdapBinded())
