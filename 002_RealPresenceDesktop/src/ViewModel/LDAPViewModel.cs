@@ -1377,6 +1377,7 @@ namespace RealPresenceDesktop.ViewModel
             // The handler is added for each call and removes itself on the next bind event. If a
             // bind failure comes from registration, the call flow is ended through
             // UpdateContactInfoFinished.
+            ldapManager.LDAPBindStatusChanged -= new EventHandler<LDAPBindStatusChangeEventArgs>(ldapManager_LDAPBindStatusChanged);
             ldapManager.LDAPBindStatusChanged += new EventHandler<LDAPBindStatusChangeEventArgs>(ldapManager_LDAPBindStatusChanged);
             CheckLdapBinded();
 
