@@ -115,9 +115,8 @@ namespace RealPresenceDesktop.View
         }
 
         /// <summary>
-        /// Matching is case-insensitive. Local contacts match on the bare JID, and cached events
-        /// use containment in either direction. A bare JID therefore matches a JID that carries
-        /// a resource, and the reverse also holds.
+        /// Matching is case-insensitive and compares bare JIDs. A bare JID therefore matches a
+        /// JID that carries a resource, and the reverse also holds.
         /// </summary>
         private bool CheckAutoReturnedAddBuddyRequest(XMPPAddBuddyRequestEventArgs args)
         {
@@ -142,7 +141,7 @@ namespace RealPresenceDesktop.View
                     if (key.Contains("XMPPBuddyLoadedEvent"))
                     {
                         XMPPBuddyLoadedEventArgs arg = ModuleContext.Instance.XMPPManager.LdapObserveEventCache[key] as XMPPBuddyLoadedEventArgs;
-                        if (updatedJid.ToLower().Contains(arg.JID.ToLower()) || arg.JID.ToLower().Contains(updatedJid.ToLower()))
+                        if (updatedJid.Split('/')[0] == arg.JID.ToLower().Split('/')[0])
                         {
                             isAutoReturned = true;
                             break;
@@ -151,7 +150,7 @@ namespace RealPresenceDesktop.View
                     else if (key.Contains("XMPPRosterPresenceEvent"))
                     {
                         XMPPBuddyStatusChangedEventArgs arg = ModuleContext.Instance.XMPPManager.LdapObserveEventCache[key] as XMPPBuddyStatusChangedEventArgs;
-                        if (updatedJid.ToLower().Contains(arg.JID.ToLower()) || arg.JID.ToLower().Contains(updatedJid.ToLower()))
+                        if (updatedJid.Split('/')[0] == arg.JID.ToLower().Split('/')[0])
                         {
                             isAutoReturned = true;
                             break;
