@@ -285,7 +285,7 @@ namespace RealPresenceDesktop.ViewModel.PPCIP
 
             if (_lastTryConnectAddress.Length > 0)
             {
-                getSystemName(_lastTryConnectAddress);
+                fetchDeviceName(_lastTryConnectAddress);
             }
             updateConnectedAddress();            
         }
@@ -435,11 +435,11 @@ namespace RealPresenceDesktop.ViewModel.PPCIP
                 addToPPCIPHistory(_lastTryConnectAddress, _lastTryUserName, _lastTryRoomControlPassword,false);
             }
 
-            // The device name is fetched over HTTP here, on the calling thread. An empty address
+            // The device name is fetched over HTTP on its own thread. An empty address
             // skips the lookup.
             if (_lastTryConnectAddress.Length > 0)
             {
-                getSystemName(_lastTryConnectAddress);
+                fetchDeviceName(_lastTryConnectAddress);
             }
 
             updateConnectedAddress();
