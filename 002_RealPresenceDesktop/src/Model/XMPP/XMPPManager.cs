@@ -458,10 +458,11 @@ namespace RealPresenceDesktop.Model.XMPP
                 // Strips an optional domain prefix from the directory user name, preferring a
                 // backslash and then a forward slash. With "CORP\\jdoe" the index is 5 and the
                 // result is "jdoe". With no separator, IndexOf returns -1, the start becomes 0 and
-                // the whole name is kept.
-                int domainBaseIndex = (e.Result.LDAPSetting.userName.IndexOf('\\') != -1) ? (e.Result.LDAPSetting.userName.IndexOf('\\')+1):(e.Result.LDAPSetting.userName.IndexOf('/')+1);
-                int userNameLength = e.Result.LDAPSetting.userName.Length - domainBaseIndex;
-                string getUserName = e.Result.LDAPSetting.userName.Substring(domainBaseIndex, userNameLength);
+                // the whole name is kept. A missing name (integrated login) counts as empty.
+                string ldapUserName = e.Result.LDAPSetting.userName ?? string.Empty;
+                int domainBaseIndex = (ldapUserName.IndexOf('\\') != -1) ? (ldapUserName.IndexOf('\\')+1):(ldapUserName.IndexOf('/')+1);
+                int userNameLength = ldapUserName.Length - domainBaseIndex;
+                string getUserName = ldapUserName.Substring(domainBaseIndex, userNameLength);
                 // The chat history table is chosen per user before any connection, so messages are
                 // stored for the newly provisioned user.
                 DBManager.Instance.EnsureChatHistoryTableForSpecificUser(getUserName);
