@@ -82,13 +82,13 @@ namespace RealPresenceDesktop.MigrateTool
                     // the last line returns false.
                     while (!reader.EndOfStream)
                     {
-                        if (line.Contains("cmadVersion"))
+                        if (line.Contains(AppHelper.CMAD_VERSION_TAG))
                         {
                             AppHelper.TraceInfo("get cmad version tag in the config file");                        
                             AppHelper.TraceInfo(line);
                             // Lines with any other version, or with the tag but no "5.2." value,
                             // are skipped and the search goes on.
-                            if (line.Contains(">5.2."))
+                            if (line.Contains(AppHelper.VALID_VERSION))
                             {
                                 int start = line.IndexOf('>') + 1;
                                 int length = line.IndexOf('<',start) - start;
@@ -180,7 +180,7 @@ namespace RealPresenceDesktop.MigrateTool
             {
                 Process p = new Process();
                 ProcessStartInfo info = new ProcessStartInfo("msiexec.exe");
-                info.Arguments = String.Format(" /passive /x {0}", "{9F67C6B4-CDD6-4B20-B866-049D321F3530}");
+                info.Arguments = String.Format(" /passive /x {0}", AppHelper.CMAD_PRODUCT_CODE);
                 info.UseShellExecute = true;
                 p.StartInfo = info;
                 p.Start();

@@ -116,10 +116,10 @@ namespace RealPresenceDesktop.View
 		    // Capture rectangles are converted into desktop coordinates before they are used as
 		    // WPF Left, Top, Width and Height.
 		    ViewUtils.ConvertCoordinates(captureWindowBitmapRect, ref desktopRect);
-            // Index -16 reads the window style (GWL_STYLE). The "fullscreen" branch is taken only
-            // when that value equals 0x01000000 exactly, not when the bit is merely set.
-            int windowStyle = ViewUtils.GetWindowLong(hWnd, -16);
-            if(windowStyle == 0x01000000)
+            // GWL_STYLE reads the window style. The "fullscreen" branch is taken only when that
+            // value equals WS_MAXIMIZE exactly, not when the bit is merely set.
+            int windowStyle = ViewUtils.GetWindowLong(hWnd, (int)GetWindowLongConst.GWL_STYLE);
+            if(windowStyle == (int)WindowStyles.WS_MAXIMIZE)
             {
                 //fullscreen
                 Left = desktopRect.Left;

@@ -560,10 +560,9 @@ namespace RealPresenceDesktop.View
             AppendMenuW(MenuHand, MF_BYPOSITION, 1200u, StringUtils.GetString("RPD_MENU_ABOUT"));
             AppendMenuW(MenuHand, MF_BYPOSITION, 1500u, StringUtils.GetString("RPD_MENU_LOGCOLLECTOR"));
 
-            AppendMenuW(MenuHand, MF_BYPOSITION, 1600u, StringUtils.GetString("RPD_MENU_CHECK_UPGRADE"));
-            // The update item starts greyed out with flag 1; another part of the program has to
-            // enable it.
-            EnableMenuItem(MenuHand, 1600u, 1u);
+            AppendMenuW(MenuHand, MF_BYPOSITION, SOFTWARE_UPDATE_MENU_ID, StringUtils.GetString("RPD_MENU_CHECK_UPGRADE"));
+            // The update item starts greyed out; another part of the program has to enable it.
+            EnableMenuItem(MenuHand, SOFTWARE_UPDATE_MENU_ID, MF_BYCOMMAND | MF_GRAYED);
             AppendMenuW(MenuHand, MF_BYPOSITION, 1400u, StringUtils.GetString("RPD_MENU_HELP"));
             AppendMenuW(MenuHand, MF_BYPOSITION, 1300u, StringUtils.GetString("RPD_MENU_EXIT"));
 
@@ -910,7 +909,7 @@ namespace RealPresenceDesktop.View
                 }
                 restoreWindow();
             }
-            else if (msg == 74)
+            else if (msg == NativeMethods.WM_COPYDATA)
             {
                 
                 if (lParam != System.IntPtr.Zero)

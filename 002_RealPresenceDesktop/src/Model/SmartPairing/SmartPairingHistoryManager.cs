@@ -79,7 +79,7 @@ namespace RealPresenceDesktop.Model.SmartPairing
             // Ordering comes from the item type's own comparison. After sorting, the last entry is
             // dropped, so each add removes at most one item to get back toward five.
             this._smartPairingHistories.Sort();
-            if (this._smartPairingHistories.Count > 5)
+            if (this._smartPairingHistories.Count > MAX_ITEM_COUNT)
             {
                 this._smartPairingHistories.RemoveAt(this._smartPairingHistories.Count - 1);
             }

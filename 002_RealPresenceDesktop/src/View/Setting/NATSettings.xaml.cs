@@ -123,7 +123,7 @@ namespace RealPresenceDesktop.View.Setting
         {
             // DataContext must be a NATSettingsViewModel here; otherwise the next line throws.
             NATSettingsViewModel viewModel = this.DataContext as NATSettingsViewModel;
-            viewModel.UdpStartPort = 3230;
+            viewModel.UdpStartPort = NATSettingsViewModel.DEFAULT_START_PORT;
 
             if(originalBrush != null)
                 udpStartPortTextBox.Foreground = originalBrush;
@@ -134,7 +134,7 @@ namespace RealPresenceDesktop.View.Setting
         {
             NATSettingsViewModel viewModel = this.DataContext as NATSettingsViewModel;
             // TCP resets to the same default, 3230, as UDP.
-            viewModel.TcpStartPort = 3230;
+            viewModel.TcpStartPort = NATSettingsViewModel.DEFAULT_START_PORT;
 
             if (originalBrush != null)
                 tcpStartPortTextBox.Foreground = originalBrush;
