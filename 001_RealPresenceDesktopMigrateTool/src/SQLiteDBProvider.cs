@@ -102,13 +102,13 @@ namespace RealPresenceDesktop.MigrateTool
         private static void EnsureDBFileExists(string fileName, string dbVersion)
         {
             string dbFilePath = GetDatabaseFullPath(fileName);
-            string dbBacDbFilePath = string.Format("{0}.bak", dbFilePath);
+            string dbBackupFilePath = string.Format("{0}.bak", dbFilePath);
 
             DBFilePath = dbFilePath;
-            DBBackupFilePath = dbBacDbFilePath;
+            DBBackupFilePath = dbBackupFilePath;
 
             // if no database file and no backup database file, create a new database
-            if (!File.Exists(dbFilePath) && !File.Exists(dbBacDbFilePath))
+            if (!File.Exists(dbFilePath) && !File.Exists(dbBackupFilePath))
             {
                 AppHelper.TraceInfo("Creating Database ...");
 
@@ -124,9 +124,9 @@ namespace RealPresenceDesktop.MigrateTool
                 AppHelper.TraceInfo(string.Format("Database created, version = {0}", dbVersion));
             }
             // If the database was missing, but there was a backup, restore from backup first.
-            else if (!File.Exists(dbFilePath) && File.Exists(dbBacDbFilePath))
+            else if (!File.Exists(dbFilePath) && File.Exists(dbBackupFilePath))
             {
-                File.Copy(dbBacDbFilePath, dbFilePath);
+                File.Copy(dbBackupFilePath, dbFilePath);
                 AppHelper.TraceInfo("Database file is missed,restore from backup file");
             }
         }

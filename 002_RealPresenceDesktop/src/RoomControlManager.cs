@@ -75,7 +75,7 @@ namespace RealPresenceDesktop
                     private void unregisterEvents()
                     {
                         IRoomControlEventDispatcher dispatcher = ServiceEngineFactory.Instance().GetRoomControlEventDispatcher();
-                        dispatcher.RoomDeviceCommandReceived -= RoomControlManager1_RoomDeviceCommandReceived;
+                        dispatcher.RoomDeviceCommandReceived -= dispatcher_RoomDeviceCommandReceived;
                     }
 
                     private void registerEvents()
@@ -86,7 +86,7 @@ namespace RealPresenceDesktop
 
                         // events raised by the Room Control Engine
                         IRoomControlEventDispatcher dispatcher = ServiceEngineFactory.Instance().GetRoomControlEventDispatcher();
-                        dispatcher.RoomDeviceCommandReceived += new EventHandler<RoomDeviceCommandReceivedEventArgs>(RoomControlManager1_RoomDeviceCommandReceived);
+                        dispatcher.RoomDeviceCommandReceived += new EventHandler<RoomDeviceCommandReceivedEventArgs>(dispatcher_RoomDeviceCommandReceived);
                     }
 
                     /// <summary>
@@ -144,7 +144,7 @@ namespace RealPresenceDesktop
                     /// Translates each device command into state changes or events; unknown command
                     /// types are ignored.
                     /// </summary>
-                    private void RoomControlManager1_RoomDeviceCommandReceived(object sender, RoomDeviceCommandReceivedEventArgs e)
+                    private void dispatcher_RoomDeviceCommandReceived(object sender, RoomDeviceCommandReceivedEventArgs e)
                     {
                         if (e.m_type == "mute")
                         {

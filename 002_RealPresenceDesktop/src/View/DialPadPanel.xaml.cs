@@ -110,21 +110,21 @@ namespace RealPresenceDesktop.View
         {
             bool result = false;
             string selected_text = this.inputNumberField.SelectedText;
-            int posture = this.inputNumberField.CaretIndex;
-            string origem = this.inputNumberField.Text;
+            int caretIndex = this.inputNumberField.CaretIndex;
+            string originalText = this.inputNumberField.Text;
 
             // The 60-character limit is checked against the whole text before any selection is
             // removed. So a full field ignores new keys even when characters are selected.
-            if (origem.Length >= 60)                                     //最多输入60个字符
+            if (originalText.Length >= 60)                                     //最多输入60个字符
                 return result;
             if (selected_text.Length > 0)
             {
                 //如果选中了某些字符，则先清空这些字符
-                posture = this.inputNumberField.SelectionStart;
-                origem = origem.Remove(posture, selected_text.Length);
+                caretIndex = this.inputNumberField.SelectionStart;
+                originalText = originalText.Remove(caretIndex, selected_text.Length);
             }
-            string prefix = origem.Substring(0, posture);
-            string suffix = origem.Substring(posture, origem.Length - posture);
+            string prefix = originalText.Substring(0, caretIndex);
+            string suffix = originalText.Substring(caretIndex, originalText.Length - caretIndex);
             prefix += str;
             this.inputNumberField.Text = prefix + suffix;
             this.inputNumberField.Select(prefix.Length, 0);                 //选中光标的位置
@@ -137,26 +137,26 @@ namespace RealPresenceDesktop.View
         private bool                 removeNumber()
         {
             bool result = false;
-            int posture = this.inputNumberField.CaretIndex;
-            string origem = this.inputNumberField.Text;
+            int caretIndex = this.inputNumberField.CaretIndex;
+            string originalText = this.inputNumberField.Text;
             string selected_text = this.inputNumberField.SelectedText;
             if (selected_text.Length > 0)
             {
                 //如果选中了某些字符，则先清空这些字符
-                posture = this.inputNumberField.SelectionStart;
-                origem = origem.Remove(posture, selected_text.Length);
-                this.inputNumberField.Text = origem;
-                this.inputNumberField.Select(posture, 0);               //选中光标的位置
+                caretIndex = this.inputNumberField.SelectionStart;
+                originalText = originalText.Remove(caretIndex, selected_text.Length);
+                this.inputNumberField.Text = originalText;
+                this.inputNumberField.Select(caretIndex, 0);               //选中光标的位置
                 this.inputNumberField.Focus();                                  //获取焦点
             }
             else
             {
                 // Without a selection, backspace deletes the one character before the caret. For
                 // example, "123" with the caret at 2 becomes "13" with the caret at 1.
-                if (posture > 0)
+                if (caretIndex > 0)
                 {
-                    string prefix = origem.Substring(0, posture - 1);
-                    string suffix = origem.Substring(posture, origem.Length - posture);
+                    string prefix = originalText.Substring(0, caretIndex - 1);
+                    string suffix = originalText.Substring(caretIndex, originalText.Length - caretIndex);
                     this.inputNumberField.Text = prefix + suffix;
                     this.inputNumberField.Select(prefix.Length, 0);          //选中光标的位置
                     this.inputNumberField.Focus();                                  //获取焦点

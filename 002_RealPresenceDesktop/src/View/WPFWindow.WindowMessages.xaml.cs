@@ -914,9 +914,9 @@ namespace RealPresenceDesktop.View
                 
                 if (lParam != System.IntPtr.Zero)
                 {
-                    NativeMethods.COPYDATASTRUCT mystr = (NativeMethods.COPYDATASTRUCT)Marshal.PtrToStructure(lParam, typeof(NativeMethods.COPYDATASTRUCT));
+                    NativeMethods.COPYDATASTRUCT copyData = (NativeMethods.COPYDATASTRUCT)Marshal.PtrToStructure(lParam, typeof(NativeMethods.COPYDATASTRUCT));
                     // The sender's block ends in a NUL (counted in cbData), so the text ends there.
-                    string str = Marshal.PtrToStringAnsi(mystr.lpData);
+                    string str = Marshal.PtrToStringAnsi(copyData.lpData);
                     LogManager.Debug("WinProc -- WM_COPYDATA Input parameter: {0}", str);
                     // The window is brought forward only outside tablet mode, and only when it is
                     // hidden or inactive; BeginInvoke defers that until after the message returns.

@@ -106,7 +106,7 @@ namespace RealPresenceDesktop.View
         /// </summary>
         /// <param name="acps"></param>
         /// <returns>if there is one, return its index, if not, return -1</returns>
-        private int hasTunnelAccessPointIndex(AccessPoint[] acps)
+        private int getTunnelAccessPointIndex(AccessPoint[] acps)
         {
             if (acps != null)
             {
@@ -301,7 +301,7 @@ namespace RealPresenceDesktop.View
         {
 
             AccessPoint[] AccessPoints = App.CallCommand.AccessPoints;
-            int tunnelAP = hasTunnelAccessPointIndex(AccessPoints);
+            int tunnelAP = getTunnelAccessPointIndex(AccessPoints);
             if (tunnelAP != -1)//there is an access point whose transport is Tunnel
             {
                 //dial string sample: tunnel://10.220.121.152/8080/ 

@@ -145,11 +145,11 @@ namespace RealPresenceDesktop.Model.Call
                                 System.Threading.Thread.Sleep(100);
                                 DeviceUtils.StartMPVideo(mpID, "remote_people", handle);
 
-                                Thickness magicThickness = ViewUtils.WindowBorderThickness();
+                                Thickness borderThickness = ViewUtils.WindowBorderThickness();
                                 // The width shrinks by 290 while the sidebar is visible, for
                                 // example 1024 becomes 734; the height passed on is 768 minus 65,
                                 // that is 703.
-                                Rect videoMainDisplayArea = new Rect(magicThickness.Left, magicThickness.Top, 1024 - ((ViewUtils.GetSidebar().Visibility == Visibility.Visible ? 290 : 0)), 768);
+                                Rect videoMainDisplayArea = new Rect(borderThickness.Left, borderThickness.Top, 1024 - ((ViewUtils.GetSidebar().Visibility == Visibility.Visible ? 290 : 0)), 768);
 
                                 DeviceUtils.MoveMPVideo(mpID, WindowId.REMOTEPEOPLE_ID, handle, videoMainDisplayArea.X, videoMainDisplayArea.Y, videoMainDisplayArea.Width, videoMainDisplayArea.Height - 65);
                                 ViewUtils.WPFWindow().AdjustVideoPosition();
