@@ -34,8 +34,7 @@ namespace RealPresenceDesktop.MigrateTool
             Trace.Listeners.Add(writer);
             Trace.AutoFlush = true;
 
-            bool needRemove = false;
-            needRemove = args[0].ToLower().Equals("true");
+            bool needRemove = args[0].ToLower().Equals("true");
 
             Migrator migrator = new Migrator();
 

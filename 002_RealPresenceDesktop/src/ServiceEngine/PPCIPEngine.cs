@@ -216,7 +216,7 @@ namespace RealPresenceDesktop.ServiceEngine
         /// </summary>
         public bool IsOculus(string ip)
         {
-            bool res = OCULUS_IsOculus(ip) == 1 ? true : false;
+            bool res = OCULUS_IsOculus(ip) == 1;
             return res;
         }
 

@@ -41,7 +41,7 @@ namespace RealPresenceDesktop.ServiceEngine
 
             this._workerThread = new Thread(new ParameterizedThreadStart(SkeletonThreadMain));
             this._workerThread.Name = _name;
-            this._workerThread.Start((object)this._socket);
+            this._workerThread.Start(this._socket);
             this._stopThread = false;
         }
 

@@ -39,7 +39,7 @@ namespace RealPresenceDesktop.View
             DataContext = DialPadPanelViewModel.getDialPadPanelViewModel();
             // The typed reference is kept for the ViewModel property, while DataContext serves the
             // XAML bindings.
-            _viewmodel = (DialPadPanelViewModel)DialPadPanelViewModel.getDialPadPanelViewModel();
+            _viewmodel = DialPadPanelViewModel.getDialPadPanelViewModel();
 
             // The hidden proxy button gets the same view model as its own DataContext.
             CanCallIndicatorProxy.DataContext = DialPadPanelViewModel.getDialPadPanelViewModel();
@@ -175,8 +175,7 @@ namespace RealPresenceDesktop.View
         }
         private bool showKeyboard()
         {
-            bool result = false;
-            return result;
+            return false;
         }
 
         private void button_Clicked(object sender, RoutedEventArgs e)

@@ -10,8 +10,7 @@ namespace RealPresenceDesktop.ViewCommands
         public bool CanExecute(object parameter)
         {
             // Always enabled, even with no call in progress.
-            bool ret = true;
-            return ret;
+            return true;
         }
 
         public void Execute(object parameter)

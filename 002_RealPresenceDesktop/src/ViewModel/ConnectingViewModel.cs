@@ -105,9 +105,7 @@ namespace RealPresenceDesktop.ViewModel
         {
             get
             {
-                string ret = connectingInfo;
-
-                return ret;
+                return connectingInfo;
             }
             set
             {

@@ -392,7 +392,7 @@ namespace RealPresenceDesktop.View.SideBarInCall
             ViewUtils._RpwsWebViewPanel.Visibility = System.Windows.Visibility.Hidden;
             Canvas.SetZIndex(ViewUtils._RpwsWebViewPanel, 99);
             DragCanvas.SetCanBeDragged(ViewUtils._RpwsWebViewPanel, true);
-            sideViewContainer.Children.Add((UIElement)ViewUtils._RpwsWebViewPanel);
+            sideViewContainer.Children.Add(ViewUtils._RpwsWebViewPanel);
         }
 
         /// <summary>
@@ -400,7 +400,7 @@ namespace RealPresenceDesktop.View.SideBarInCall
         /// </summary>
         public void RemoveWebView() {
             if (HasPanel(SiderBarInCallViewType.RpwsWebView.ToString())) {
-                sideViewContainer.Children.Remove((UIElement)ViewUtils._RpwsWebViewPanel);
+                sideViewContainer.Children.Remove(ViewUtils._RpwsWebViewPanel);
             }
         }
 
