@@ -4,7 +4,8 @@ using System.Runtime.InteropServices;
 namespace RealPresenceDesktop.Utilities
 {
     /// <summary>
-    /// gdi32 calls used to copy the screen or a window into a bitmap (ScreenCaptureUtil).
+    /// gdi32 calls used to copy the screen or a window into a bitmap (ScreenCaptureUtil) and to
+    /// free the bitmaps made for it.
     /// </summary>
     public class PlatformInvokeGDI32
     {
@@ -27,5 +28,8 @@ namespace RealPresenceDesktop.Utilities
 
         [DllImport("gdi32.dll", EntryPoint = "SelectObject")]
         public static extern IntPtr SelectObject(IntPtr hdc, IntPtr bmp);
+
+        [DllImport("gdi32.dll", EntryPoint = "DeleteObject")]
+        public static extern bool DeleteObject(IntPtr hObject);
     }
 }

@@ -3,7 +3,6 @@ using System.Windows.Media;
 using System.Windows.Interop;
 using System.Windows;
 using System.Drawing;
-using System.Runtime.InteropServices;
 
 using RealPresenceDesktop.View;
 
@@ -18,9 +17,6 @@ namespace RealPresenceDesktop.Utilities
     public class ScreenCaptureUtil
     {
         protected static IntPtr m_HBitmap;
-
-        [DllImport("gdi32.dll", EntryPoint = "DeleteObject")]
-        private static extern bool DeleteGdiObject(IntPtr hObject);
 
         public System.Drawing.Bitmap Capture(enmScreenCaptureMode screenCaptureMode, IntPtr hWnd, out Rectangle wndRect)
         {
@@ -57,7 +53,7 @@ namespace RealPresenceDesktop.Utilities
                     // FromHbitmap produces a managed copy; m_HBitmap is a static field that each
                     // call overwrites.
                     System.Drawing.Bitmap screenBmp = System.Drawing.Image.FromHbitmap(m_HBitmap);
-                    DeleteGdiObject(m_HBitmap);
+                    PlatformInvokeGDI32.DeleteObject(m_HBitmap);
                     return screenBmp;
                 }
             }
@@ -92,7 +88,7 @@ namespace RealPresenceDesktop.Utilities
                     PlatformInvokeUSER32.ReleaseDC(hwnd, hDest);
 
                     System.Drawing.Bitmap wndBmp = System.Drawing.Image.FromHbitmap(m_HBitmap);
-                    DeleteGdiObject(m_HBitmap);
+                    PlatformInvokeGDI32.DeleteObject(m_HBitmap);
                     return wndBmp;
                 }
            }

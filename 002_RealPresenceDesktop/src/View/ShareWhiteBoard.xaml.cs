@@ -29,10 +29,6 @@ namespace RealPresenceDesktop.View
         {
             InitializeComponent();
         }
-
-        [DllImport("gdi32.dll")]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        private static extern bool DeleteObject(IntPtr hObject);
         
         void Window_Loaded(object sender, RoutedEventArgs e)
         {
@@ -145,7 +141,7 @@ namespace RealPresenceDesktop.View
 		    // The GDI+ bitmap can be disposed at this point because CreateBitmapSourceFromHBitmap
 		    // has already built a WPF source from the HBITMAP.
 		    captureWindowBitmap.Dispose();
-		    DeleteObject(captureWindowHBitmap);
+		    PlatformInvokeGDI32.DeleteObject(captureWindowHBitmap);
 
 		    whiteBoard.Background = new ImageBrush(captureWindowSource);
 	    }
@@ -174,7 +170,7 @@ namespace RealPresenceDesktop.View
 									    BitmapSizeOptions.FromEmptyOptions());
 
 		    captureScreenBitmap.Dispose();
-		    DeleteObject(captureScreenHBitmap);
+		    PlatformInvokeGDI32.DeleteObject(captureScreenHBitmap);
 
 		    whiteBoard.Background = new ImageBrush(captureScreenSource);
 	    }
