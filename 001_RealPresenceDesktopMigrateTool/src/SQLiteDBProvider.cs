@@ -16,8 +16,9 @@ namespace RealPresenceDesktop.MigrateTool
 
 
         /// <summary>
-        /// Returns false only when a needed upgrade fails. A database that throws SQLiteException
-        /// is deleted and recreated at the required version, and true is still returned.
+        /// Returns false when a needed upgrade fails or the database cannot be read. A database
+        /// that SQLite reports as corrupt or as no database is deleted and recreated at the
+        /// required version, and true is still returned.
         /// </summary>
         public static bool Initialize(string dbFileName, string dbVersionReuired)
         {
@@ -55,6 +56,12 @@ namespace RealPresenceDesktop.MigrateTool
             }
             catch (SQLiteException e)
             {
+                if (e.ResultCode != SQLiteErrorCode.Corrupt && e.ResultCode != SQLiteErrorCode.NotADb)
+                {
+                    // A busy file or a failed step leaves the user's data in place.
+                    AppHelper.TraceInfo(e);
+                    return false;
+                }
                 AppHelper.TraceInfo("We will clean the db3 database, because it is corrupt");
                 AppHelper.TraceInfo(e);
 

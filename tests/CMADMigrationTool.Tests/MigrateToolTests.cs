@@ -129,6 +129,21 @@ namespace CMADMigrationTool.Tests
         }
 
         [Fact]
+        public void UpgradeThatFailsKeepsTheDatabase()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Database));
+            SQLiteConnection.CreateFile(Database);
+            Execute("CREATE TABLE ContactsTable (ID INTEGER PRIMARY KEY, LDAP_UserName TEXT)",
+                "INSERT INTO ContactsTable (LDAP_UserName) VALUES ('bob')",
+                "pragma user_version = 10000");
+
+            RunTool("false");
+
+            Assert.Equal(new[] { "bob" }, Rows("SELECT LDAP_UserName FROM ContactsTable"));
+            Assert.Equal(10000L, Scalar("pragma user_version"));
+        }
+
+        [Fact]
         public void FileThatIsNoDatabaseIsReplaced()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Database));
