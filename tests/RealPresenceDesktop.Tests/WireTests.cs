@@ -43,8 +43,8 @@ namespace RealPresenceDesktop.Tests
             catch (ReflectionTypeLoadException)
             {
                 // XMLUtils fills its table of request classes on first use from Assembly.GetTypes,
-                // which throws here: Mono has no WPF (no PresentationCore, and of
-                // PresentationFramework only the tests' stand-in), so the views and converters,
+                // which throws here: Mono has no WPF (of PresentationCore and
+                // PresentationFramework only the tests' stand-ins), so the views and converters,
                 // built on Window, UserControl and IValueConverter, cannot load. The table is set
                 // by XMLUtils' rule (the public request classes by name) from the loadable classes.
                 typeof(XMLUtils).GetField("_requestTypes", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, RequestClasses().ToDictionary(t => t.Name));

@@ -160,13 +160,12 @@ namespace RealPresenceDesktop.Model.Calendar
                     if (!string.IsNullOrEmpty(item.vmrOptions.vmr))
                         dialString += item.vmrOptions.vmr;
 
-                    if (!string.IsNullOrEmpty(item.vmrOptions.dialinPostfix))
-                        dialString += item.vmrOptions.dialinPostfix;
-
-                    // For sip the passcode goes after dialinPostfix and before signallingPostfix;
-                    // changing this order changes the dialled string.
+                    // For sip, as for h323, the passcode follows the vmr, before a domain postfix.
                     if (!string.IsNullOrEmpty(pass))
                         dialString += pass;
+
+                    if (!string.IsNullOrEmpty(item.vmrOptions.dialinPostfix))
+                        dialString += item.vmrOptions.dialinPostfix;
 
                     if (!string.IsNullOrEmpty(item.vmrOptions.signallingPostfix))
                         dialString += item.vmrOptions.signallingPostfix;
