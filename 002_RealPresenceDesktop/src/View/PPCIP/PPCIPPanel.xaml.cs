@@ -254,16 +254,16 @@ namespace RealPresenceDesktop.View.PPCIP
             {
                 if (smartPairingUIMgr.SmartPairingManager.CurrentSmartPairingMode == SmartPairingMode.PPCIP)
                 {
-                    // Content-sharing mode reads the history's room-control password and
-                    // room-control mode reads the content-sharing one.
-                    pp = item.RoomControlPassword;
+                    pp = item.PPCIPPassword;
                 }
                 else if (smartPairingUIMgr.SmartPairingManager.CurrentSmartPairingMode == SmartPairingMode.RoomControl)
                 {
-                    pp = item.PPCIPPassword;
+                    pp = item.RoomControlPassword;
                 }
 
-                this.TxtPassword.Password = pp;
+                // History keeps the encrypted form, and the box takes the plain password that
+                // connecting encrypts.
+                this.TxtPassword.Password = AESCryptoUtil.Decrypt(pp);
                 // The encrypted value is stored only in this local and is not passed anywhere.
                 pp = AESCryptoUtil.Encrypt(pp);
             }
