@@ -5,10 +5,9 @@ namespace RealPresenceDesktop.Model.CCE.RpwsResponse.MeetingCollab
         private MuteNotificationValue value_;
         public MuteNotificationValue value { get { return value_; } set{ value_ = value;} }
         /// <summary>
-        /// The type tag is "Chat" here, so receivers that switch on type cannot tell this apart
-        /// from a chat message by type alone.
+        /// Repeats the name that was matched in GetExplicitResponseObject.
         /// </summary>
-        public string type = "Chat";
+        public string type = "Muted";
         public MuteNotification(bool muteValue)
         {
             value = new MuteNotificationValue(muteValue);
