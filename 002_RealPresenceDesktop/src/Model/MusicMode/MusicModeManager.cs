@@ -46,6 +46,7 @@ namespace RealPresenceDesktop.Model.MusicMode
                 MicSettings settings = new MicSettings();
                 settings.DBFS = MediaController.Instance().GetMicDBFSFromMP();
                 settings.Volume = MediaController.Instance().GetAudioMeterMicVol();
+                settings.BoostValue = MediaController.Instance().GetMicBoostFromMP().CurrentValue;
                 backWorker.ReportProgress(0, settings);
                 // Sleeping 40 ms gives roughly 25 samples per second.
                 Thread.Sleep(40);
