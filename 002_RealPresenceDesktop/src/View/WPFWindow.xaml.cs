@@ -214,7 +214,7 @@ namespace RealPresenceDesktop.View
 
                     versionFlag = AppVersion.CompareTo(RPWSVersion);
                 }
-                catch (ArgumentException)
+                catch (Exception ex) when (ex is ArgumentException || ex is FormatException || ex is OverflowException)
                 {
                     versionFlag = 0;
                 }
