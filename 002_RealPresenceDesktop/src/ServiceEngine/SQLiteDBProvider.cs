@@ -175,6 +175,7 @@ namespace RealPresenceDesktop.ServiceEngine
                         isExist = true;
                     }
                     sdr.Close();
+                    cmd.Dispose();
                 }
             }
             return isExist;
