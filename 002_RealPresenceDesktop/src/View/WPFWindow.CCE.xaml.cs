@@ -285,8 +285,8 @@ namespace RealPresenceDesktop.View
 
         private void ResponseForJoining()
         {
-            // The meeting toolbar may not exist yet, but the pair toolbar is used without a null
-            // check, so PAIRED must have come first.
+            // Either toolbar may not exist yet, when the status moved on before PAIRED was handled.
+            CreateCCEPairToolbar();
             CreateCCEMeetingToolbar();
             cceMeetingToolbar.Visibility = Visibility.Visible;
             //ccePairToolbar Should not be collapsed ,both toolbars should be visible in unwhitelisted scenario
